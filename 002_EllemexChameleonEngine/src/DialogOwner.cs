@@ -1,0 +1,13 @@
+using System.Windows;
+
+namespace Ellemex.Chameleon.Engine
+{
+    /// <summary>
+    /// Get is called before a dialog opens, Release after it closes.
+    /// </summary>
+    public interface DialogOwner
+    {
+        void Get(Window target);
+        void Release();
+    }
+}

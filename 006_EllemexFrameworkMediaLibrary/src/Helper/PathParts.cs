@@ -1,0 +1,37 @@
+using System;
+using System.IO;
+
+namespace Ellemex.Framework.MediaLibrary.Helper
+{
+    class PathParts
+    {
+        public static PathParts CreateFromMetadataProvider(MetadataProvider metadata)
+        {
+            return CreateFromOriginalFilePath(metadata.OriginalFilePath);
+        }
+
+        public static PathParts CreateFromOriginalFilePath(string ofp)
+        {
+            var target = new PathParts();
+
+            // A null or empty path leaves every part null.
+            if (!String.IsNullOrEmpty(ofp))
+            {
+                string filename = Path.GetDirectoryName(ofp);
+                target.FullFolder = LibraryPathHelper.GetLocalFolderNamePart(filename);
+                target.Extension = Path.GetExtension(ofp);
+                target.FileName = LibraryPathHelper.GetLocalFileNamePart(ofp);
+                // For C:\Music\Rock\song.mp3 this gives "Rock", and Extension gives ".mp3" with
+                // its dot.
+                target.LastPartOfFolder = Path.GetFileName(filename);
+            }
+
+            return target;
+        }
+
+        public string FullFolder { get; private set; }
+        public string Extension { get; private set; }
+        public string FileName { get; private set; }
+        public string LastPartOfFolder { get; private set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Ellemex.Framework.MediaLibrary
+{
+	/// <summary>
+	/// Zero, Slideshow, is the default for an unset SlideshowKind.
+	/// </summary>
+	public enum SlideshowKind
+	{
+		Slideshow = 0,
+		Photobook = 1,
+	}
+}
