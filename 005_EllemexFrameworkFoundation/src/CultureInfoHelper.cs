@@ -1,3 +1,4 @@
+using Ellemex.Framework.Toolkit;
 using System;
 using System.Collections.Generic;
 using System.Reflection;

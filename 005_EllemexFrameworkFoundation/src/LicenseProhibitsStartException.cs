@@ -1,3 +1,5 @@
+using Ellemex.Framework.Toolkit;
+
 namespace Ellemex.Framework.Foundation
 {
     public class LicenseProhibitsStartException : FrameworkException

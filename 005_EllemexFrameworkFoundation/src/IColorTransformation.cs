@@ -1,0 +1,9 @@
+using System.Drawing;
+
+namespace Ellemex.Framework.Foundation
+{
+    public interface IColorTransformation
+    {
+        Color Transform(Color input);
+    }
+}

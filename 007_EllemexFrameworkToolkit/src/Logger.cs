@@ -1,0 +1,21 @@
+using System.Diagnostics;
+
+namespace Ellemex.Framework.Toolkit
+{
+    /// <summary>
+    /// Writes the framework's log lines through System.Diagnostics.Trace; each argument follows the message.
+    /// </summary>
+    public static class Logger
+    {
+        public static void Debug(string message, params object[] args) { Write("DEBUG", message, args); }
+
+        public static void Warn(string message, params object[] args) { Write("WARN", message, args); }
+
+        public static void Error(string message, params object[] args) { Write("ERROR", message, args); }
+
+        private static void Write(string level, string message, object[] args)
+        {
+            Trace.WriteLine(level + " " + message + (args.Length > 0 ? ": " + string.Join(", ", args) : ""));
+        }
+    }
+}
