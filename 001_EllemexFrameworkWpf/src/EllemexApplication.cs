@@ -36,6 +36,7 @@ namespace Ellemex.Framework.Wpf {
 		public bool UseGlobalLanguageWatcher = false;
 
 		private EllemexMiniApplication miniApplication = null;
+		private LanguageChangeWatcher languageChangeWatcher = null;
 		private ApplicationState applicationState = ApplicationState.NotConstructed;
 		private IApplicationPolicy temporaryPolicyStorage = null;
 
@@ -185,6 +186,9 @@ namespace Ellemex.Framework.Wpf {
 				if (!CommonLocations.MUIEnabled) {
 					UseGlobalLanguageWatcher = true;
 				}
+				if (UseGlobalLanguageWatcher) {
+					languageChangeWatcher = new LanguageChangeWatcher();
+				}
 
 				// The mini application starts before base.OnStartup so Startup handlers can
 				// already reach the framework members, which require Usable.
@@ -255,6 +259,9 @@ namespace Ellemex.Framework.Wpf {
 			// Exit hooks run in the reverse of the startup layering: hooks, initializers, base
 			// Exit handlers, then the mini application. A FrameworkException from any of them
 			// skips the rest but still reaches Exited.
+			if (languageChangeWatcher != null)
+				languageChangeWatcher.Dispose();
+
 			try {
 				AssemblyHooksProcessing.OnAppExit();
 				foreach (var lazy in Initializers) {

@@ -3,7 +3,6 @@ using System.Reflection;
 using System.Resources;
 using System.Windows;
 
-using Ellemex.Framework.Localization;
 
 namespace Ellemex.Framework
 {
