@@ -1,7 +1,6 @@
 using Ellemex.Chameleon.Engine.InterfaceDef;
 using Ellemex.Chameleon.Engine.XmlNodes;
 using Ellemex.Chameleon.Engine.TreeNodes;
-using Ellemex.Chameleon.Engine.InterfaceDef.ElementProperties;
 
 namespace Ellemex.Chameleon.Engine
 {
@@ -22,7 +21,7 @@ namespace Ellemex.Chameleon.Engine
     }
     
     class ElementRegistry:
-        TreeRegistry<GenericNode, RootNode>
+        TreeRegistry<TreeNodes.GenericNode, RootNode>
     {
     }
 }

@@ -41,9 +41,9 @@ namespace Ellemex.Chameleon.Engine
         }
     }
 
-    public class ChameleonDialogOwner : WpfDialogOwner
+    class ChameleonDialogOwner : WpfDialogOwner
     {
         // constructors
-        public ChameleonDialogOwner(Ellemex.Chameleon.Engine.InterfaceDef.DialogKey key, Parser parser) : base(parser.GetDialogWindow(key)) { }
+        public ChameleonDialogOwner(Ellemex.Chameleon.Engine.InterfaceDef.DialogKey key, Parser parser) : base(((Chrome.StandaloneWindow)parser.GetDialog(key).LookupFrame()).GetWindow()) { }
     }
 }

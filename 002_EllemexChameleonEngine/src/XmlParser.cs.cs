@@ -3,7 +3,6 @@ using Ellemex.Chameleon.Engine.InterfaceDef;
 using System.Xml;
 using Ellemex.Chameleon.Engine.XmlNodes;
 using Ellemex.Chameleon.Engine.TreeNodes;
-using Ellemex.Chameleon.Engine.InterfaceDef.ElementProperties;
 using Ellemex.Chameleon.Engine.Chrome;
 using System.IO;
 

@@ -12,5 +12,7 @@ namespace Ellemex.Chameleon.Engine.InterfaceDef
         bool CloseRequested(DialogKey key);
         bool DialogOpened(DialogKey key);
         bool DialogClosed(DialogKey key);
+        bool DialogAcquired(DialogKey key);
+        bool DialogYielded(DialogKey key);
     }
 }

@@ -11,7 +11,7 @@ namespace Ellemex.Chameleon.Engine.TreeNodes
 		/// <summary>
 		/// Reads the "b" element.
 		/// </summary>
-		protected override GenericNode CreateReader(XmlReader reader)
+		protected override XmlNodes.GenericNode CreateReader(XmlReader reader)
 		{
 			return new BoldNode(reader);
 		}

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
+using Ellemex.Chameleon.Engine.Chrome;
 using Ellemex.Chameleon.Engine.CustomControls;
 using Ellemex.Chameleon.Engine.InterfaceDef;
 using Ellemex.Chameleon.Engine.XmlNodes;

@@ -1,4 +1,3 @@
-using InterfaceOptions = Ellemex.Chameleon.Engine.InterfaceDef.Options;
 using ElementKey = Ellemex.Chameleon.Engine.InterfaceDef.ElementKey;
 using DialogKey = Ellemex.Chameleon.Engine.InterfaceDef.DialogKey;
 using GlobalCallback = Ellemex.Chameleon.Engine.InterfaceDef.GlobalCallback;

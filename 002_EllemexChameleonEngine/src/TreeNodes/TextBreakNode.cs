@@ -11,7 +11,7 @@ namespace Ellemex.Chameleon.Engine.TreeNodes
 		/// <summary>
 		/// Reads the "br" element.
 		/// </summary>
-		protected override GenericNode CreateReader(XmlReader reader)
+		protected override XmlNodes.GenericNode CreateReader(XmlReader reader)
 		{
 			return new BreakNode(reader);
 		}

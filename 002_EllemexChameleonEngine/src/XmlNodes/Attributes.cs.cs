@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using System.Globalization;
-using Ellemex.Chameleon.Engine.InterfaceDef.ElementProperties;
 
 namespace Ellemex.Chameleon.Engine.XmlNodes
 {

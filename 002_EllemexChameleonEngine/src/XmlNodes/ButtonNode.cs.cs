@@ -1,5 +1,4 @@
 using System.Xml;
-using Ellemex.Chameleon.Engine.InterfaceDef.ElementProperties;
 
 namespace Ellemex.Chameleon.Engine.XmlNodes
 {

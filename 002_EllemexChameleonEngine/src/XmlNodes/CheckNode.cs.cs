@@ -1,6 +1,5 @@
 using Ellemex.Chameleon.Engine.TreeNodes;
 using System.Xml;
-using Ellemex.Chameleon.Engine.InterfaceDef.ElementProperties;
 
 namespace Ellemex.Chameleon.Engine.XmlNodes
 {

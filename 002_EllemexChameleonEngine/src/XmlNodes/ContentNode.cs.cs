@@ -23,7 +23,7 @@ namespace Ellemex.Chameleon.Engine.XmlNodes
         /// </summary>
         protected override void ProcessContent(Factory factory, NodeAddDelegate adder)
         {
-            GenericNode node;
+            TreeNodes.GenericNode node;
             bool foundfootnote = false;
             bool foundsection = false;
             while (reader.IsStartElement())

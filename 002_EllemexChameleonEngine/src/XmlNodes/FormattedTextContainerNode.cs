@@ -23,7 +23,7 @@ namespace Ellemex.Chameleon.Engine.XmlNodes
 					factory.CreateBoldTextNode().Init(reader, adder, factory);
 				else if (reader.Name == ItalicsNode.NodeName)
 					factory.CreateItalicTextNode().Init(reader, adder, factory);
-				else if (reader.Name == LinkNode.NodeName)
+				else if (reader.Name == Formatting.LinkNode.NodeName)
 					factory.CreateLinkNode().Init(reader, adder, factory);
 				else if (reader.Name == BreakNode.NodeName)
 					factory.CreateBreakNode().Init(reader, adder, factory);

@@ -14,7 +14,8 @@ namespace Ellemex.Chameleon.Engine.XmlNodes
 		public override void Parse(Factory factory, NodeAddDelegate adder)
 		{
 			ReadOpeningElement();
-			ProcessContent(factory, adder);
+			// A self-closing element has no content; the reader already sits on its next sibling.
+			if (!Empty) ProcessContent(factory, adder);
 			ReadClosingElement();
 		}
 		/// <summary>
