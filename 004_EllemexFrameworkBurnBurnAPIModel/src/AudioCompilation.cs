@@ -27,6 +27,11 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
 		{
 			get { return _supportedMediaTypes; }
 		}
+
+		public override bool CanBurn(BurnContext context)
+		{
+			return context != null;
+		}
 	}
 
 }

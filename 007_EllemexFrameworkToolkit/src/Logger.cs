@@ -13,6 +13,8 @@ namespace Ellemex.Framework.Toolkit
 
         public static void Error(string message, params object[] args) { Write("ERROR", message, args); }
 
+        public static void Test(string message, params object[] args) { Write("TEST", message, args); }
+
         private static void Write(string level, string message, object[] args)
         {
             Trace.WriteLine(level + " " + message + (args.Length > 0 ? ": " + string.Join(", ", args) : ""));

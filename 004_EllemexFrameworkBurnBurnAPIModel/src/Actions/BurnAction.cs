@@ -213,7 +213,7 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
 			{
 				//test whether multiactionmanager has to be stopped.
 				if (this._multiActionManager != null && this._multiActionManager.ManagerState ==
-				    MultiActionManager.Status.StatusRunning)
+				    System.Threading.ThreadState.Running)
 				{
 					this._multiActionManager.Stop();
 					//Set back original device and compilation!
@@ -375,7 +375,7 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
 									// If the user declines, any queued multi-phase job is stopped
 									// and the error is recorded as a user abort. No work item is
 									// created, so the action fails.
-									if (_multiActionManager.ManagerState == MultiActionManager.Status.StatusRunning)
+									if (_multiActionManager.ManagerState == System.Threading.ThreadState.Running)
 									{
 										_multiActionManager.Stop();
 									}
@@ -401,7 +401,7 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
 						Logger.Warn("BurnAction.ProcessFinished", "Error Occured!");
 						// Drive errors stop the manager so that it does not wait forever for a
 						// disc. The action is then reported as failed.
-						if (_multiActionManager.ManagerState == MultiActionManager.Status.StatusRunning)
+						if (_multiActionManager.ManagerState == System.Threading.ThreadState.Running)
 						{
 							_multiActionManager.Stop();
 						}
@@ -430,7 +430,7 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
 					
 					this._multiActionManager.AddWorkItem(waitForDiscWorkingItem);
 					this._multiActionManager.AddWorkItem(diskCopyWorkItem);
-					if (this._multiActionManager.ManagerState != MultiActionManager.Status.StatusRunning)
+					if (this._multiActionManager.ManagerState != System.Threading.ThreadState.Running)
 					{
 						this._multiActionManager.Start();
 					}

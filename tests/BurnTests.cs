@@ -1,0 +1,199 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
+using System.Threading;
+using BurnAPILib;
+using DiscUtils.Iso9660;
+using Ellemex.Framework.Burn.BurnAPIModel;
+using Ellemex.Framework.Burn.BurnAPIModel.Actions;
+using Ellemex.Framework.Burn.BurnAPIModel.Impl;
+using Ellemex.Framework.Burn.ViewModel;
+using Xunit;
+
+namespace Ellemex.Tests
+{
+    public class BurnTests : IDisposable
+    {
+        readonly string folder = Path.Combine(Path.GetTempPath(), "burn-tests-" + Guid.NewGuid().ToString("N"));
+        readonly BurnAPIBurnModel model;
+        readonly OpticalDeviceClass drive;
+
+        public BurnTests()
+        {
+            Directory.CreateDirectory(Path.Combine(folder, "src", "sub"));
+            File.WriteAllText(Path.Combine(folder, "src", "a.txt"), "alpha");
+            File.WriteAllText(Path.Combine(folder, "src", "sub", "b.txt"), "bravo!");
+            Environment.SetEnvironmentVariable("BURNAPI_DRIVE", Path.Combine(folder, "drive"));
+            drive = new OpticalDeviceClass(Path.Combine(folder, "drive"));
+            drive.InsertDisc(BurnAPIMediaType.BAPI_MT_CDRW);
+            File.WriteAllBytes(Path.Combine(folder, "drive", "disc.img"), new byte[100000]);
+            model = new BurnAPIBurnModel();
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(folder, true);
+        }
+
+        static void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 200 && !condition(); i++) Thread.Sleep(50);
+            Assert.True(condition());
+        }
+
+        DataCompilation MakeDataCompilation()
+        {
+            var compilation = (DataCompilation)model.CompilationFactory.CreateDataCompilation();
+            ((VXSBurnAPITree)compilation.Tree).RootNode.AddRecursive(new[] { Path.Combine(folder, "src") }, DirectoryFillMode.DirectoryFillMode_Unique);
+            WaitFor(() => compilation.CanBurn(null));
+            return compilation;
+        }
+
+        ImageRecorder Recorder { get { return model.OpticalDevicesProvider.Devices.OfType<ImageRecorder>().Single(); } }
+        OpticalDevice Drive { get { return model.OpticalDevicesProvider.Devices.Single(d => !d.IsImageRecorder); } }
+
+        // BurnAction cannot be built under Mono (its MultiActionManager needs DependencyPropertyDescriptor),
+        // so the burn process reports to an action object that holds only its context.
+        static BurnAction ActionFor(BurnContext context)
+        {
+            var action = (BurnAction)FormatterServices.GetUninitializedObject(typeof(BurnAction));
+            typeof(ActionCommon).GetField("burnContext", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(action, context);
+            return action;
+        }
+
+        static bool RunToEnd(BurnContext context, Action start)
+        {
+            bool? succeeded = null;
+            context.ActionFinished += (s, e) => succeeded = e.Succeeded;
+            start();
+            WaitFor(() => succeeded.HasValue);
+            return succeeded.Value;
+        }
+
+        [Fact]
+        public void DataCompilationTreeIsBuiltFromFilesAndFolders()
+        {
+            var compilation = MakeDataCompilation();
+            var root = (VXSFolderNode)((VXSBurnAPITree)compilation.Tree).RootNode;
+            root.SubscribeView();
+            var src = (VXSFolderNode)root.SubNodes.Single();
+            Assert.Equal("src", src.Name);
+            Assert.Equal("/src", src.Path);
+            src.SubscribeView();
+            Assert.Equal(new[] { "a.txt", "sub" }, src.SubNodes.Select(n => n.Name).OrderBy(n => n));
+            int size;
+            compilation.GetSize(out size);
+            Assert.Equal(11, size);
+
+            Assert.Equal(VXSLabelError.Success, src.AddNewFolder("empty", DirectoryFillMode.DirectoryFillMode_Unique));
+            Assert.Equal(VXSLabelError.Success, src.AddNewFolder("empty", DirectoryFillMode.DirectoryFillMode_Unique));
+            Assert.Contains("empty (2)", src.SubNodes.Select(n => n.Name));
+            Assert.Equal(VXSLabelError.NameCollision, src.AddNewFolder("empty", DirectoryFillMode.DirectoryFillMode_Merge));
+            var sub = src.SubNodes.OfType<VXSFolderNode>().Single(n => n.Name == "sub");
+            Assert.Equal(VXSLabelError.NameCollision, sub.Rename("A.TXT"));
+            Assert.Equal(VXSLabelError.Success, sub.Rename("renamed"));
+            Assert.Equal("/src/renamed", sub.Path);
+            sub.Detach();
+            compilation.GetSize(out size);
+            Assert.Equal(5, size);
+        }
+
+        [Fact]
+        public void DataCompilationBurnsToImageFileThroughBurnProcess()
+        {
+            var compilation = MakeDataCompilation();
+            compilation.VolumeLabel = "BACKUP";
+            var context = new BurnContext(model) { TargetDevice = Recorder, Compilation = compilation };
+            Recorder.DestinationImageFileName = Path.Combine(folder, "out.iso");
+            var process = new BurnProcess(context, ActionFor(context));
+
+            Assert.True(RunToEnd(context, () => { compilation.BurnCompilation(Recorder, ref process); process.StartThread(); }));
+            Assert.Equal(BurnError.iBurnError_OK, context.LastError.FinalResult);
+            Assert.Equal(1.0, context.BurnProgress);
+            using (var stream = File.OpenRead(Recorder.DestinationImageFileName))
+            {
+                var iso = new CDReader(stream, true);
+                Assert.Equal("BACKUP", iso.VolumeLabel);
+                using (var reader = new StreamReader(iso.OpenFile(@"src\sub\b.txt", FileMode.Open)))
+                    Assert.Equal("bravo!", reader.ReadToEnd());
+            }
+        }
+
+        [Fact]
+        public void MountedImageBecomesTheRecordersDisc()
+        {
+            var builder = new CDBuilder { VolumeIdentifier = "MOUNTED" };
+            builder.AddFile("f.bin", new byte[5000]);
+            string iso = Path.Combine(folder, "in.iso");
+            builder.Build(iso);
+
+            var image = (ImageCompilation)model.CompilationFactory.CreateImageCompilation();
+            Assert.False(image.CanBurn(new BurnContext(model)));
+            image.ImageFileName = iso;
+            WaitFor(() => Recorder.DiscRecognitionStatus == DiscRecognitionStatus.dsMatching);
+            var disc = (Disc)Recorder.CurrentDiscInDrive;
+            Assert.Equal(MediaType.MTYP_CDROM, disc.CurrentMediaType);
+            Assert.Single(disc.Sessions);
+            Assert.Equal(TrackType.ttData, disc.Tracks.Single().Type);
+            Assert.Equal(new FileInfo(iso).Length, disc.Capacity.usedCapacity.Bytes);
+            Assert.Equal("MOUNTED", disc.CDTextDiscInformation.title);
+            Assert.True(image.CanBurn(new BurnContext(model)));
+            Assert.Contains(MediaType.MTYP_CDROM, image.SupportedMediaTypes);
+        }
+
+        [Fact]
+        public void DrivesAreListedWithTheirDisc()
+        {
+            Assert.Equal(DriveStatus.NONE, Drive.CurrentDriveStatus);
+            Assert.Equal(MediaType.mtCDRW, Drive.CurrentDiscInDrive.CurrentMediaType);
+            Assert.True(Drive.CurrentDiscInDrive.IsEraseable);
+            Assert.Equal(100000, Drive.CurrentDiscInDrive.Capacity.usedCapacity.Bytes);
+            Assert.True(Recorder.IsImageRecorder);
+        }
+
+        [Fact]
+        public void EraseEmptiesTheRewritableDisc()
+        {
+            var context = new BurnContext(model) { FullErase = true };
+            var erase = new EraseAction(context);
+            context.TargetDevice = Recorder;
+            Assert.False(erase.CanStart);
+            context.TargetDevice = Drive;
+            Assert.True(erase.CanStart);
+            Assert.True(RunToEnd(context, erase.Start));
+            Assert.Equal(0, drive.GetUsedSize());
+            Assert.Equal(1.0, context.EraseProgress);
+            Assert.False(context.ActionIsRunning);
+        }
+
+        [Fact]
+        public void EjectOpensTheTray()
+        {
+            var context = new BurnContext(model);
+            var eject = new EjectAction(context);
+            Assert.Throws<InvalidOperationException>(() => eject.Start());
+            context.TargetDevice = Drive;
+            Assert.True(RunToEnd(context, eject.Start));
+            Assert.Equal((int)DriveStatus.TRAY_OPEN, drive.GetDriveStatus());
+        }
+
+        [Fact]
+        public void CompilationRulesAndPreconditions()
+        {
+            var audio = (AudioCompilation)model.CompilationFactory.CreateAudioCompilation();
+            Assert.True(audio.CanBurn(new BurnContext(model)));
+            Assert.False(audio.CanBurn(null));
+            Assert.Equal(new[] { MediaType.MTYP_CDROM }, audio.SupportedMediaTypes.ToArray());
+            Assert.Equal(MediaType.MTYP_DVD, audio.ReturnFamilyOfMediaType(MediaType.MediaTypeDVDRW));
+            Assert.Equal(MediaType.MTYP_OPAQUE, audio.ReturnFamilyOfMediaType(MediaType.ROM_Any));
+            Assert.Equal(MediaType.MTYP_UNKNOWN, audio.ReturnFamilyOfMediaType(MediaType.None));
+            var process = new BurnProcess(new BurnContext(model), null);
+            Assert.Throws<ArgumentNullException>(() => audio.BurnCompilation(null, ref process));
+
+            var copy = (CopyCompilation)model.CompilationFactory.CreateCopyCompilation();
+            Assert.False(copy.CanBurn(new BurnContext(model)));
+            Assert.Throws<InvalidOperationException>(() => copy.SourceDrive = Recorder);
+        }
+    }
+}
