@@ -195,5 +195,27 @@ namespace Ellemex.Tests
             Assert.False(copy.CanBurn(new BurnContext(model)));
             Assert.Throws<InvalidOperationException>(() => copy.SourceDrive = Recorder);
         }
+
+        [Fact]
+        public void ListModelEntersFoldersAddsAndDeletes()
+        {
+            var compilation = MakeDataCompilation();
+            var list = new DataCompilationVM(((VXSBurnAPITree)compilation.Tree).RootNode);
+            var src = (VXSFolderNode)list.Children.Single();
+            list.EnterFolder(src);
+            Assert.Equal(new[] { "a.txt", "sub" }, list.Children.Select(n => n.Name).OrderBy(n => n));
+
+            list.Add.Execute(new[] { Path.Combine(folder, "src", "a.txt") });
+            WaitFor(() => list.Children.Count == 3);
+            Assert.Contains("a (2).txt", list.Children.Select(n => n.Name));
+
+            Assert.False(list.DeleteSelection.CanExecute(null));
+            list.SelectedItems = list.Children.Where(n => n.Name != "sub").ToList();
+            list.DeleteSelection.Execute(null);
+            Assert.Equal("sub", list.Children.Single().Name);
+            int size;
+            compilation.GetSize(out size);
+            Assert.Equal(6, size);
+        }
     }
 }

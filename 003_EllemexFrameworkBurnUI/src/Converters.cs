@@ -1,4 +1,5 @@
 using Ellemex.Framework.Burn.ViewModel;
+using Ellemex.Framework.Foundation;
 using Ellemex.Framework.Toolkit;
 using System;
 using System.Globalization;

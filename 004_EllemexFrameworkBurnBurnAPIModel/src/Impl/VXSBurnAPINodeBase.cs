@@ -87,5 +87,10 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Impl
         {
             _vxsBapiNodeBase = new VXSBurnAPINodeBase(this, tree, bapiNode, parent);
         }
+
+        public override void Detach()
+        {
+            _vxsBapiNodeBase.Detach();
+        }
     }
 }
