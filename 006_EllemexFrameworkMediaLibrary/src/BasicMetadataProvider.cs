@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Runtime.Remoting;
-using Ellemex.Framework.Oops;
 using Ellemex.Framework.SmmBasics;
 using Ellemex.Framework.SmmBasics.Extensions;
 using Ellemex.Framework.SmmBasics.Helper;

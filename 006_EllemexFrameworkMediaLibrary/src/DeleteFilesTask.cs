@@ -55,7 +55,7 @@ namespace Ellemex.Framework.MediaLibrary
                             // that flag cleared, so every later query returns fresh rows until
                             // none are left.
                             var files = from file in mediaLibrary.Entities.File
-                                        where (file.StateInternal & FileStates.IsFileDeleting) != 0 && file.FKFolder == folder4Del.PKFolder
+                                        where (file.StateInternal & (int)FileStates.IsFileDeleting) != 0 && file.FKFolder == folder4Del.PKFolder
                                         select file;
                             // Take first block
                             files2Process = files.Take(queryBlockSize).ToList();

@@ -11,7 +11,7 @@ namespace Ellemex.Framework.MediaLibrary
     using System.Data.SQLite;
     using Ellemex.Framework.SmmContracts;
     using System.Threading;
-    using Ellemex.Framework.MediaLibrary.Utilities;
+
     using Ellemex.Framework.MediaLibrary.Helper;
     /// <summary>
     /// Object context for the media catalogue. Save is the only supported way to write changes; the
@@ -304,7 +304,7 @@ namespace Ellemex.Framework.MediaLibrary
                     }
                     catch (SQLiteException sqliteEx)
                     {
-                        if (sqliteEx.ErrorCode == SQLiteErrorCode.Busy) //SQLITE_BUSY ("database is locked") 
+                        if (sqliteEx.ResultCode == SQLiteErrorCode.Busy) //SQLITE_BUSY ("database is locked") 
                         {
                             // The first busy error opens a three-minute window and retries at
                             // once. Later ones inside it wait 100 ms each, so roughly 1,800

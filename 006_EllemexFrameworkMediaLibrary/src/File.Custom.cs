@@ -123,7 +123,7 @@ namespace Ellemex.Framework.MediaLibrary
         {
             get
             {
-                return (this.State & FileStates.FaceDetected) != FileStates.Default;
+                return (this.State & FileStates.FaceDetected) != FileStates.None;
             }
             set
             {
@@ -145,7 +145,7 @@ namespace Ellemex.Framework.MediaLibrary
         {
             get
             {
-                return (this.State & FileStates.MetadataNeedWriteBack) != FileStates.Default;
+                return (this.State & FileStates.MetadataNeedWriteBack) != FileStates.None;
             }
             set
             {
@@ -163,7 +163,7 @@ namespace Ellemex.Framework.MediaLibrary
         {
             get
             {
-                return (this.State & FileStates.MetadataWritingBack) != FileStates.Default;
+                return (this.State & FileStates.MetadataWritingBack) != FileStates.None;
             }
             set
             {

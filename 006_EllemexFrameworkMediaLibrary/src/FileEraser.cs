@@ -63,7 +63,7 @@ namespace Ellemex.Framework.MediaLibrary
             // removal. A folder appears once for each such file, so it may get more than one job.
             var fileInDelete = from folder in mediaLibrary.Entities.Folder
                         from file in mediaLibrary.Entities.File
-                        where (file.StateInternal & FileStates.IsFolderDeleting) != 0 && file.FKFolder == folder.PKFolder
+                        where (file.StateInternal & (int)FileStates.IsFolderDeleting) != 0 && file.FKFolder == folder.PKFolder
                         select folder;
             foreach (Folder folder in fileInDelete)
             {

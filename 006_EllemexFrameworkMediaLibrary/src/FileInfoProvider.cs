@@ -4,7 +4,6 @@ using System.Windows;
 using Ellemex.Framework.SmmContracts;
 using Ellemex.Framework.SmmBasics;
 using Ellemex.Framework.Toolkit;
-using Microsoft.WindowsAPICodePack.Shell;
 
 namespace Ellemex.Framework.MediaLibrary
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.IO;
 using Ellemex.Framework.Toolkit;
-using Oops;
 
 namespace Ellemex.Framework.MediaLibrary
 {

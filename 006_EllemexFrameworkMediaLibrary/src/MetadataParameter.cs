@@ -58,7 +58,7 @@ namespace Ellemex.Framework.MediaLibrary
                         string driveName = Drive.DriveName;
                         // If the drive is not mapped as a drive (i.e.: it has an UNC Windows root) then files are saved as URLs (i.e.: %20 are the spaces).
                         if (driveName.Length != 2) filename = Uri.UnescapeDataString(filename);
-                        mediaObjectId = ObjectIdPathMapper.GetObjectIdFromWindowsBaseName(MediaObjectFolderId, filename);
+                        mediaObjectId = MediaLibrary.ObjectIdPathMapper.GetObjectIdFromWindowsBaseName(MediaObjectFolderId, filename);
                     }
                     catch (Exception ex)
                     {

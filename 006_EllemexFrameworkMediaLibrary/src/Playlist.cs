@@ -6,8 +6,6 @@ using System.Runtime.Serialization;
 using System.Collections.Generic;
 using System.Data;
 using Ellemex.Framework.Toolkit;
-using Oops;
-using Ellemex.Framework.MediaLibrary.ShellLibrary;
 
 
 namespace Ellemex.Framework.MediaLibrary

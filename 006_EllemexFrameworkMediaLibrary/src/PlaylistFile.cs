@@ -4,9 +4,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Collections.Generic;
 using System.Data;
-using Ellemex.Framework.MediaLibrary.ShellLibrary;
 using Ellemex.Framework.Toolkit;
-using Oops;
 
 namespace Ellemex.Framework.MediaLibrary
 {

@@ -53,7 +53,7 @@ namespace Ellemex.Framework.MediaLibrary
                     {
                         // Fetch new block of files
                         var files = from file in mediaLibrary.Entities.File
-                                    where file.FKFolder == folder2Delete.PKFolder && (file.StateInternal & FileStates.IsFileDeleting) == 0
+                                    where file.FKFolder == folder2Delete.PKFolder && (file.StateInternal & (int)FileStates.IsFileDeleting) == 0
                                     select file;
                         // Take first block
                         files = files.Take(queryBlockSize);

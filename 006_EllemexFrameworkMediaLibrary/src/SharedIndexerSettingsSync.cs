@@ -132,12 +132,12 @@ namespace Ellemex.Framework.MediaLibrary
       var sharedDataStore = this.mediaLibrary.SharedIndexedFolderSettings as ISharedDataStoreObject;
       sharedDataStore.DataChanged += this.SharedIndexerSettings_DataChanged;
 
-      if ((this.mediaLibrary.SupportedFeatures & SupportedMediaLibraryFeatures.FileScanning) != SupportedMediaLibraryFeatures.None)
+      if ((this.mediaLibrary.SupportedFeatures & LibraryFeatures.FileScanning) != LibraryFeatures.None)
       {
         this.mediaLibrary.FileScannerSettingsChanged += this.mediaLibrary_FileScannerSettingsChanged;
       }
 
-      if ((this.mediaLibrary.SupportedFeatures & SupportedMediaLibraryFeatures.FolderManagement) != SupportedMediaLibraryFeatures.None)
+      if ((this.mediaLibrary.SupportedFeatures & LibraryFeatures.FolderManagement) != LibraryFeatures.None)
       {
         this.mediaLibrary.IndexedFoldersChanged += this.IndexedFolders_IndexedFoldersChanged;
       }
@@ -169,7 +169,7 @@ namespace Ellemex.Framework.MediaLibrary
     {
       this.UpdateInternalFolderListFromSharedSettings();
 
-      if ((this.mediaLibrary.SupportedFeatures & SupportedMediaLibraryFeatures.FileScanning) != SupportedMediaLibraryFeatures.None)
+      if ((this.mediaLibrary.SupportedFeatures & LibraryFeatures.FileScanning) != LibraryFeatures.None)
       {
         this.UpdateInternalFileScannerSettingsFromSharedSettings();
       }
@@ -182,7 +182,7 @@ namespace Ellemex.Framework.MediaLibrary
     {
       this.UpdateSharedFolderListFromInternalList();
 
-      if ((this.mediaLibrary.SupportedFeatures & SupportedMediaLibraryFeatures.FileScanning) != SupportedMediaLibraryFeatures.None)
+      if ((this.mediaLibrary.SupportedFeatures & LibraryFeatures.FileScanning) != LibraryFeatures.None)
       {
         this.UpdateSharedFileScannerSettingsFromInternalSettings();
       }

@@ -16,10 +16,10 @@ namespace Ellemex.Framework.MediaLibrary
         /// </summary>
         private static QueryAdapter1<Entities, long, SmartAlbumTag> SmartAlbumTagKeyQuery = new QueryAdapter1<Entities, long, SmartAlbumTag>
             (
-            context =>
-                from stag in context.SmartAlbumTag
-                where stag.PKSmartAlbumTag == context.Parameter0
-                select stag);
+            (context, key) =>
+                (from stag in context.SmartAlbumTag
+                where stag.PKSmartAlbumTag == key
+                select stag).FirstOrDefault());
 
         internal class SmartAlbumTagQueryResult
         {
@@ -36,10 +36,12 @@ namespace Ellemex.Framework.MediaLibrary
         /// </summary>
         private static QueryAdapter1<Entities, long, IEnumerable<SmartAlbumTagQueryResult>> SmartAlbumTagKeyQuery4Tag = new QueryAdapter1<Entities, long, IEnumerable<SmartAlbumTagQueryResult>>
            (
-           context =>
+           (context, key) =>
                from stag in context.SmartAlbumTag
-               where stag.PKSmartAlbumTag == context.Parameter0
-               select new SmartAlbumTagQueryResult() { SmartAlbumTag = stag, SmartAlbum = stag.SmartAlbum, Tag = stag.Tag });
+               where stag.PKSmartAlbumTag == key
+               from album in context.SmartAlbum where album.PKSmartAlbum == stag.FKSmartAlbum
+               from tag in context.Tag where tag.PKTag == stag.FKTagorPerson
+               select new SmartAlbumTagQueryResult() { SmartAlbumTag = stag, SmartAlbum = album, Tag = tag });
 
 
         /// <summary>
@@ -48,10 +50,12 @@ namespace Ellemex.Framework.MediaLibrary
         /// </summary>
         private static QueryAdapter1<Entities, long, IEnumerable<SmartAlbumTagQueryResult>> SmartAlbumTagKeyQuery4Person = new QueryAdapter1<Entities, long, IEnumerable<SmartAlbumTagQueryResult>>
            (
-           context =>
+           (context, key) =>
                from stag in context.SmartAlbumTag
-               where stag.PKSmartAlbumTag == context.Parameter0
-               select new SmartAlbumTagQueryResult() { SmartAlbumTag = stag, SmartAlbum = stag.SmartAlbum, Person = stag.Person });
+               where stag.PKSmartAlbumTag == key
+               from album in context.SmartAlbum where album.PKSmartAlbum == stag.FKSmartAlbum
+               from person in context.Person where person.PKPerson == stag.FKTagorPerson
+               select new SmartAlbumTagQueryResult() { SmartAlbumTag = stag, SmartAlbum = album, Person = person });
 
         /// <summary>
         /// Typed view over the stored TagType integer; the cast goes both ways, so any int in the
@@ -90,7 +94,7 @@ namespace Ellemex.Framework.MediaLibrary
         {
             if (entities == null)
                 throw new ArgumentNullException("entities");
-            return SmartAlbumTag.SmartAlbumTagKeyQuery(entities, primaryKey);
+            return SmartAlbumTag.SmartAlbumTagKeyQuery.Invoke(entities, primaryKey);
         }
 
         /// <summary>
@@ -118,9 +122,9 @@ namespace Ellemex.Framework.MediaLibrary
                 throw new ArgumentNullException("entities");
             SmartAlbumTagQueryResult queryResult = null;
             if (tagType == SmartAlbumTagType.NormalTag)
-                queryResult = SmartAlbumTagKeyQuery4Tag(entities, primaryKey).FirstOrDefault();
+                queryResult = SmartAlbumTagKeyQuery4Tag.Invoke(entities, primaryKey).FirstOrDefault();
             else if (tagType == SmartAlbumTagType.PersonTag)
-                queryResult = SmartAlbumTagKeyQuery4Person(entities, primaryKey).FirstOrDefault();
+                queryResult = SmartAlbumTagKeyQuery4Person.Invoke(entities, primaryKey).FirstOrDefault();
             SmartAlbumTag smartAlbumTag = null;
             if (queryResult != null)
             {

@@ -35,7 +35,13 @@ namespace Ellemex.Framework.MediaLibrary
         private IEnumerator<FileEntity> chunkIt;
         private bool hasThumbnailExtracted;
         private static TimeSpan Timeout = TimeSpan.FromMinutes(30);
-        private static QueryAdapter1<Entities, long, IQueryable<FileEntity>> FileByPrimaryKeys;
+        private static QueryAdapter1<Entities, long, IQueryable<FileEntity>> FileByPrimaryKeys = new QueryAdapter1<Entities, long, IQueryable<FileEntity>>(
+            (entities, startPkFile) => from file in entities.File
+                                       join folder in entities.Folder on file.FKFolder equals folder.PKFolder
+                                       join drive in entities.Drive on folder.FKDrive equals drive.PKDrive
+                                       where file.PKFile > startPkFile && (file.ThumbnailStateInternal == (int)ThumbnailState.HasThumbnailInOldMediaLib || file.ThumbnailStateInternal == (int)ThumbnailState.HasThumbnailInOldSmmStorage)
+                                       orderby file.PKFile
+                                       select new FileEntity { File = file, FolderId = folder.MediaObjectFolderId, VolumeId = drive.VolumeId, folderName = drive.DriveName + folder.FolderName });
         private bool isTaskFinished = true;
 
         internal ThumbnailUpgradeTask(IGlobalStreamThumbnailProvider newProvider, IGlobalThumbnailProvider oldProvider, LibraryAdapter adapter)
@@ -87,7 +93,7 @@ namespace Ellemex.Framework.MediaLibrary
                 }
                 // The batch resumes from startPkFile, the key of the last file visited, so each
                 // batch picks up where the previous one stopped.
-                IEnumerable<FileEntity> thumbnailMoveSources = FileByPrimaryKeys(mediaLibrary.Entities, startPkFile).Take(step).ToList();
+                IEnumerable<FileEntity> thumbnailMoveSources = FileByPrimaryKeys.Invoke(mediaLibrary.Entities, startPkFile).Take(step).ToList();
                 if (thumbnailMoveSources == null || !thumbnailMoveSources.Any())
                 {
                     isContinue = false;

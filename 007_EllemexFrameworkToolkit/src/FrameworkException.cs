@@ -28,3 +28,33 @@ namespace Ellemex.Framework.Toolkit
         public ImmediateExitException(string message) : base(message) { }
     }
 }
+
+namespace Ellemex.Framework.Toolkit
+{
+    public static class ExceptionExtensions
+    {
+        /// <summary>
+        /// An error of the file system or of a device, not of the program.
+        /// </summary>
+        public static bool IsIORelatedException(this System.Exception e)
+        {
+            return e is System.IO.IOException || e is System.UnauthorizedAccessException;
+        }
+
+        public static bool IsComException(this System.Exception e)
+        {
+            return e is System.Runtime.InteropServices.COMException;
+        }
+    }
+}
+
+namespace Ellemex.Framework.Toolkit.Annotations
+{
+    /// <summary>
+    /// Marks a value that may be null.
+    /// </summary>
+    [System.AttributeUsage(System.AttributeTargets.All)]
+    public sealed class CanBeNullAttribute : System.Attribute
+    {
+    }
+}

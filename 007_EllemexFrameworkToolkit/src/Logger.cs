@@ -3,7 +3,8 @@ using System.Diagnostics;
 namespace Ellemex.Framework.Toolkit
 {
     /// <summary>
-    /// Writes the framework's log lines through System.Diagnostics.Trace; each argument follows the message.
+    /// Writes the framework's log lines through System.Diagnostics.Trace; a message with {0} is a format
+    /// for the arguments, else each argument follows the message.
     /// </summary>
     public static class Logger
     {
@@ -17,7 +18,10 @@ namespace Ellemex.Framework.Toolkit
 
         private static void Write(string level, string message, object[] args)
         {
-            Trace.WriteLine(level + " " + message + (args.Length > 0 ? ": " + string.Join(", ", args) : ""));
+            if (args.Length > 0 && message.Contains("{0}"))
+                Trace.WriteLine(level + " " + string.Format(message, args));
+            else
+                Trace.WriteLine(level + " " + message + (args.Length > 0 ? ": " + string.Join(", ", args) : ""));
         }
     }
 }

@@ -7,7 +7,7 @@ namespace Ellemex.Framework.MediaLibrary.Helper
     {
         public static PathParts CreateFromMetadataProvider(MetadataProvider metadata)
         {
-            return CreateFromOriginalFilePath(metadata.OriginalFilePath);
+            return CreateFromOriginalFilePath(metadata.ItemUri.LocalPath);
         }
 
         public static PathParts CreateFromOriginalFilePath(string ofp)

@@ -1,0 +1,1 @@
+[assembly: System.Data.Objects.DataClasses.EdmSchema]
