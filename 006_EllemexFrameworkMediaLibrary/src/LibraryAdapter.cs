@@ -236,7 +236,7 @@ namespace Ellemex.Framework.MediaLibrary
               // The library is built on the dispatcher thread so that it and its database context
               // belong to that thread; every later access must be marshalled back to it through
               // Invoke or BeginInvoke.
-              this.mediaLibrary = (MediaLibrary)dispatcherThread.Dispatcher.Invoke(new Func<MediaLibrary>(() =>
+              this.mediaLibrary = dispatcherThread.Invoke(DispatcherPriority.Send, new Func<MediaLibrary>(() =>
               {
                 MediaLibrary newLibrary;
                 try
@@ -307,7 +307,7 @@ namespace Ellemex.Framework.MediaLibrary
                 // Handlers are attached on the dispatcher thread, the same thread that raises the
                 // library's events, and before OnMediaLibraryLoaded so no change raised during
                 // loading is missed.
-                dispatcherThread.Dispatcher.Invoke(new Action(() =>
+                dispatcherThread.Invoke(DispatcherPriority.Send, new Action(() =>
                 {
                   //no mediaLibrary != null, we are shure that the DispatcherThread is alive!
                   this.mediaLibrary.DeviceChanged += new EventHandler<MediaLibraryDeviceChangedEventArgs>(mediaLibrary_DeviceChanged);

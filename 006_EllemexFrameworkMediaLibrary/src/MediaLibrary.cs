@@ -80,6 +80,7 @@ namespace Ellemex.Framework.MediaLibrary
                     CreateSchema(connection);
                 else
                     Upgrade(connection, onUpgrading);
+                connection.Close();
             }
             catch (SQLiteException)
             {

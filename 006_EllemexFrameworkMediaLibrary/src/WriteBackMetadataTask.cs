@@ -56,7 +56,7 @@ namespace Ellemex.Framework.MediaLibrary
                 file.IsMetadataWritingBack = true;
                 library.Save();
                 path = new MediaPath(file.Uri, false);
-                values[KeywordsKey] = Tag.GetTagsOfFile(library, key).Select(tag => tag.TagName).ToArray();
+                values[KeywordsKey] = TagNamesConvert.Join(Tag.GetTagsOfFile(library, key));
                 values[RatingKey] = file.Rating;
             });
             if (path != null)

@@ -208,9 +208,12 @@ namespace Ellemex.Framework.SmmBasics
             return Dispatcher.BeginInvoke(priority, method);
         }
 
+        /// <summary>
+        /// Shuts the dispatcher down from its own thread and waits for the thread to end.
+        /// </summary>
         public void Dispose()
         {
-            Dispatcher.InvokeShutdown();
+            BeginInvoke(DispatcherPriority.Send, new Action(Dispatcher.InvokeShutdown));
             if (!CheckAccess())
                 Thread.Join();
         }
