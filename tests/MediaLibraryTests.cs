@@ -83,5 +83,109 @@ namespace Ellemex.Tests
             Assert.Equal("a", reopened.Invoke(library => MediaFile.GetFile(library.Entities, key).FileName));
             reopened.Close();
         }
+
+        [Fact]
+        public void WorkRunsOnTheLibraryThread()
+        {
+            var library = adapter.Library;
+            Assert.False(library.CheckAccess());
+            Assert.Throws<InvalidOperationException>(() => library.VerifyAccess());
+            Assert.True(adapter.Invoke(l => l.CheckAccess()));
+            Assert.Equal(5, library.Invoke(l => 5));
+            var ran = new ManualResetEvent(false);
+            library.BeginInvoke(l => ran.Set());
+            Assert.True(ran.WaitOne(5000));
+            Assert.Throws<ArgumentException>(() => adapter.Invoke(l => { throw new ArgumentException("inside"); }));
+        }
+
+        [Fact]
+        public void SaveReportsChangesAndBroadcastsCommit()
+        {
+            var files = new List<MediaFile>();
+            var folders = new List<FolderChangedEventArgs>();
+            var messages = new List<Ellemex.Framework.SmmContracts.SimpleIpcMessage>();
+            adapter.FilesChanged += (s, e) => files.AddRange(e.Added);
+            adapter.FolderChanged += (s, e) => folders.Add(e);
+            ipc.MessageReceived += (s, e) => { lock (messages) messages.Add(e.Message); };
+            string path = CreateMediaFile("b.jpg");
+            adapter.Invoke(library => AddFile(library, path));
+            Assert.Equal("b", files.Single().FileName);
+            Assert.Equal(FolderChangedType.Added, folders.Single().ChangedType);
+            WaitFor(() => { lock (messages) return messages.Contains(Ellemex.Framework.SmmContracts.SimpleIpcMessage.Commit); });
+        }
+
+        [Fact]
+        public void DrivesFoldersAndFilesAreFound()
+        {
+            string path = CreateMediaFile("c.png");
+            adapter.Invoke(library =>
+            {
+                var file = AddFile(library, path);
+                Assert.Equal(new Uri(path), file.Uri);
+                var folderEntity = file.Folder;
+                Assert.Equal(file.PKFile, folderEntity.GetFile(new Uri(path)).PKFile);
+                Assert.Equal(new[] { "c" }, folderEntity.Files.Select(f => f.FileName).ToArray());
+                var drive = Drive.GetDrive(library.Entities, folderEntity.FKDrive);
+                Assert.Same(drive, library.ForceDrive(drive.DriveName, null));
+                Assert.Equal(folderEntity.PKFolder, library.ForceFolder(drive, folderEntity.FolderName).PKFolder);
+                string parent = Path.GetDirectoryName(Path.GetDirectoryName(path)) + Path.DirectorySeparatorChar;
+                Assert.Contains(folderEntity.PKFolder, drive.GetFoldersRecursive(Ellemex.Framework.MediaLibrary.Helper.LibraryPathHelper.GetLocalFolderNamePart(parent)).Select(f => f.PKFolder).ToList());
+            });
+        }
+
+        [Fact]
+        public void TagsAreAddedListedAndRemoved()
+        {
+            string one = CreateMediaFile("t1.jpg"), two = CreateMediaFile("t2.jpg");
+            adapter.Invoke(library =>
+            {
+                var files = new[] { AddFile(library, one), AddFile(library, two) };
+                Tag.AddTagsToFiles(library, files, new[] { "Holiday", "Beach" }, TagTypeValue.UserTag);
+                Tag.AddTagsToFiles(library, files.Take(1), new[] { "Sunset" }, TagTypeValue.UserTag);
+                var all = Tag.GetAllTags(library).ToDictionary(tag => tag.TagName, tag => tag.TagOccurrence);
+                Assert.Equal(2, all["Holiday"]);
+                Assert.Equal(1, all["Sunset"]);
+                Assert.Equal(new[] { "Beach", "Holiday", "Sunset" }, Tag.GetTagsOfFile(library, files[0].PKFile).Select(tag => tag.TagName).OrderBy(n => n));
+                var holiday = library.Entities.Tag.Single(tag => tag.TagName == "Holiday");
+                Assert.Equal(2, Tag.GetFilesWithTag(library, holiday.PKTag).Count());
+                Tag.DeleteTagsFromFiles(library, files.Take(1), new[] { holiday });
+                Assert.Single(Tag.GetFilesWithTag(library, holiday.PKTag));
+                Tag.UpdateOneFileTag(library, files[1], new[] { "Beach" }, TagTypeValue.UserTag);
+                Assert.Equal(new[] { "Beach" }, Tag.GetTagsOfFile(library, files[1].PKFile).Select(tag => tag.TagName));
+            });
+        }
+
+        [Fact]
+        public void TagNamesAreCheckedAndCorrected()
+        {
+            Assert.True(Tag.IsTagNameValid("Summer 2024"));
+            Assert.False(Tag.IsTagNameValid(" lead"));
+            Assert.False(Tag.IsTagNameValid(""));
+            Assert.False(Tag.IsTagNameValid("a;b"));
+            Assert.Equal("ab", Tag.CorrectTagName("  a;b "));
+            Assert.Throws<ArgumentException>(() => Tag.CreateTag("bad;name", TagTypeValue.UserTag));
+        }
+
+        [Fact]
+        public void PlaylistKeepsItsEntriesInOrder()
+        {
+            string one = CreateMediaFile("p1.mp3"), two = CreateMediaFile("p2.mp3");
+            adapter.Invoke(library =>
+            {
+                var first = AddFile(library, one);
+                var second = AddFile(library, two);
+                var playlist = Playlist.CreateNewPlaylist(library.Entities, "Mix", PlaylistType.NormalList, AlbumSortingMode.Manually);
+                playlist.AddFiles(new[] { second.PKFile, first.PKFile });
+                library.Save();
+                var loaded = Playlist.LoadPlaylist(library.Entities, "Mix", (int)PlaylistType.NormalList, AlbumSortingMode.Manually);
+                Assert.Equal(new[] { "p2", "p1" }, PlaylistFile.LoadAndInitWithFile(loaded).Select(entry => entry.File.FileName));
+                Playlist.RemoveFile(PlaylistFile.LoadAndInitWithFile(loaded).First());
+                library.Save();
+                Assert.Equal(new[] { "p1" }, PlaylistFile.LoadAndInitWithFile(loaded).Select(entry => entry.File.FileName));
+                Playlist.Delete(loaded);
+                library.Save();
+                Assert.Null(Playlist.LoadPlaylist(library.Entities, "Mix", (int)PlaylistType.NormalList, AlbumSortingMode.Manually));
+            });
+        }
     }
 }

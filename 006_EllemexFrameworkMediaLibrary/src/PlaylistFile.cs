@@ -16,8 +16,16 @@ namespace Ellemex.Framework.MediaLibrary
 	[EdmEntityType(NamespaceName="Model", Name="PlaylistFile")]
 	public class PlaylistFile : EntityBase
 	{
-        private static QueryAdapter1<Entities, long, IQueryable<PlaylistFileEntry>> PlaylistFileEntryByPlaylistKeyQuery;
-        private static QueryAdapter1<Entities, long, IQueryable<Playlist>> PlaylistByKeyQuery;
+        private static QueryAdapter1<Entities, long, IQueryable<PlaylistFileEntry>> PlaylistFileEntryByPlaylistKeyQuery = new QueryAdapter1<Entities, long, IQueryable<PlaylistFileEntry>>(
+            (entities, key) => from playlistFile in entities.PlaylistFile
+                               where playlistFile.FKPlaylist == key
+                               join file in entities.File on playlistFile.FKFile equals file.PKFile
+                               join folder in entities.Folder on file.FKFolder equals folder.PKFolder
+                               join drive in entities.Drive on folder.FKDrive equals drive.PKDrive
+                               orderby playlistFile.Position
+                               select new PlaylistFileEntry { PlaylistFile = playlistFile, File = file, Folder = folder, Drive = drive });
+        private static QueryAdapter1<Entities, long, IQueryable<Playlist>> PlaylistByKeyQuery = new QueryAdapter1<Entities, long, IQueryable<Playlist>>(
+            (entities, key) => entities.Playlist.Where(item => item.PKPlaylist == key));
 
 		#region Factory Method
 	

@@ -278,7 +278,7 @@ namespace Ellemex.Framework.MediaLibrary
             // Inner join: tags with no FileTag2 row of type File are not returned.
             var query = from tag in mediaLibrary.Entities.Tag
                         from fileTag2 in mediaLibrary.Entities.FileTag2
-                        where tag.PKTag == fileTag2.PrimaryKey && (int)fileTag2.KeyType == (int)FileTagType.File
+                        where tag.PKTag == fileTag2.PrimaryKey && (int)fileTag2.KeyType == (int)FileTagType.Tag
                         select new
                         {
                             tag,
@@ -510,14 +510,13 @@ namespace Ellemex.Framework.MediaLibrary
                 // removal.
                 int[] tagKeys2Del = GetKeyUnqiue(existingTagKeys, tags2Add);
 
-                // Folder tags are kept on the file: every candidate that is not a folder tag is
-                // taken out of tagKeys2Del, and the folder tags that remain are then deleted
-                // below.
+                // Folder tags are kept on the file: every candidate that is a folder tag is taken
+                // out of tagKeys2Del, and the other tags that remain are then deleted below.
                 BlockQuery(mediaLibrary, tagKeys2Del, TagsQuery, 
                     (
                     MediaLibrary library, IQueryable<Tag> queryTags) =>
                     {
-                        int[] keys2Del = queryTags.Where(tag => tag.TagType != (int)TagTypeValue.FolderTag).Select(tag => (int)tag.PKTag).ToArray();
+                        int[] keys2Del = queryTags.Where(tag => tag.TagType == (int)TagTypeValue.FolderTag).Select(tag => (int)tag.PKTag).ToArray();
 
                         // Changes tagKeys2Del through ref, so the array checked after BlockQuery
                         // is the one changed here, not the one passed in.
