@@ -187,5 +187,157 @@ namespace Ellemex.Tests
                 Assert.Null(Playlist.LoadPlaylist(library.Entities, "Mix", (int)PlaylistType.NormalList, AlbumSortingMode.Manually));
             });
         }
+
+        void RunSql(string sql)
+        {
+            using (var connection = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(folder, "library.db")))
+            {
+                connection.Open();
+                using (var command = new System.Data.SQLite.SQLiteCommand(sql, connection))
+                    command.ExecuteNonQuery();
+            }
+        }
+
+        [Fact]
+        public void SaveDropsAFailedInsertAndRethrowsAFailedUpdate()
+        {
+            adapter.Invoke(library => library.Save());
+            RunSql("CREATE TRIGGER refuse_insert BEFORE INSERT ON Tag WHEN NEW.TagName = 'bad' BEGIN SELECT RAISE(ABORT, 'refused'); END;"
+                + "CREATE TRIGGER refuse_update BEFORE UPDATE ON Tag WHEN NEW.TagName = 'worse' BEGIN SELECT RAISE(ABORT, 'refused'); END;");
+            var added = new List<string>();
+            adapter.TagsChanged += (s, e) => added.AddRange(e.Added.Select(tag => tag.TagName));
+            adapter.Invoke(library =>
+            {
+                library.Entities.AddToTag(Tag.CreateTag("bad", TagTypeValue.UserTag));
+                library.Entities.AddToTag(Tag.CreateTag("good", TagTypeValue.UserTag));
+                library.Save();
+                Assert.Equal(new[] { "good" }, library.Entities.Tag.Select(tag => tag.TagName).ToArray());
+                library.Entities.Tag.Single().TagName = "worse";
+                Assert.Throws<System.Data.UpdateException>(() => library.Save());
+            });
+            Assert.Equal(new[] { "good" }, added);
+        }
+
+        [Fact]
+        public void SmartAlbumFindsItsTag()
+        {
+            adapter.Invoke(library =>
+            {
+                var tag = Tag.AddTagsToMediaLibrary(library, new[] { "Cats" }, TagTypeValue.UserTag).Single();
+                var album = SmartAlbum.CreateNewSmartAlbum(library.Entities, "Pets", SmartAlbumType.Normal, SmartAlbumSortMode.Name);
+                var albumTag = SmartAlbumTag.CreateNewSmartAlbumTag(library.Entities, album.PKSmartAlbum, tag.PKTag, SmartAlbumTagType.NormalTag, "Cats", 0, SmartAlbumTagState.Included);
+                Assert.Equal("Pets", SmartAlbum.GetSmartAlbum(library.Entities, "Pets").Name);
+                Assert.Equal(albumTag.PKSmartAlbumTag, SmartAlbumTag.GetSmartAlbumTag(library.Entities, albumTag.PKSmartAlbumTag).PKSmartAlbumTag);
+                var loaded = SmartAlbumTag.GetSmartAlbumTag2(library.Entities, albumTag.PKSmartAlbumTag, SmartAlbumTagType.NormalTag);
+                Assert.Equal("Cats", loaded.Tag.TagName);
+                Assert.Equal("Pets", loaded.SmartAlbum.Name);
+                Assert.Null(SmartAlbumTag.GetSmartAlbumTag2(library.Entities, albumTag.PKSmartAlbumTag, SmartAlbumTagType.GeoTag));
+            });
+        }
+
+        [Fact]
+        public void PersonsFacesAndGroupsReportTheirChanges()
+        {
+            var persons = new List<string>();
+            int faces = 0;
+            adapter.PersonChanged += (s, e) => persons.AddRange(e.Added.Select(person => person.PersonName).Concat(e.Modified.Select(m => m.Entity.PersonName + "*")));
+            adapter.FaceChanged += (s, e) => faces += e.Added.Count();
+            string path = CreateMediaFile("face.jpg");
+            adapter.Invoke(library =>
+            {
+                var file = AddFile(library, path);
+                var person = Person.CreateNewPerson(library.Entities, "Ada", 0);
+                library.Save();
+                var face = new Face { FKFile = file.PKFile, FKPerson = person.PKPerson };
+                library.Entities.AddToFace(face);
+                library.Save();
+                person.FKKeyFace = face.PKFace;
+                var group = new FaceGroup { Name = "Family" };
+                library.Entities.AddToFaceGroup(group);
+                library.Save();
+                library.Entities.AddToFaceGroupPerson(FaceGroupPerson.CreateFaceGroupPerson(0, group.PKGroup, person.PKPerson));
+                library.Save();
+                Assert.Equal(face.PKFace, Person.GetPerson(library.Entities, person.PKPerson).FKKeyFace);
+            });
+            Assert.Equal(new[] { "Ada", "Ada*" }, persons);
+            Assert.Equal(1, faces);
+        }
+
+        [Fact]
+        public void SettingsAndTypedPropertiesAreKept()
+        {
+            bool changed = false;
+            adapter.FileScannerSettingsChanged += (s, e) => changed = true;
+            adapter.FileScannerSettings = new FileScannerSettings(true, false);
+            Assert.True(changed);
+            Assert.True(adapter.FileScannerSettings.SkipSmallFiles);
+            Assert.False(sharedStoreIndexSmallFiles());
+            var when = new DateTime(2024, 5, 6, 7, 8, 9);
+            adapter.Invoke(library =>
+            {
+                Property.GetOrCreate(library.Entities, "viewer", "zoom").Value = 1.5;
+                Property.GetOrCreate(library.Entities, "viewer", "last").Value = when;
+                Property.GetOrCreate(library.Entities, "viewer", "name").Value = "Ada";
+                library.Save();
+            });
+            adapter.Close();
+            var reopened = new TestLibraryAdapter(Path.Combine(folder, "library"), service, ipc, null, new SharedIndexedFolderSettings(sharedStore));
+            Assert.True(reopened.FileScannerSettings.SkipSmallFiles);
+            reopened.Invoke(library =>
+            {
+                Assert.Equal(1.5, Property.GetOrCreate(library.Entities, "viewer", "zoom").Value);
+                Assert.Equal(when, Property.GetOrCreate(library.Entities, "viewer", "last").Value);
+                Assert.Equal("Ada", Property.GetOrCreate(library.Entities, "viewer", "name").Value);
+                Assert.Null(Property.GetOrCreate(library.Entities, "viewer", "unset").Value);
+            });
+            reopened.Close();
+        }
+
+        bool sharedStoreIndexSmallFiles()
+        {
+            var copy = new SharedIndexedFolderSettings(sharedStore);
+            return copy.IndexSmallFiles;
+        }
+
+        [Fact]
+        public void SqlFunctionsFollowTheCulture()
+        {
+            adapter.Invoke(library => library.Save());
+            using (var connection = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(folder, "library.db")))
+            {
+                connection.Open();
+                using (var command = new System.Data.SQLite.SQLiteCommand("SELECT LOWER('ÄÖÜ'), UPPER('äöü'), 'Ä' = 'ä' COLLATE NOCASE, CHARINDEX('B', 'abc')", connection))
+                using (var reader = command.ExecuteReader())
+                {
+                    reader.Read();
+                    Assert.Equal("äöü", reader.GetString(0));
+                    Assert.Equal("ÄÖÜ", reader.GetString(1));
+                    Assert.Equal(1L, reader.GetInt64(2));
+                    Assert.Equal(0L, reader.GetInt64(3));
+                }
+            }
+        }
+
+        [Fact]
+        public void FileStorageLivesBesideTheDatabase()
+        {
+            string root = adapter.GetFileStorageRootFolder("Thumbnails");
+            Assert.True(Directory.Exists(root));
+            Assert.StartsWith(folder, root);
+            string item = adapter.GetFileStorageItemPath("Covers", "ab12", ".jpg");
+            Assert.Equal(Path.Combine(adapter.GetFileStorageRootFolder("Covers"), "ab", "ab12.jpg"), item);
+        }
+
+        [Fact]
+        public void DamagedDatabaseIsResetOnce()
+        {
+            adapter.Close();
+            System.Data.SQLite.SQLiteConnection.ClearAllPools();
+            System.IO.File.WriteAllText(Path.Combine(folder, "broken.db"), new string('x', 4096));
+            var broken = new TestLibraryAdapter(Path.Combine(folder, "broken"), service, ipc, null, new SharedIndexedFolderSettings(sharedStore));
+            Assert.True(broken.IsLibraryAvailable);
+            Assert.True(System.IO.File.Exists(Path.Combine(folder, "broken.db.corrupt")));
+            broken.Close();
+        }
     }
 }
