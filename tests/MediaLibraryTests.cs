@@ -20,7 +20,7 @@ namespace Ellemex.Tests
         public MediaLibrary Library { get { return MediaLibrary; } }
     }
 
-    public class MediaLibraryTests : IDisposable
+    public abstract class LibraryTestBase : IDisposable
     {
         protected readonly string folder = Path.Combine(Path.GetTempPath(), "ml-tests-" + Guid.NewGuid().ToString("N"));
         protected readonly MetadataService service = new MetadataService();
@@ -28,7 +28,7 @@ namespace Ellemex.Tests
         protected readonly SharedIndexedFolderSettings.Store sharedStore = new SharedIndexedFolderSettings.Store();
         protected readonly TestLibraryAdapter adapter;
 
-        public MediaLibraryTests()
+        protected LibraryTestBase()
         {
             Directory.CreateDirectory(Path.Combine(folder, "media"));
             adapter = new TestLibraryAdapter(Path.Combine(folder, "library"), service, ipc, new ThumbnailStore(Path.Combine(folder, "thumbs"), service), new SharedIndexedFolderSettings(sharedStore));
@@ -66,6 +66,19 @@ namespace Ellemex.Tests
             return file;
         }
 
+        protected void RunSql(string sql)
+        {
+            using (var connection = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(folder, "library.db")))
+            {
+                connection.Open();
+                using (var command = new System.Data.SQLite.SQLiteCommand(sql, connection))
+                    command.ExecuteNonQuery();
+            }
+        }
+    }
+
+    public class MediaLibraryTests : LibraryTestBase
+    {
         [Fact]
         public void LibraryIsCreatedOnItsThreadAndReopened()
         {
@@ -186,16 +199,6 @@ namespace Ellemex.Tests
                 library.Save();
                 Assert.Null(Playlist.LoadPlaylist(library.Entities, "Mix", (int)PlaylistType.NormalList, AlbumSortingMode.Manually));
             });
-        }
-
-        void RunSql(string sql)
-        {
-            using (var connection = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(folder, "library.db")))
-            {
-                connection.Open();
-                using (var command = new System.Data.SQLite.SQLiteCommand(sql, connection))
-                    command.ExecuteNonQuery();
-            }
         }
 
         [Fact]

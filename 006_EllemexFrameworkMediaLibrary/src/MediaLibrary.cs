@@ -330,14 +330,16 @@ namespace Ellemex.Framework.MediaLibrary
         }
 
         /// <summary>
-        /// The folder of that name on the drive, made when there is none.
+        /// The folder of that name on the drive, made when there is none with the metadata
+        /// service's id of the folder.
         /// </summary>
         public Folder ForceFolder(Drive drive, string folderName)
         {
             var folder = drive.GetFolder(folderName);
             if (folder == null)
             {
-                folder = Folder.CreateFolder(0, drive.PKDrive, folderName, 0);
+                long folderId = ObjectIdPathMapper == null ? 0 : ObjectIdPathMapper.GetObjectId(new MediaPath(new Uri(drive.DriveName + folderName), true)).FolderId;
+                folder = Folder.CreateFolder(0, drive.PKDrive, folderName, folderId);
                 Entities.AddToFolder(folder);
                 Save();
                 folder.Drive = drive;
