@@ -88,5 +88,103 @@ namespace Ellemex.Tests
             Assert.Equal("1", reopened.Invoke(library => Configuration.GetConfiguration(library.Entities, "ThumbnailStreamProvider.CorruptionCount").Value));
             reopened.Close();
         }
+
+        [Fact]
+        public void IndexedFoldersAreSavedSupersededAndShared()
+        {
+            string media = Path.Combine(folder, "media"), sub = Path.Combine(media, "sub");
+            Directory.CreateDirectory(sub);
+            string picture = CreateMediaFile("i.jpg");
+            var changes = new List<SupersedeDetectionResult>();
+            adapter.IndexedFoldersChanged += (s, e) => changes.Add(e.Result);
+            adapter.Invoke(library =>
+            {
+                var folders = library.IndexedFolders;
+                folders.Add(new IndexedFolder(sub));
+                folders.SaveChanges(true);
+                Assert.Throws<FolderAlreadyWatchedException>(() => folders.Add(new IndexedFolder(sub)));
+                folders.Add(new IndexedFolder(media));
+                folders.SaveChanges(true);
+                Assert.Equal(new[] { media + Path.DirectorySeparatorChar }, folders.Select(f => f.FolderPath).ToArray());
+                Assert.Equal(new[] { "FolderPath" }, library.Entities.FolderConfiguration.ToList().Select(c => c.Path == media + Path.DirectorySeparatorChar ? "FolderPath" : c.Path).ToArray());
+                AddFile(library, picture);
+                var statistics = folders.Single().GetFolderStatistics(library);
+                Assert.Equal(1, statistics.PictureCount);
+            });
+            Assert.Single(changes[1].SupersededFolders);
+            var shared = new SharedIndexedFolderSettings(sharedStore);
+            Assert.Equal(new[] { service.GetObjectId(new MediaPath(new Uri(media + Path.DirectorySeparatorChar), true)) }, shared.FolderIds.Cast<MediaObjectId>().ToArray());
+
+            adapter.Invoke(library =>
+            {
+                Assert.True(library.IndexedFolders.Remove(library.IndexedFolders.Single()));
+                library.IndexedFolders.SaveChanges(true);
+                Assert.Empty(library.Entities.FolderConfiguration);
+            });
+            shared.Retrieve();
+            Assert.Empty(shared.FolderIds);
+        }
+
+        [Fact]
+        public void SharedSettingsFromAnotherProcessReachTheLibrary()
+        {
+            adapter.Invoke(library => library.IndexedFolders.Count());
+            var other = new SharedIndexedFolderSettings(sharedStore);
+            other.IndexSmallFiles = false;
+            WaitFor(() => adapter.FileScannerSettings.SkipSmallFiles);
+            Directory.CreateDirectory(Path.Combine(folder, "media", "shared"));
+            other.AddFolders(new[] { service.GetObjectId(new MediaPath(new Uri(Path.Combine(folder, "media", "shared") + Path.DirectorySeparatorChar), true)) });
+            WaitFor(() => adapter.Invoke(library => library.Entities.FolderConfiguration.Count()) == 1);
+        }
+
+        [Fact]
+        public void FilesAreDeletedInTheBackground()
+        {
+            string one = CreateMediaFile("d1.jpg"), two = CreateMediaFile("d2.jpg");
+            var completed = new List<int>();
+            adapter.ErasingCompleted += (s, e) => { lock (completed) completed.Add(e.TaskId); };
+            WaitFor(() => adapter.Invoke(library => library.FileEraser != null));
+            int taskId = adapter.Invoke(library =>
+            {
+                AddFile(library, two);
+                return MediaFile.DeleteFiles(library, new[] { AddFile(library, one) });
+            });
+            WaitFor(() => { lock (completed) return completed.Contains(taskId); });
+            Assert.Equal(new[] { "d2" }, adapter.Invoke(library => library.Entities.File.Select(file => file.FileName).ToArray()));
+        }
+
+        [Fact]
+        public void SyncAppliesMovesAndStoresTheIndexes()
+        {
+            string before = CreateMediaFile("old.jpg");
+            long key = adapter.Invoke(library => AddFile(library, before).PKFile);
+            string after = Path.Combine(folder, "media", "new.jpg");
+            System.IO.File.Move(before, after);
+            service.RecordMove(before, after);
+            var done = new ManualResetEvent(false);
+            adapter.SmmSynchronize((s, e) => done.Set());
+            Assert.True(done.WaitOne(20000));
+            adapter.Invoke(library =>
+            {
+                Assert.Equal("new", MediaFile.GetFile(library.Entities, key).FileName);
+                Assert.Equal(service.LastChangePathMapperIndex, library.ReadConfigurationValue("Gmds.PathMapperLastUpdate.Index", -1));
+            });
+        }
+
+        [Fact]
+        public void ChangedTagsAreWrittenBackToTheFile()
+        {
+            string path = CreateMediaFile("w.jpg");
+            adapter.Invoke(library =>
+            {
+                var file = AddFile(library, path);
+                Tag.AddTagsToFiles(library, new[] { file }, new[] { "Sea" }, TagTypeValue.UserTag);
+                file.IsMetadataNeededWriteBack = true;
+                library.Save();
+            });
+            var keywords = PropertyKeyFactory.Create(PredefinedPropertyKey.Keywords);
+            WaitFor(() => service.GetMetadata(new MediaPath(new Uri(path), false), null, DateTime.MinValue, GmdsUpdate.Sync).GeneralMetadata.GetString(keywords) == "Sea");
+            WaitFor(() => adapter.Invoke(library => library.Entities.File.Single().StateInternal & (int)(FileStates.MetadataNeedWriteBack | FileStates.MetadataWritingBack)) == 0);
+        }
     }
 }

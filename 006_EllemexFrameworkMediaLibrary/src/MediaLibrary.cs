@@ -162,26 +162,31 @@ namespace Ellemex.Framework.MediaLibrary
         internal FileEraser FileEraser { get; private set; }
 
         /// <summary>
-        /// Whether small files are skipped and the Windows libraries taken in, kept in Configuration.
+        /// Whether small files are skipped and the Windows libraries taken in, kept in Configuration;
+        /// read and written on the library's thread.
         /// </summary>
         public FileScannerSettings FileScannerSettings
         {
             get
             {
-                var exclusions = Configuration.GetEntriesForSmallFileExclusion(this);
-                var windowsLibraries = Configuration.GetEntryForIncludeWindowsLibraries(this);
-                return new FileScannerSettings(exclusions.Any() && exclusions.All(entry => entry.ToBoolean()),
-                    windowsLibraries != null && windowsLibraries.ToBoolean());
+                return Invoke(library =>
+                {
+                    var exclusions = Configuration.GetEntriesForSmallFileExclusion(library);
+                    var windowsLibraries = Configuration.GetEntryForIncludeWindowsLibraries(library);
+                    return new FileScannerSettings(exclusions.Any() && exclusions.All(entry => entry.ToBoolean()),
+                        windowsLibraries != null && windowsLibraries.ToBoolean());
+                });
             }
             set
             {
-                foreach (string key in new[] { Configuration.ExcludeSmallImageFilesKey, Configuration.ExcludeSmallVideoFilesKey, Configuration.ExcludeSmallMusicFilesKey })
-                    StoreConfigurationValue(key, value.SkipSmallFiles.ToString());
-                StoreConfigurationValue(Configuration.IncludeWindowsLibrariesKey, value.IncludeWindowsLibrary.ToString());
-                Save();
-                var handler = FileScannerSettingsChanged;
-                if (handler != null)
-                    handler(this, EventArgs.Empty);
+                Invoke(() =>
+                {
+                    foreach (string key in new[] { Configuration.ExcludeSmallImageFilesKey, Configuration.ExcludeSmallVideoFilesKey, Configuration.ExcludeSmallMusicFilesKey })
+                        StoreConfigurationValue(key, value.SkipSmallFiles.ToString());
+                    StoreConfigurationValue(Configuration.IncludeWindowsLibrariesKey, value.IncludeWindowsLibrary.ToString());
+                    Save();
+                    Raise(FileScannerSettingsChanged, EventArgs.Empty);
+                });
             }
         }
 

@@ -439,8 +439,8 @@ namespace Ellemex.Framework.MediaLibrary
         protected override void OnTaskCompleted()
         {
             base.OnTaskCompleted();
-            // TaskStarted is broadcast on completion, after the base completion handling.
-            Ipc.Broadcast(SimpleIpcMessage.TaskStarted);
+            // TaskFinished is broadcast on completion, after the base completion handling.
+            Ipc.Broadcast(SimpleIpcMessage.TaskFinished);
         }
 
         /// <summary>

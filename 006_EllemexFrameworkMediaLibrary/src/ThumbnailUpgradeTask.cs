@@ -41,7 +41,7 @@ namespace Ellemex.Framework.MediaLibrary
                                        join drive in entities.Drive on folder.FKDrive equals drive.PKDrive
                                        where file.PKFile > startPkFile && (file.ThumbnailStateInternal == (int)ThumbnailState.HasThumbnailInOldMediaLib || file.ThumbnailStateInternal == (int)ThumbnailState.HasThumbnailInOldSmmStorage)
                                        orderby file.PKFile
-                                       select new FileEntity { File = file, FolderId = folder.MediaObjectFolderId, VolumeId = drive.VolumeId, folderName = drive.DriveName + folder.FolderName });
+                                       select new FileEntity { File = file, FolderId = folder.MediaObjectFolderId, VolumeId = drive.VolumeId, folderName = folder.FolderName });
         private bool isTaskFinished = true;
 
         internal ThumbnailUpgradeTask(IGlobalStreamThumbnailProvider newProvider, IGlobalThumbnailProvider oldProvider, LibraryAdapter adapter)

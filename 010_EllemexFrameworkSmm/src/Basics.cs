@@ -81,7 +81,8 @@ namespace Ellemex.Framework.SmmBasics
     }
 
     /// <summary>
-    /// A file or folder, as a URI or as a path on a volume.
+    /// A file or folder, as a URI or as a path on a volume; the path on the volume starts with a
+    /// separator (\Music\a.mp3 on C:).
     /// </summary>
     public class MediaPath : IMediaPath
     {
@@ -93,8 +94,9 @@ namespace Ellemex.Framework.SmmBasics
             IsDirectory = isDirectory;
             if (uri.IsFile)
             {
-                Volume = VolumeDescriptor.TryFromDriveName(Path.GetPathRoot(uri.LocalPath));
-                PathOnVolume = uri.LocalPath.Substring(Path.GetPathRoot(uri.LocalPath).Length);
+                string root = Path.GetPathRoot(uri.LocalPath);
+                Volume = VolumeDescriptor.TryFromDriveName(root);
+                PathOnVolume = uri.LocalPath.Substring(root.TrimEnd(Path.DirectorySeparatorChar).Length);
             }
         }
 
@@ -104,7 +106,7 @@ namespace Ellemex.Framework.SmmBasics
             PathOnVolume = pathOnVolume;
             IsDirectory = isDirectory;
             if (volume != null)
-                uri = new Uri(Path.Combine(volume.GetPropertyValue(VolumeDescriptor.RootPathProperty), pathOnVolume));
+                uri = new Uri(volume.GetPropertyValue(VolumeDescriptor.RootPathProperty).TrimEnd(Path.DirectorySeparatorChar) + pathOnVolume);
         }
 
         public IVolumeDescriptor Volume { get; private set; }

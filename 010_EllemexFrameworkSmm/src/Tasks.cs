@@ -80,13 +80,13 @@ namespace Ellemex.Framework.SmmBasics
     }
 
     /// <summary>
-    /// A task that runs only while it holds the named mutex shared by the processes of the library;
-    /// it broadcasts its start and end messages.
+    /// A task that runs only while it holds the named mutex shared by the processes of the library.
+    /// It broadcasts its start message when it gets the mutex; a derived task announces its end
+    /// with EndMessage.
     /// </summary>
     public abstract class MutexTask : Task
     {
         private readonly SimpleIpcMessage startMessage;
-        private readonly SimpleIpcMessage endMessage;
         private readonly string name;
         private readonly int timeoutMilliseconds;
         private Mutex mutex;
@@ -96,13 +96,15 @@ namespace Ellemex.Framework.SmmBasics
         {
             Ipc = ipc;
             this.startMessage = startMessage;
-            this.endMessage = endMessage;
+            EndMessage = endMessage;
             this.name = name;
             this.timeoutMilliseconds = timeoutMilliseconds;
             BroadcastStart = broadcastStart;
         }
 
         public ISimpleIpc Ipc { get; private set; }
+
+        protected SimpleIpcMessage EndMessage { get; private set; }
 
         private bool BroadcastStart { get; set; }
 
@@ -132,7 +134,6 @@ namespace Ellemex.Framework.SmmBasics
                 try
                 {
                     mutex.ReleaseMutex();
-                    if (Ipc != null) Ipc.Broadcast(endMessage);
                 }
                 catch (ApplicationException)
                 {
@@ -160,6 +161,13 @@ namespace Ellemex.Framework.SmmBasics
         {
             Thread.Sleep(100);
             return DateTime.UtcNow < end;
+        }
+
+        protected override void OnTaskCompleted()
+        {
+            base.OnTaskCompleted();
+            if (Ipc != null)
+                Ipc.Broadcast(EndMessage);
         }
     }
 
