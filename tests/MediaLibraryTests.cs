@@ -342,5 +342,23 @@ namespace Ellemex.Tests
             Assert.True(System.IO.File.Exists(Path.Combine(folder, "broken.db.corrupt")));
             broken.Close();
         }
+
+        [Fact]
+        public void OldFileTagsAreUpgradedToKeyLists()
+        {
+            string path = CreateMediaFile("u.jpg");
+            adapter.Invoke(library => { AddFile(library, path); library.Entities.AddToTag(Tag.CreateTag("Old", TagTypeValue.UserTag)); library.Save(); });
+            adapter.Close();
+            System.Data.SQLite.SQLiteConnection.ClearAllPools();
+            RunSql("DROP TABLE FileTag2; INSERT INTO FileTag (FKFile, FKTag) SELECT PKFile, PKTag FROM File, Tag; UPDATE Configuration SET Value = '1.0' WHERE \"Key\" = 'Database.Version.Version';");
+            var reopened = new TestLibraryAdapter(Path.Combine(folder, "library"), service, ipc, null, new SharedIndexedFolderSettings(sharedStore));
+            reopened.Invoke(library =>
+            {
+                Assert.Equal("2.0", Configuration.GetConfiguration(library.Entities, Configuration.DatabaseVersionKey).Value);
+                Assert.Equal(new[] { "Old" }, Tag.GetTagsOfFile(library, library.Entities.File.Single().PKFile).Select(tag => tag.TagName));
+                Assert.Empty(library.Entities.FileTag);
+            });
+            reopened.Close();
+        }
     }
 }
