@@ -64,7 +64,6 @@ namespace Ellemex.Framework.SmmBasics
         internal void Complete()
         {
             OnTaskCompleted();
-            completed = true;
         }
 
         public void Dispose()
@@ -89,6 +88,7 @@ namespace Ellemex.Framework.SmmBasics
         private readonly SimpleIpcMessage startMessage;
         private readonly string name;
         private readonly int timeoutMilliseconds;
+        private readonly bool broadcastStart;
         private Mutex mutex;
 
         protected MutexTask(TaskPriority priority, ISimpleIpc ipc, SimpleIpcMessage startMessage, SimpleIpcMessage endMessage, string name, int timeoutMilliseconds, bool broadcastStart = true)
@@ -99,14 +99,12 @@ namespace Ellemex.Framework.SmmBasics
             EndMessage = endMessage;
             this.name = name;
             this.timeoutMilliseconds = timeoutMilliseconds;
-            BroadcastStart = broadcastStart;
+            this.broadcastStart = broadcastStart;
         }
 
         public ISimpleIpc Ipc { get; private set; }
 
         protected SimpleIpcMessage EndMessage { get; private set; }
-
-        private bool BroadcastStart { get; set; }
 
         internal override bool Run()
         {
@@ -121,7 +119,7 @@ namespace Ellemex.Framework.SmmBasics
                 catch (AbandonedMutexException)
                 {
                 }
-                if (BroadcastStart && Ipc != null)
+                if (broadcastStart && Ipc != null)
                     Ipc.Broadcast(startMessage);
             }
             return base.Run();
