@@ -33,6 +33,7 @@ namespace Ellemex.Tests
 
         public void Dispose()
         {
+            model.Dispose();
             Directory.Delete(folder, true);
         }
 
@@ -163,19 +164,48 @@ namespace Ellemex.Tests
             Assert.True(erase.CanStart);
             Assert.True(RunToEnd(context, erase.Start));
             Assert.Equal(0, drive.GetUsedSize());
+            WaitFor(() => Drive.CurrentDiscInDrive.Capacity.usedCapacity.Bytes == 0);
+            Assert.Equal(0, Drive.CurrentDiscInDrive.DiscLayout.numSessions);
             Assert.Equal(1.0, context.EraseProgress);
             Assert.False(context.ActionIsRunning);
         }
 
         [Fact]
-        public void EjectOpensTheTray()
+        public void EjectOpensTheTrayAndTheDriveShowsIt()
         {
             var context = new BurnContext(model);
             var eject = new EjectAction(context);
             Assert.Throws<InvalidOperationException>(() => eject.Start());
             context.TargetDevice = Drive;
+            bool chosenMediaChanged = false;
+            context.PropertyChanged += (s, e) => chosenMediaChanged |= e.PropertyName == "ChosenMedia";
             Assert.True(RunToEnd(context, eject.Start));
             Assert.Equal((int)DriveStatus.TRAY_OPEN, drive.GetDriveStatus());
+            WaitFor(() => Drive.CurrentDriveStatus == DriveStatus.TRAY_OPEN && context.ChosenMedia == null);
+            Assert.Equal(DiscRecognitionStatus.dsMissing, Drive.DiscRecognitionStatus);
+            Assert.True(chosenMediaChanged);
+
+            Assert.True(RunToEnd(context, eject.Start));
+            Assert.Equal((int)DriveStatus.TRAY_OPEN, drive.GetDriveStatus());
+            drive.InsertDisc(BurnAPIMediaType.BAPI_MT_DVDR);
+            WaitFor(() => Drive.CurrentDriveStatus == DriveStatus.NONE && context.ChosenMedia != null);
+            Assert.Equal(MediaType.MediaTypeDVDR, Drive.CurrentDiscInDrive.CurrentMediaType);
+        }
+
+        [Fact]
+        public void DataCompilationBurnsToTheDriveAndIsDisposedAfterwards()
+        {
+            var compilation = MakeDataCompilation();
+            var context = new BurnContext(model) { TargetDevice = Drive, Compilation = compilation };
+            var process = new BurnProcess(context, ActionFor(context));
+            Assert.True(RunToEnd(context, () => { compilation.BurnCompilation(Drive, ref process); process.StartThread(); }));
+            WaitFor(() => Drive.CurrentDiscInDrive.Capacity.usedCapacity.Bytes == drive.GetUsedSize());
+            var disc = (Disc)Drive.CurrentDiscInDrive;
+            Assert.Equal(1, disc.DiscLayout.numSessions);
+            Assert.Equal(TrackType.ttData, disc.Sessions.Single().Tracks.Single().Type);
+            Assert.Equal(drive.GetUsedSize(), disc.Tracks.Single().OverallLength.Bytes);
+            process.Dispose();
+            compilation.Dispose();
         }
 
         [Fact]
@@ -205,7 +235,7 @@ namespace Ellemex.Tests
             list.EnterFolder(src);
             Assert.Equal(new[] { "a.txt", "sub" }, list.Children.Select(n => n.Name).OrderBy(n => n));
 
-            list.Add.Execute(new[] { Path.Combine(folder, "src", "a.txt") });
+            list.Add.Execute(new[] { Path.Combine(folder, "gone.txt"), Path.Combine(folder, "src", "a.txt") });
             WaitFor(() => list.Children.Count == 3);
             Assert.Contains("a (2).txt", list.Children.Select(n => n.Name));
 

@@ -290,8 +290,9 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
 			if (_burnEngineCompilation != null)
 			{
 				// FinalReleaseComObject drops every runtime reference to the engine object, so any
-				// other holder of this handle is left with a released object.
-				Marshal.FinalReleaseComObject(_burnEngineCompilation);
+				// other holder of this handle is left with a released object. Only a COM object can
+				// be released so; a managed engine object is left to the collector.
+				if (Marshal.IsComObject(_burnEngineCompilation)) Marshal.FinalReleaseComObject(_burnEngineCompilation);
 				_burnEngineCompilation = null;
 			}
 		}

@@ -174,8 +174,9 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
             if (this.BurnEngineProgress != null)
             {
                 // Releases every runtime wrapper reference to the COM object, so no other holder
-                // of the same wrapper may use it afterwards.
-                Marshal.FinalReleaseComObject(this.BurnEngineProgress);
+                // of the same wrapper may use it afterwards. A managed progress object is left to
+                // the collector.
+                if (Marshal.IsComObject(this.BurnEngineProgress)) Marshal.FinalReleaseComObject(this.BurnEngineProgress);
                 this.BurnEngineProgress = default(T);
             }
         }

@@ -64,7 +64,9 @@ namespace Ellemex.Framework.Burn.ViewModel
             get { return targetDevice; }
             set
             {
+                if (targetDevice != null) targetDevice.CurrentDiscInDriveChanged -= TargetDiscChanged;
                 targetDevice = value;
+                if (targetDevice != null) targetDevice.CurrentDiscInDriveChanged += TargetDiscChanged;
                 OnPropertyChanged("TargetDevice");
                 OnPropertyChanged("ChosenMedia");
                 OnActionStateChanged();
@@ -74,6 +76,11 @@ namespace Ellemex.Framework.Burn.ViewModel
         public OpticalMedia ChosenMedia
         {
             get { return targetDevice == null ? null : targetDevice.CurrentDiscInDrive; }
+        }
+
+        private void TargetDiscChanged(object sender, EventArgs e)
+        {
+            OnPropertyChanged("ChosenMedia");
         }
 
         public ICompilation Compilation

@@ -36,6 +36,8 @@ namespace Ellemex.Framework.Burn.ViewModel
         public static readonly DependencyProperty DiscRecognitionStatusProperty =
             DependencyProperty.Register("DiscRecognitionStatus", typeof(DiscRecognitionStatus), typeof(OpticalDevice));
 
+        public event EventHandler CurrentDiscInDriveChanged;
+
         public string Name { get; set; }
 
         public bool IsImageRecorder { get; protected set; }
@@ -45,7 +47,13 @@ namespace Ellemex.Framework.Burn.ViewModel
         public OpticalMedia CurrentDiscInDrive
         {
             get { return (OpticalMedia)GetValue(CurrentDiscInDriveProperty); }
-            set { SetValue(CurrentDiscInDriveProperty, value); }
+            set
+            {
+                // No disc is the property's default (Mono's SetValue refuses null).
+                if (value == null) ClearValue(CurrentDiscInDriveProperty);
+                else SetValue(CurrentDiscInDriveProperty, value);
+                CurrentDiscInDriveChanged?.Invoke(this, EventArgs.Empty);
+            }
         }
 
         public DiscRecognitionStatus DiscRecognitionStatus

@@ -92,10 +92,18 @@ namespace BurnAPILib
 
         public void GetTrackLayout(uint index, out uint session, out uint start, out uint readableLength, out uint overallLength, out BurnAPITrackType type)
         {
-            if (index != 0) throw new COMException("No such track", unchecked((int)0x80070057));
+            DataTrack(index, 1, GetSize(), out session, out start, out readableLength, out overallLength, out type);
+        }
+
+        /// <summary>
+        /// The layout of the only track there can be: data of the given size in session one.
+        /// </summary>
+        internal static void DataTrack(uint index, uint tracks, long size, out uint session, out uint start, out uint readableLength, out uint overallLength, out BurnAPITrackType type)
+        {
+            if (index >= tracks) throw new COMException("No such track", unchecked((int)0x80070057));
             session = 1;
             start = 0;
-            readableLength = overallLength = (GetSize() + 2047) / 2048;
+            readableLength = overallLength = (uint)((size + 2047) / 2048);
             type = BurnAPITrackType.BAPI_TT_DATA;
         }
 

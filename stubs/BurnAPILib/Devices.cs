@@ -12,6 +12,9 @@ namespace BurnAPILib
         int GetDriveStatus();
         BurnAPIMediaType GetMediaType();
         long GetUsedSize();
+        long GetFreeSize();
+        void GetDiscLayout(out uint sessions, out uint tracks);
+        void GetTrackLayout(uint index, out uint session, out uint start, out uint readableLength, out uint overallLength, out BurnAPITrackType type);
         bool IsDiscRewritable();
         BurnError TrayMove(bool eject);
         int GetEstimatedEraseTime(bool full);
@@ -45,7 +48,7 @@ namespace BurnAPILib
             if (!File.Exists(stateFile)) WriteState(BurnAPIMediaType.BAPI_MT_NONE, false);
         }
 
-        public static long CapacityOf(BurnAPIMediaType media)
+        internal static long CapacityOf(BurnAPIMediaType media)
         {
             switch ((int)media / 100)
             {
@@ -75,9 +78,26 @@ namespace BurnAPILib
 
         public long GetUsedSize() { return File.Exists(discFile) ? new FileInfo(discFile).Length : 0; }
 
+        public long GetFreeSize() { return Math.Max(0, CapacityOf(GetMediaType()) - GetUsedSize()); }
+
+        /// <summary>
+        /// A written disc holds one session with one data track; a blank disc holds none.
+        /// </summary>
+        public void GetDiscLayout(out uint sessions, out uint tracks)
+        {
+            sessions = tracks = GetUsedSize() > 0 ? 1u : 0u;
+        }
+
+        public void GetTrackLayout(uint index, out uint session, out uint start, out uint readableLength, out uint overallLength, out BurnAPITrackType type)
+        {
+            uint sessions, tracks;
+            GetDiscLayout(out sessions, out tracks);
+            CompilationClass.DataTrack(index, tracks, GetUsedSize(), out session, out start, out readableLength, out overallLength, out type);
+        }
+
         public BurnError TrayMove(bool eject)
         {
-            WriteState(Media, eject && !TrayOpen);
+            WriteState(Media, eject);
             return BurnError.SUCCESS;
         }
 

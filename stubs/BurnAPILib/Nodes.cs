@@ -55,8 +55,13 @@ namespace BurnAPILib
             return NodeError.NODE_ERROR_SUCCESS;
         }
 
+        /// <summary>
+        /// A file whose source is not there is refused.
+        /// </summary>
         public NodeError AppendChild(INode child)
         {
+            if (!child.IsDirectory && !File.Exists(child.SourcePath))
+                return NodeError.NODE_ERROR_FILE_NOT_FOUND;
             if (Find(child.Name) != null)
                 return NodeError.NODE_ERROR_NAME_COLLISION;
             children.Add(child);

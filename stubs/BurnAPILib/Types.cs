@@ -19,7 +19,7 @@ namespace BurnAPILib
 
     public enum BurnAPITrackType { BAPI_TT_UNDEFINED, BAPI_TT_DATA, BAPI_TT_AUDIO_PREEMPH, BAPI_TT_AUDIO }
 
-    public enum NodeError { NODE_ERROR_SUCCESS, NODE_ERROR_NAME_COLLISION }
+    public enum NodeError { NODE_ERROR_SUCCESS, NODE_ERROR_NAME_COLLISION, NODE_ERROR_FILE_NOT_FOUND }
 
     public struct BurnAPILib_BurnError
     {

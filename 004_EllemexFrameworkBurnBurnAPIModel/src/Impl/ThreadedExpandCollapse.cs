@@ -1,3 +1,5 @@
+using System.ComponentModel;
+using System.Threading;
 using BurnAPILib;
 using Ellemex.Framework.Burn.ViewModel;
 
@@ -5,11 +7,13 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Impl
 {
     /// <summary>
     /// Fills a folder's view nodes from its engine nodes while a view shows it, and empties them
-    /// when no view does.
+    /// when no view does. The view nodes belong to the thread of the view that subscribed.
     /// </summary>
     internal class ThreadedExpandCollapse
     {
         private readonly VXSBurnAPIFolder _folder;
+        private Thread _viewThread;
+        private SynchronizationContext _viewContext;
 
         internal ThreadedExpandCollapse(VXSBurnAPIFolder folder)
         {
@@ -18,6 +22,8 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Impl
 
         internal void Expand()
         {
+            _viewThread = Thread.CurrentThread;
+            _viewContext = AsyncOperationManager.SynchronizationContext;
             lock (_folder.SubNodes)
             {
                 foreach (INode child in _folder._vxsBapiNodeBase._bapiNode.Children)
@@ -32,12 +38,18 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Impl
         }
 
         /// <summary>
-        /// Shows a node added to the folder while it is expanded.
+        /// Shows a node added to the folder while it is expanded. It is added on the view's thread,
+        /// as the data thread that calls this may not change the view.
         /// </summary>
         internal void Resume(INode newNode)
         {
-            lock (_folder.SubNodes)
-                _folder.SubNodes.Add(CreateViewNode(newNode));
+            SendOrPostCallback add = state =>
+            {
+                lock (_folder.SubNodes)
+                    _folder.SubNodes.Add(CreateViewNode(newNode));
+            };
+            if (Thread.CurrentThread == _viewThread) add(null);
+            else _viewContext.Post(add, null);
         }
 
         private VXSNode CreateViewNode(INode node)
