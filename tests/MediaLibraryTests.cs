@@ -90,6 +90,10 @@ namespace Ellemex.Tests
             Assert.Equal("2.0", adapter.Invoke(library => Configuration.GetConfiguration(library.Entities, Configuration.DatabaseVersionKey).Value));
             string path = CreateMediaFile("a.jpg");
             long key = adapter.Invoke(library => AddFile(library, path).PKFile);
+            var second = new TestLibraryAdapter(Path.Combine(folder, "second"), service, ipc, null, new SharedIndexedFolderSettings(sharedStore));
+            Assert.Empty(second.Invoke(library => library.Entities.File.ToList()));
+            Assert.Same(second, LibraryAdapter.FromThread(second.Invoke(library => Thread.CurrentThread)));
+            second.Close();
             adapter.Close();
 
             var reopened = new TestLibraryAdapter(Path.Combine(folder, "library"), service, ipc, null, new SharedIndexedFolderSettings(sharedStore));
@@ -150,7 +154,7 @@ namespace Ellemex.Tests
         public void TagsAreAddedListedAndRemoved()
         {
             string one = CreateMediaFile("t1.jpg"), two = CreateMediaFile("t2.jpg");
-            adapter.Invoke(library =>
+            long first = adapter.Invoke(library =>
             {
                 var files = new[] { AddFile(library, one), AddFile(library, two) };
                 Tag.AddTagsToFiles(library, files, new[] { "Holiday", "Beach" }, TagTypeValue.UserTag);
@@ -165,7 +169,13 @@ namespace Ellemex.Tests
                 Assert.Single(Tag.GetFilesWithTag(library, holiday.PKTag));
                 Tag.UpdateOneFileTag(library, files[1], new[] { "Beach" }, TagTypeValue.UserTag);
                 Assert.Equal(new[] { "Beach" }, Tag.GetTagsOfFile(library, files[1].PKFile).Select(tag => tag.TagName));
+                return files[0].PKFile;
             });
+
+            long beach = adapter.Invoke(library => library.Entities.Tag.Single(tag => tag.TagName == "Beach").PKTag);
+            adapter.Invoke(library => Tag.DeleteTags(library, library.Entities.Tag.Where(tag => tag.PKTag == beach).ToList()));
+            WaitFor(() => adapter.Invoke(library => library.Entities.FileTag2.Single(ft => ft.PrimaryKey == first && ft.KeyType == (byte)FileTagType.File).KeyNumber == 1));
+            Assert.False(adapter.Invoke(library => library.Entities.FileTag2.Any(ft => ft.PrimaryKey == beach && ft.KeyType == (byte)FileTagType.Tag)));
         }
 
         [Fact]
@@ -198,6 +208,7 @@ namespace Ellemex.Tests
                 Playlist.Delete(loaded);
                 library.Save();
                 Assert.Null(Playlist.LoadPlaylist(library.Entities, "Mix", (int)PlaylistType.NormalList, AlbumSortingMode.Manually));
+                Assert.Equal(0, library.Entities.PlaylistFile.Count());
             });
         }
 

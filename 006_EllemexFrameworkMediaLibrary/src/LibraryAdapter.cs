@@ -292,9 +292,9 @@ namespace Ellemex.Framework.MediaLibrary
                 dispatcherThread = Interlocked.Exchange(ref this.thread, null);
                 if (dispatcherThread != null)
                 {
-                  // Disposal is queued on the calling thread's dispatcher, so it runs only once
+                  // Disposal is queued on the dispatcher thread itself, so it runs only once
                   // that dispatcher processes its queue, never inside this getter.
-                  Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
+                  dispatcherThread.BeginInvoke(new Action(() =>
                   {
                     dispatcherThread.Dispose();
                   }));

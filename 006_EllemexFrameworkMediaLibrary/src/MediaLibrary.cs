@@ -72,7 +72,7 @@ namespace Ellemex.Framework.MediaLibrary
             bool isNew = !System.IO.File.Exists(databasePath);
             if (isNew && isReadOnly)
                 throw new ArgumentException("No library database " + databasePath, "fileNamePrefix");
-            var connection = new SQLiteConnection("Data Source=" + databasePath + (isReadOnly ? ";Read Only=True" : ""));
+            var connection = new SQLiteConnection("Data Source=" + databasePath + ";Foreign Keys=True" + (isReadOnly ? ";Read Only=True" : ""));
             try
             {
                 connection.Open();
@@ -418,6 +418,8 @@ namespace Ellemex.Framework.MediaLibrary
 
         public void ReportTagsChanged(ICollection<Tag> added, ICollection<Tag> deleted)
         {
+            if (deleted.Count > 0)
+                Tag.OnTagChanged(this, deleted);
             Raise(TagsChanged, new TagsChangedEventArgs(added, deleted));
         }
 

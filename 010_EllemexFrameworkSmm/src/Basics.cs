@@ -170,7 +170,9 @@ namespace Ellemex.Framework.SmmBasics
             {
                 Dispatcher = Dispatcher.CurrentDispatcher;
                 ready.Set();
-                Dispatcher.Run();
+                // A frame of this thread's own: Mono's Dispatcher.Run pushes one frame that all
+                // threads share, so a second dispatcher thread could not run. Shutdown ends it.
+                Dispatcher.PushFrame(new DispatcherFrame());
                 EventHandler<EventArgs> terminated = Terminated;
                 if (terminated != null)
                     terminated(this, EventArgs.Empty);
