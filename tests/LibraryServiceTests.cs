@@ -63,6 +63,9 @@ namespace Ellemex.Tests
             adapter.Invoke(library =>
             {
                 var file = AddFile(library, large);
+                file.UpdateMetadata();
+                Assert.Equal(new[] { 300, 200 }, new[] { file.Width.Value, file.Height.Value });
+                Assert.Equal(1.5f, file.AspectRatio);
                 Assert.Equal(ThumbnailState.HasThumbnailInSmm, file.UpdateThumbnail(service.GetObjectId(new MediaPath(new Uri(large), false))));
                 Assert.Equal(ThumbnailState.NoThumbnail, AddFile(library, small).UpdateThumbnail(service.GetObjectId(new MediaPath(new Uri(small), false))));
             });
@@ -169,6 +172,16 @@ namespace Ellemex.Tests
                 Assert.Equal("new", MediaFile.GetFile(library.Entities, key).FileName);
                 Assert.Equal(service.LastChangePathMapperIndex, library.ReadConfigurationValue("Gmds.PathMapperLastUpdate.Index", -1));
             });
+        }
+
+        [Fact]
+        public void MetadataChangedByAnotherProgramReachesTheOpenLibrary()
+        {
+            string path = CreateMediaFile("m.mp3");
+            long key = adapter.Invoke(library => AddFile(library, path).PKFile);
+            service.WriteMetadata(new MediaPath(new Uri(path), false), new Dictionary<IPropertyKey, object> { { PropertyKeyFactory.Create(PredefinedPropertyKey.Rating), 3 } });
+            Assert.Equal(3, adapter.Invoke(library => MediaFile.GetFile(library.Entities, key).Rating));
+            Assert.Equal(service.LastChangeMetadataIndex, adapter.Invoke(library => library.ReadConfigurationValue(Configuration.LastMetadataUpdateIndexKey, 0)));
         }
 
         [Fact]

@@ -293,8 +293,9 @@ namespace Ellemex.Framework.MediaLibrary
         }
 
         /// <summary>
-        /// When the library holds every metadata change up to the one reported, it only records
-        /// the new index; otherwise it returns false and a sync has to catch up.
+        /// When the library holds every metadata change up to the one reported, the change is
+        /// applied here at once, as the sync would apply it, and saved with its index; otherwise it
+        /// returns false and a sync has to catch up.
         /// </summary>
         public bool TrySaveIfInSyncWithGmds(IMetadataChangedEventArgs args)
         {
@@ -302,7 +303,9 @@ namespace Ellemex.Framework.MediaLibrary
             {
                 if (ReadConfigurationValue(Configuration.LastMetadataUpdateIndexKey, 0) != args.ChangeIndex - 1)
                     return false;
-                StoreLastMetadataUpdateIndex(args.ChangeIndex);
+                var sync = new SmmSyncTask(LibraryAdapter.FromThread(Thread.CurrentThread), GlobalMetadataProvider, ObjectIdPathMapper);
+                sync.ProcessAllMediaPathChanges(library);
+                sync.ProcessAllMediaObjectChanges(library);
                 return true;
             });
         }

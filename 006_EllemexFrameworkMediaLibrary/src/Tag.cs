@@ -275,7 +275,8 @@ namespace Ellemex.Framework.MediaLibrary
             if (mediaLibrary == null)
                 throw new ArgumentNullException("mediaLibrary");
 
-            // Inner join: tags with no FileTag2 row of type File are not returned.
+            // Inner join: tags with no FileTag2 row of type Tag (their key list of files) are not
+            // returned.
             var query = from tag in mediaLibrary.Entities.Tag
                         from fileTag2 in mediaLibrary.Entities.FileTag2
                         where tag.PKTag == fileTag2.PrimaryKey && (int)fileTag2.KeyType == (int)FileTagType.Tag

@@ -3,6 +3,7 @@
 // was written back), ids given to folders and paths and kept with a change index.
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -172,6 +173,8 @@ namespace Ellemex.Framework.SmmService
                 {
                     metadata.Values[PredefinedPropertyKey.MimeType] = kind[0];
                     metadata.Values[PredefinedPropertyKey.UpnpMediaClass] = kind[1];
+                    if (kind[0].StartsWith("image/", StringComparison.Ordinal))
+                        ReadDimensions(info, metadata);
                 }
             }
             lock (sync)
@@ -182,6 +185,22 @@ namespace Ellemex.Framework.SmmService
                         metadata.Values[value.Key] = value.Value;
             }
             return metadata;
+        }
+
+        /// <summary>
+        /// A picture's width and height; a file that is no readable picture has none.
+        /// </summary>
+        private static void ReadDimensions(FileInfo info, ObjectMetadata metadata)
+        {
+            try
+            {
+                using (Stream stream = info.OpenRead())
+                using (Image image = Image.FromStream(stream, false, false))
+                    metadata.Values[PredefinedPropertyKey.Dimensions] = new Dimension { Width = image.Width, Height = image.Height };
+            }
+            catch (ArgumentException)
+            {
+            }
         }
 
         private static IEnumerable<MemberInfo> Members(Type type)
@@ -195,10 +214,12 @@ namespace Ellemex.Framework.SmmService
         #region object ids
         /// <summary>
         /// A folder's id is its number in the order the service first saw it; a file is its folder's
-        /// id and its escaped name.
+        /// id and its escaped name. A path on a volume that is not there cannot be mapped.
         /// </summary>
         public MediaObjectId GetObjectId(IMediaPath path)
         {
+            if (path.FindUri() == null)
+                throw new PathMapperException("No volume for " + path);
             string local = path.FindUri().LocalPath;
             bool isFolder = Directory.Exists(local) || local.EndsWith(Path.DirectorySeparatorChar.ToString());
             string folder = (isFolder ? local : Path.GetDirectoryName(local)).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
