@@ -28,12 +28,16 @@ namespace Ellemex.Tests
             drive = new OpticalDeviceClass(Path.Combine(folder, "drive"));
             drive.InsertDisc(BurnAPIMediaType.BAPI_MT_CDRW);
             File.WriteAllBytes(Path.Combine(folder, "drive", "disc.img"), new byte[100000]);
+            // The model reports drive changes through the thread's synchronization context, which
+            // a WPF program's dispatcher gives it; this thread has none.
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
             model = new BurnAPIBurnModel();
         }
 
         public void Dispose()
         {
             model.Dispose();
+            SynchronizationContext.SetSynchronizationContext(null);
             Directory.Delete(folder, true);
         }
 

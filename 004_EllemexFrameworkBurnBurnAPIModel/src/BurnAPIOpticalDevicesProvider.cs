@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading;
+using System.Windows.Threading;
 using BurnAPILib;
 using Ellemex.Framework.Burn.ViewModel;
 using Ellemex.Framework.Toolkit;
@@ -46,11 +47,23 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
                 Devices.Add(device);
             }
 
-            // ProgressChanged is raised on the thread that starts the worker.
             _updateDiscInfoThread = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
             _updateDiscInfoThread.DoWork += UpdateDiscInfos;
             _updateDiscInfoThread.ProgressChanged += (sender, e) => UpdateDeviceState((UpdateDiscInfoResults)e.UserState);
-            _updateDiscInfoThread.RunWorkerAsync(lastRead);
+            // ProgressChanged is raised through the synchronization context the worker is started
+            // in. Without one yet (a WPF program before Application.Run), the worker is started
+            // once this thread's dispatcher runs, so the devices are still set on their own thread.
+            if (SynchronizationContext.Current != null)
+                StartUpdateDiscInfos(lastRead);
+            else
+                Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => StartUpdateDiscInfos(lastRead)));
+        }
+
+        private void StartUpdateDiscInfos(List<UpdateDiscInfoResults> lastRead)
+        {
+            // A provider disposed before this runs stays without updates.
+            if (!_updateDiscInfoThread.CancellationPending)
+                _updateDiscInfoThread.RunWorkerAsync(lastRead);
         }
 
         public override OpticalDevice CreateImageRecorder(object parameter)
