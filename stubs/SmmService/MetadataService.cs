@@ -218,9 +218,10 @@ namespace Ellemex.Framework.SmmService
         /// </summary>
         public MediaObjectId GetObjectId(IMediaPath path)
         {
-            if (path.FindUri() == null)
+            Uri uri = path.FindUri();
+            if (uri == null)
                 throw new PathMapperException("No volume for " + path);
-            string local = path.FindUri().LocalPath;
+            string local = uri.LocalPath;
             bool isFolder = Directory.Exists(local) || local.EndsWith(Path.DirectorySeparatorChar.ToString());
             string folder = (isFolder ? local : Path.GetDirectoryName(local)).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             return new MediaObjectId(FolderId(folder), isFolder ? string.Empty : Uri.EscapeDataString(Path.GetFileName(local)));
