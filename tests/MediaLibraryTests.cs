@@ -12,8 +12,8 @@ namespace Ellemex.Tests
 {
     public class TestLibraryAdapter : LibraryAdapter
     {
-        public TestLibraryAdapter(string prefix, MetadataService service, SimpleIpc ipc, ThumbnailStore thumbnails, SharedIndexedFolderSettings shared)
-            : base(prefix, false, LibraryFeatures.FileScanning | LibraryFeatures.FolderManagement, ipc, service, thumbnails, service, shared)
+        public TestLibraryAdapter(string prefix, MetadataService service, SimpleIpc ipc, ThumbnailStore thumbnails, SharedIndexedFolderSettings shared, bool isReadOnly = false)
+            : base(prefix, isReadOnly, LibraryFeatures.FileScanning | LibraryFeatures.FolderManagement, ipc, service, thumbnails, service, shared)
         {
         }
 
@@ -99,6 +99,24 @@ namespace Ellemex.Tests
             var reopened = new TestLibraryAdapter(Path.Combine(folder, "library"), service, ipc, null, new SharedIndexedFolderSettings(sharedStore));
             Assert.Equal("a", reopened.Invoke(library => MediaFile.GetFile(library.Entities, key).FileName));
             reopened.Close();
+        }
+
+        [Fact]
+        public void ReadOnlyAdapterOpensOnlyAnExistingLibrary()
+        {
+            string path = CreateMediaFile("r.jpg");
+            long key = adapter.Invoke(library => AddFile(library, path).PKFile);
+            adapter.Close();
+
+            // A new process: its shared settings store has not been written yet.
+            var readOnly = new TestLibraryAdapter(Path.Combine(folder, "library"), service, ipc, null, new SharedIndexedFolderSettings(new SharedIndexedFolderSettings.Store()), true);
+            Assert.True(readOnly.IsLibraryAvailable);
+            Assert.Equal("r", readOnly.Invoke(library => MediaFile.GetFile(library.Entities, key).FileName));
+            readOnly.Close();
+
+            var missing = new TestLibraryAdapter(Path.Combine(folder, "missing"), service, ipc, null, new SharedIndexedFolderSettings(sharedStore), true);
+            Assert.False(missing.IsLibraryAvailable);
+            Assert.False(System.IO.File.Exists(Path.Combine(folder, "missing.db")));
         }
 
         [Fact]

@@ -70,9 +70,11 @@ namespace Ellemex.Framework.MediaLibrary
 
             databasePath = GetDatabasePath(fileNamePrefix);
             bool isNew = !System.IO.File.Exists(databasePath);
+            // A read-only adapter never creates a library; it opens an existing one like any other,
+            // since loading records the shared settings' version and finishes pending erases.
             if (isNew && isReadOnly)
                 throw new ArgumentException("No library database " + databasePath, "fileNamePrefix");
-            var connection = new SQLiteConnection("Data Source=" + databasePath + ";Foreign Keys=True" + (isReadOnly ? ";Read Only=True" : ""));
+            var connection = new SQLiteConnection("Data Source=" + databasePath + ";Foreign Keys=True");
             try
             {
                 connection.Open();
