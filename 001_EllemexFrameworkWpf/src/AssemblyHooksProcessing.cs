@@ -63,10 +63,11 @@ namespace Ellemex.Framework.Wpf
 			    AssemblyName[] referencedAssemblies = mainAssembly.GetReferencedAssemblies();
 
 			    // Reflection-only loads do not resolve their own dependencies; this handler loads
-			    // each one reflection-only too. It is removed after the loop only if no exception
-			    // escapes.
+			    // each one reflection-only too. It is removed after the loop, also when an exception
+			    // escapes it.
 			    AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve += OnReflectionOnlyAssemblyResolve;
-			
+			    try
+			    {
 				foreach (AssemblyName dependentAssemblyName in referencedAssemblies)
 				{
 					if (dependentAssemblyName == null || dependentAssemblyName.Name == null) { continue; }
@@ -164,8 +165,11 @@ namespace Ellemex.Framework.Wpf
 				    }
 				    
 			    }
-
-			    AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve -= OnReflectionOnlyAssemblyResolve;
+			    }
+			    finally
+			    {
+			        AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve -= OnReflectionOnlyAssemblyResolve;
+			    }
 
 			    state = HooksProcessingState.HooksLoaded;
 			}

@@ -509,7 +509,8 @@ namespace Ellemex.Framework.Wpf {
 
 		/// <summary>
 		/// Failed still passes, so these members stay usable after a startup failure, for example
-		/// from OnStartupFailed.
+		/// from OnStartupFailed. RunningStartup does not, since the mini application is made only
+		/// at its end.
 		/// </summary>
 		private void CheckInit() {
 			switch (applicationState) {
@@ -517,6 +518,7 @@ namespace Ellemex.Framework.Wpf {
 			case ApplicationState.NotInitialized:
 				throw new FatalFrameworkException("Application not initialized, did you forget to call Init or supply empty Policy at the constructor?");
 			case ApplicationState.NotStartedUp:
+			case ApplicationState.RunningStartup:
 				throw new FatalFrameworkException("Need to initialize inner components before making this functionality available. Please access it in Application.Startup event, in overloaded EllemexApplication.OnStartup() after calling base.OnStartup(), or later.");
 			case ApplicationState.Exiting:
 			case ApplicationState.Exited:

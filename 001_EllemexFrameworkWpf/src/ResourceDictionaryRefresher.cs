@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows;
 
 namespace Ellemex.Framework.Wpf
@@ -127,23 +129,18 @@ namespace Ellemex.Framework.Wpf
 			}
 
 			/// <summary>
-			/// Changing dict[key] while enumerating Keys can throw on a changed collection.
-			/// Replacements run in dictionary order, so the order of pairs matters. For example,
-			/// "\\\\n" may end up as a newline rather than a backslash followed by n.
+			/// The keys are copied first, since dict[key] is changed while they are walked. Each
+			/// string is read once from left to right, so "\\\\n" becomes a backslash followed by n.
 			/// </summary>
 			public void ReplaceCodes(ResourceDictionary dict)
 			{
-				foreach (object key in dict.Keys)
+				foreach (object key in dict.Keys.Cast<object>().ToList())
 				{
 					object res = dict[key];
 
 					if (res is string)
 					{
-						string stringRes = (string)res;
-						foreach (string s in ControlCodes.Keys)
-						{
-							stringRes = stringRes.Replace(s, ControlCodes[s]);
-						}
+						string stringRes = Regex.Replace((string)res, @"\\[nt""vr\\]", m => ControlCodes[m.Value]);
 						dict[key] = stringRes;
 					}
 				}
