@@ -58,10 +58,11 @@ namespace Ellemex.Chameleon.Engine.Chrome
             if(!open)
                 throw new Exception("still not open");
 
-            // Close never resets the open flag, so this base Open cannot run again on the same
-            // frame.
             if(taken)
                 throw new Exception("root is still acquired, you must Free() first");
+
+            // The frame can be opened again after Close.
+            open = false;
         }
     }
 }

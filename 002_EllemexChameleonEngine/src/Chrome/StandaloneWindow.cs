@@ -28,6 +28,9 @@ namespace Ellemex.Chameleon.Engine.Chrome
             var window = globals.GetWindow();
             // The binding is created here but added only when the root asks for close-on-Escape.
             EscToCloseBinding = new KeyBinding(new WindowCloseCommand(window), new KeyGesture(Key.Escape));
+            // Set once per window: the owner's Get on the first Take may change it, and later
+            // Takes keep what it set.
+            window.ShowInTaskbar = true;
             control = window;
 
         }
@@ -74,7 +77,6 @@ namespace Ellemex.Chameleon.Engine.Chrome
             
             window.Title = root.Title;
             window.SizeToContent = root.SizeToContent;
-            window.ShowInTaskbar = true;
             if (root.CloseOnEsc)
             {
                 window.InputBindings.Add(EscToCloseBinding);

@@ -97,6 +97,10 @@ namespace Ellemex.Chameleon.Engine.CustomControls
         public void setText(string content)
         {
             _content = content;
+            if (label != null)
+            {
+                label.Content = _content;
+            }
         }
 
         /// <summary>
@@ -110,7 +114,9 @@ namespace Ellemex.Chameleon.Engine.CustomControls
             if (image != null)
             {
                 image.Visibility = _visibility;
-                image.Style = _style;
+                // As in Loaded, a null style keeps the template's own image style.
+                if (_style != null)
+                    image.Style = _style;
             }
         }
 

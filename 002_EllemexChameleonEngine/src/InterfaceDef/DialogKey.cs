@@ -32,7 +32,7 @@ namespace Ellemex.Chameleon.Engine.InterfaceDef
         public override int GetHashCode()
         {
             if (key == null)
-                return base.GetHashCode();
+                return 0;
             else
                 return key.GetHashCode();
         }

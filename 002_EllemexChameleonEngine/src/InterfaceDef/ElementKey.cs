@@ -31,10 +31,9 @@ namespace Ellemex.Chameleon.Engine.InterfaceDef
 
         public override int GetHashCode()
         {
-            // A null key falls back to reference hashing, while Equals still treats two null-keyed
-            // instances as equal.
+            // All null-keyed instances are equal, so they share one hash.
             if (key == null)
-                return base.GetHashCode();
+                return 0;
             else
                 return key.GetHashCode();
         }

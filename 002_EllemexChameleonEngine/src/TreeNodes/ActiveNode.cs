@@ -11,11 +11,13 @@ namespace Ellemex.Chameleon.Engine.TreeNodes
 			: base(registry)
 		{
 			// Store the new value in this node's attributes before forwarding it. Inside the
-			// lambda, callback is the parameter, so it does not call itself.
-			this.callback = (id, attr, value) => {
-				attributes.SetUntypedAttribute(attr, value);
-				callback(id, attr, value);
-			};
+			// lambda, callback is the parameter, so it does not call itself. A null callback stays
+			// null, so the nodes that need one can refuse it.
+			if (callback != null)
+				this.callback = (id, attr, value) => {
+					attributes.SetUntypedAttribute(attr, value);
+					callback(id, attr, value);
+				};
 		}
 	}
 }

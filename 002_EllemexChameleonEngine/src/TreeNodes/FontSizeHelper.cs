@@ -18,8 +18,8 @@ namespace Ellemex.Chameleon.Engine.TreeNodes {
 		}
 
 		private static int ParseNumericDelta(string sizeDelta) {
-			// Without a leading "+", -1 is returned and the caller throws.
-			if (string.IsNullOrEmpty(sizeDelta) || !sizeDelta.StartsWith("+"))
+			// Without a leading "+", or with nothing after it, -1 is returned and the caller throws.
+			if (string.IsNullOrEmpty(sizeDelta) || !sizeDelta.StartsWith("+") || sizeDelta == "+")
 				return -1;
 
 			sizeDelta = sizeDelta.Substring(1);

@@ -334,6 +334,9 @@ namespace Ellemex.Chameleon.Engine.XmlNodes
 
         private void ThrowAttributeParserException(String s)
         {
+            // After FinishReading there is no reader, and so no line info.
+            if (reader == null)
+                throw new ArgumentException(s);
             // The cast assumes the reader supports line info, which readers built by
             // XmlReader.Create do.
             IXmlLineInfo lineInfo = reader as IXmlLineInfo;
