@@ -305,7 +305,7 @@ namespace Ellemex.Framework.Burn.UI
             if (disc.CurrentDiscType == DiscType.BDR) return null;
 
             // A negative seconds value means no timecode is available, so nothing is shown.
-            if (disc.Capacity.usedCapacity.MinutesSecondsFrames.seconds < 0)
+            if (disc.LogicalCapacity.usedCapacityAsSum.MinutesSecondsFrames.seconds < 0)
                 return null;
 
             return "("

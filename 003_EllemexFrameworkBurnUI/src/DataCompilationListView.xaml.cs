@@ -19,10 +19,12 @@ namespace Ellemex.Framework.Burn.UI
             {
                 // DataContext is read on Loaded rather than in the constructor because it is
                 // usually inherited and not yet set when InitializeComponent returns; a null
-                // context leaves the handler unhooked.
+                // context leaves the handler unhooked. Loaded comes again after each Unloaded, so
+                // the handler is taken off before it is hooked.
                 DataCompilationVM viewModel = (DataCompilationVM)this.DataContext;
                 if (viewModel != null)
                 {
+                    this.listOfItems.SelectionChanged -= viewModel.OnSelectionChanged;
                     this.listOfItems.SelectionChanged += viewModel.OnSelectionChanged;
                     // The view model gets the live SelectedItems collection, so it sees later
                     // selection changes without being handed a new list.
