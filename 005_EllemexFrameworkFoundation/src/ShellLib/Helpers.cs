@@ -146,10 +146,12 @@ namespace Ellemex.Framework.Foundation.ShellLib
                     out unkPrntFld,
                     ref pidlRelative);
 
-                // The parent folder object is released in the finally block; the relative id
-                // points into the caller's list, so it is not freed here.
+                // The parent folder object is released in the finally block, and the raw pointer
+                // here, which the wrapper holds a reference of its own to; the relative id points
+                // into the caller's list, so it is not freed here.
                 prntFld = (IShellFolder)Marshal.GetTypedObjectForIUnknown(unkPrntFld,
                     typeof(IShellFolder));
+                Marshal.Release(unkPrntFld);
 
                 STRRET @strret;
 
@@ -162,7 +164,7 @@ namespace Ellemex.Framework.Foundation.ShellLib
 
 
                 /// Get the string value from the STRRET
-                ShellApi.StrRetToBSTR(ref @strret, pidl, out strRet);
+                ShellApi.StrRetToBSTR(ref @strret, pidlRelative, out strRet);
             }
             catch (Exception x)
             {
