@@ -142,9 +142,17 @@ namespace Ellemex.Tests
             Assert.Single(disc.Sessions);
             Assert.Equal(TrackType.ttData, disc.Tracks.Single().Type);
             Assert.Equal(new FileInfo(iso).Length, disc.Capacity.usedCapacity.Bytes);
-            Assert.Equal("MOUNTED", disc.CDTextDiscInformation.title);
+            Assert.False(disc.Tracks.Single().IsAudioCD);
+            Assert.Null(disc.CDTextDiscInformation);
             Assert.True(image.CanBurn(new BurnContext(model)));
-            Assert.Contains(MediaType.MTYP_CDROM, image.SupportedMediaTypes);
+            Assert.Equal(new[] { MediaType.MTYP_CDROM }, image.SupportedMediaTypes.ToArray());
+
+            // An image too large for a CD is a DVD image, burnt to a DVD.
+            using (var stream = File.OpenWrite(iso))
+                stream.SetLength(800000000);
+            image.ImageFileName = iso;
+            WaitFor(() => Recorder.CurrentDiscInDrive.CurrentMediaType == MediaType.MediaTypeDVDROM);
+            Assert.Equal(new[] { MediaType.MTYP_DVD }, image.SupportedMediaTypes.ToArray());
         }
 
         [Fact]

@@ -71,10 +71,16 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
         }
 
         /// <summary>
-        /// Cancellation and errors both leave CurrentDiscInDrive unchanged and report a mismatch.
+        /// Cancellation and errors both leave CurrentDiscInDrive unchanged and report a mismatch. The
+        /// result of a worker that a later MountImage replaced is dropped.
         /// </summary>
         private void UpdateVirtualDiscCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // A worker of an earlier MountImage is no longer current: its image was replaced.
+            if (sender != _updateVirtualDiscThread)
+            {
+                return;
+            }
             if (e.Cancelled)
             {
                 this.DiscRecognitionStatus = DiscRecognitionStatus.dsMissmatch;
@@ -167,9 +173,9 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
                 // Single session audio CD
                 if (virtualDiscInfos.discLayout.numSessions == 1)
                 {
-                    // Case 1 with one session: data is present and there are no other tracks. Case
-                    // 2: data is present plus exactly one other track, which is track 0.
-                    if (doesDataSessionExist && numOfSessionOneAudioTracks == 0 || (doesDataSessionExist && numOfSessionOneAudioTracks == 1 && doesSessionOneAudioTrackOneStartImmediate == true))
+                    // Case 1 with one session: there are audio tracks and no data track. Case 2:
+                    // data is present plus exactly one other track, which is track 0.
+                    if (!doesDataSessionExist && numOfSessionOneAudioTracks > 0 || (doesDataSessionExist && numOfSessionOneAudioTracks == 1 && doesSessionOneAudioTrackOneStartImmediate == true))
                     {
                         result = true;
                     }

@@ -35,15 +35,15 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
 				if (_sourceDrive == null) return _supportedMediaTypes;
 				OpticalMedia media = _sourceDrive.CurrentDiscInDrive;
 				if (media == null) return _supportedMediaTypes;
-				// ISO and DVD logical formats map to CD media only. Audio discs keep the disc's
-				// own media type.
+				// ISO and DVD logical formats keep the disc's own media type. Audio discs map to
+				// CD media only.
 				if (media.LogicalFormatType == LogicalFormatType.ISO || media.LogicalFormatType == LogicalFormatType.DVD)
 				{
-					_supportedMediaTypes.Add(MediaType.MTYP_CDROM);
+					_supportedMediaTypes.Add(media.CurrentMediaType);
 				}
 				else if (media.LogicalFormatType == LogicalFormatType.AUDIO)
 				{
-					_supportedMediaTypes.Add(media.CurrentMediaType);
+					_supportedMediaTypes.Add(MediaType.MTYP_CDROM);
 				}
 				else
 				{
@@ -64,6 +64,9 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
 
 			get { return _sourceDrive; }
 			set {
+				// The previous source is no longer watched.
+				if (_sourceDrive != null)
+					DependencyPropertyDescriptor.FromProperty(OpticalDevice.DiscRecognitionStatusProperty, typeof(OpticalDevice)).RemoveValueChanged(_sourceDrive, SourceMediaChange);
 
 				// An image recorder is rejected. The source is cleared and the change is raised
 				// before the throw, so bindings show no source.

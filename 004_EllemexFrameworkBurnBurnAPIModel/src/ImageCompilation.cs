@@ -31,18 +31,18 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
 		    {
 				// The shared set is cleared and refilled on every read, and stays empty until a
 				// recorder with a mounted disc is set. It uses the same mapping as the copy
-				// compilation.
+				// compilation: a data image keeps its own media type, an audio image needs a CD.
 				_supportedMediaTypes.Clear();
 				if (temporaryImageRecorder == null) return _supportedMediaTypes;
 				OpticalMedia media = temporaryImageRecorder.CurrentDiscInDrive;
 				if (media == null) return _supportedMediaTypes;
 				if (media.LogicalFormatType == LogicalFormatType.ISO || media.LogicalFormatType == LogicalFormatType.DVD)
 				{
-					_supportedMediaTypes.Add(MediaType.MTYP_CDROM);
+					_supportedMediaTypes.Add(media.CurrentMediaType);
 				}
 				else if (media.LogicalFormatType == LogicalFormatType.AUDIO)
 				{
-					_supportedMediaTypes.Add(media.CurrentMediaType);
+					_supportedMediaTypes.Add(MediaType.MTYP_CDROM);
 				}
 				else
 				{

@@ -155,6 +155,12 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
 				{
 					(this._cachedCompilation as AbstractCompilation).BurnCompilation(this.cachedTargetDevice, ref _burnProcess);
 
+					// The running and abortable flags are set before the thread starts, since a
+					// process that ends at once clears them in ProcessFinished. A failed start
+					// clears them in the outer catch.
+					CanAbort = true;
+					IsRunning = true;
+					this.burnContext.IsAbortable = true;
 					this._burnProcess.StartThread();
 				}
 				catch (System.Runtime.InteropServices.COMException)
@@ -173,11 +179,6 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
 					throw;
 				}
 
-				// The running and abortable flags are set only after the thread has started, so a
-				// failed start never leaves them true.
-				CanAbort = true;
-				IsRunning = true;
-				this.burnContext.IsAbortable = true;
 				burnContext.ActionRuns(this);
 			}
 			catch (Exception)

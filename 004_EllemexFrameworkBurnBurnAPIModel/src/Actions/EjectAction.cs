@@ -59,9 +59,10 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
 				trayMoveThread.WorkerReportsProgress = false;
 				trayMoveThread.DoWork += new DoWorkEventHandler(MoveTray);
 				trayMoveThread.RunWorkerCompleted += new RunWorkerCompletedEventHandler(ProcessCompleted);
+				// Set before the worker starts, since a move that ends at once clears it.
+				IsRunning = true;
 				trayMoveThread.RunWorkerAsync( );
 
-				IsRunning = true;
 				burnContext.ActionRuns(this);
 			} 
 			catch (Exception)

@@ -62,10 +62,13 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
 					// EraseDisc returns the progress object that StartThread and CanAbort use, so
 					// it must be assigned first.
 					eraseProcess.BurnEngineProgress = ((BurnAPIDevice)cachedTargetDevice).AssosiatedBurnEngineDeviceHandle.EraseDisc(burnContext.FullErase);
-					eraseProcess.StartThread();
 					// Abort support comes from the engine's progress object rather than being
-					// fixed.
+					// fixed. The flags are set before the thread starts, since an erase that ends
+					// at once clears them in ProcessFinished.
 					CanAbort = eraseProcess.BurnEngineProgress.CanAbort();
+					IsRunning = true;
+					burnContext.IsAbortable = CanAbort;
+					eraseProcess.StartThread();
 				}
 				catch (COMException)
 				{
@@ -83,8 +86,6 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
 					Ellemex.Framework.Toolkit.Logger.Error("EraseAction.InvalidCastException", "The CachedTargetDevice is not from the type 'BurnAPIDevice'");					
 					throw;
 				}
-				IsRunning = true;
-				burnContext.IsAbortable = CanAbort;
 				burnContext.ActionRuns(this);
 			}
 			catch (Exception)

@@ -202,10 +202,9 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
 				{
 					lock (_syncWorkItemsAccess)
 					{
-						if (_workItems.Count > 0)
-						{
-							_currentWorkItem = _workItems.Dequeue();
-						}
+						// A queue that Stop cleared meanwhile leaves no current item, so the last
+						// one does not run again.
+						_currentWorkItem = _workItems.Count > 0 ? _workItems.Dequeue() : null;
 					}
 					if (_currentWorkItem == null)
 					{
@@ -550,14 +549,16 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
 			if (_phaseFinished != null)
 				_phaseFinished.Set();
 
-			// release background thread
-			if (_workItemProcessor != null)
+			// release background thread; the field is read once, since the worker clears it
+			// when it ends
+			Thread workItemProcessor = _workItemProcessor;
+			if (workItemProcessor != null)
 			{
 				_inShutDownMode = true;
-				_workItemProcessor.Interrupt();
+				workItemProcessor.Interrupt();
 				// After Join the worker can no longer touch the event, so the event is closed
 				// last.
-				_workItemProcessor.Join();
+				workItemProcessor.Join();
 				_workItemProcessor = null;
 			}
 
