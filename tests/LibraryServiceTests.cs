@@ -54,6 +54,9 @@ namespace Ellemex.Tests
             });
             var basic = BasicMetadataProvider.Create(new Uri("nmds://device" + Path.Combine(folder, "media")));
             Assert.True(basic.IsExisting);
+            var local = BasicMetadataProvider.Create(new Uri(Path.Combine(folder, "media")));
+            Assert.True(local.IsExisting && local.IsFolder);
+            Assert.Equal(Directory.GetLastWriteTimeUtc(Path.Combine(folder, "media")), local.FileModificationTime);
         }
 
         [Fact]
@@ -89,6 +92,11 @@ namespace Ellemex.Tests
             var reopened = new TestLibraryAdapter(Path.Combine(folder, "library"), service, ipc, null, new SharedIndexedFolderSettings(sharedStore));
             WaitFor(() => reopened.Invoke(library => MediaFile.GetFile(library.Entities, key).ThumbnailStateInternal) != (int)ThumbnailState.HasThumbnailInSmm);
             Assert.Equal("1", reopened.Invoke(library => Configuration.GetConfiguration(library.Entities, "ThumbnailStreamProvider.CorruptionCount").Value));
+
+            // A thumbnail store upgraded from an older version is then the latest.
+            reopened.Invoke(library => { library.Entities.AddToConfiguration(Configuration.CreateConfiguration("ThumbnailProvider Version", "0")); library.Save(); });
+            ThumbnailUpgrade.SaveVersion(reopened);
+            Assert.True(ThumbnailUpgrade.IsThumbnailStoreLatest(reopened));
             reopened.Close();
         }
 
@@ -154,6 +162,20 @@ namespace Ellemex.Tests
             });
             WaitFor(() => { lock (completed) return completed.Contains(taskId); });
             Assert.Equal(new[] { "d2" }, adapter.Invoke(library => library.Entities.File.Select(file => file.FileName).ToArray()));
+
+            // A folder whose deletion was cut short is taken up again once, however many of its
+            // files are still flagged.
+            string three = CreateMediaFile("d3.jpg");
+            var restarted = adapter.Invoke(library =>
+            {
+                AddFile(library, three);
+                foreach (var file in library.Entities.File)
+                    file.StateInternal |= (int)(FileStates.IsFileDeleting | FileStates.IsFolderDeleting);
+                library.Save();
+                return library.FileEraser.EarseAll(library).ToList();
+            });
+            WaitFor(() => { lock (completed) return completed.Contains(restarted.Single()); });
+            Assert.Empty(adapter.Invoke(library => library.Entities.Folder.ToList()));
         }
 
         [Fact]
@@ -182,6 +204,12 @@ namespace Ellemex.Tests
             service.WriteMetadata(new MediaPath(new Uri(path), false), new Dictionary<IPropertyKey, object> { { PropertyKeyFactory.Create(PredefinedPropertyKey.Rating), 3 } });
             Assert.Equal(3, adapter.Invoke(library => MediaFile.GetFile(library.Entities, key).Rating));
             Assert.Equal(service.LastChangeMetadataIndex, adapter.Invoke(library => library.ReadConfigurationValue(Configuration.LastMetadataUpdateIndexKey, 0)));
+
+            var tags = PropertyKeyFactory.Create(PredefinedPropertyKey.pkStudioSmartTags);
+            service.WriteMetadata(new MediaPath(new Uri(path), false), new Dictionary<IPropertyKey, object> { { tags, "Sea" } });
+            Assert.Equal(new[] { "Sea" }, adapter.Invoke(library => Tag.GetTagsOfFile(library, key).Select(tag => tag.TagName).ToArray()));
+            service.WriteMetadata(new MediaPath(new Uri(path), false), new Dictionary<IPropertyKey, object> { { tags, "" } });
+            Assert.Empty(adapter.Invoke(library => Tag.GetTagsOfFile(library, key).ToList()));
         }
 
         [Fact]
@@ -195,8 +223,8 @@ namespace Ellemex.Tests
                 file.IsMetadataNeededWriteBack = true;
                 library.Save();
             });
-            var keywords = PropertyKeyFactory.Create(PredefinedPropertyKey.Keywords);
-            WaitFor(() => service.GetMetadata(new MediaPath(new Uri(path), false), null, DateTime.MinValue, GmdsUpdate.Sync).GeneralMetadata.GetString(keywords) == "Sea");
+            var tags = PropertyKeyFactory.Create(PredefinedPropertyKey.pkStudioSmartTags);
+            WaitFor(() => service.GetMetadata(new MediaPath(new Uri(path), false), null, DateTime.MinValue, GmdsUpdate.Sync).GeneralMetadata.GetString(tags) == "Sea");
             WaitFor(() => adapter.Invoke(library => library.Entities.File.Single().StateInternal & (int)(FileStates.MetadataNeedWriteBack | FileStates.MetadataWritingBack)) == 0);
         }
     }

@@ -156,6 +156,10 @@ namespace Ellemex.Tests
             adapter.Invoke(library =>
             {
                 var file = AddFile(library, path);
+                file.IsHidden = null;
+                file.IsHidden = true;
+                library.Save();
+                Assert.True(MediaFile.GetFile(library.Entities, file.PKFile).IsHidden);
                 Assert.Equal(new Uri(path), file.Uri);
                 var folderEntity = file.Folder;
                 Assert.Equal(file.PKFile, folderEntity.GetFile(new Uri(path)).PKFile);
@@ -174,6 +178,7 @@ namespace Ellemex.Tests
             string one = CreateMediaFile("t1.jpg"), two = CreateMediaFile("t2.jpg");
             long first = adapter.Invoke(library =>
             {
+                Assert.Equal(0, FileTag2.GetTotalOccurrence(library.Entities));
                 var files = new[] { AddFile(library, one), AddFile(library, two) };
                 Tag.AddTagsToFiles(library, files, new[] { "Holiday", "Beach" }, TagTypeValue.UserTag);
                 Tag.AddTagsToFiles(library, files.Take(1), new[] { "Sunset" }, TagTypeValue.UserTag);
@@ -338,7 +343,7 @@ namespace Ellemex.Tests
             using (var connection = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(folder, "library.db")))
             {
                 connection.Open();
-                using (var command = new System.Data.SQLite.SQLiteCommand("SELECT LOWER('ÄÖÜ'), UPPER('äöü'), 'Ä' = 'ä' COLLATE NOCASE, CHARINDEX('B', 'abc')", connection))
+                using (var command = new System.Data.SQLite.SQLiteCommand("SELECT LOWER('ÄÖÜ'), UPPER('äöü'), 'Ä' = 'ä' COLLATE NOCASE, CHARINDEX('B', 'abc'), LOWER(NULL) IS NULL AND UPPER(NULL) IS NULL, CHARINDEX('a', 'abca', 1), CHARINDEX('a', 'abca', 2)", connection))
                 using (var reader = command.ExecuteReader())
                 {
                     reader.Read();
@@ -346,6 +351,8 @@ namespace Ellemex.Tests
                     Assert.Equal("ÄÖÜ", reader.GetString(1));
                     Assert.Equal(1L, reader.GetInt64(2));
                     Assert.Equal(0L, reader.GetInt64(3));
+                    Assert.Equal(1L, reader.GetInt64(4));
+                    Assert.Equal(new[] { 1L, 4L }, new[] { reader.GetInt64(5), reader.GetInt64(6) });
                 }
             }
         }

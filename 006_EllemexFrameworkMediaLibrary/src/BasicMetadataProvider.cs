@@ -109,12 +109,12 @@ namespace Ellemex.Framework.MediaLibrary
           {
             FileInfo fileInfo = new FileInfo(ItemUri.LocalPath);
 
-            IsExisting = fileInfo.Exists;
+            IsExisting = fileInfo.Exists || Directory.Exists(fileInfo.FullName);
 
             // A missing path reports the Directory flag from FileAttributes -1 (all bits set), so
-            // IsFolder can be true when IsExisting is false.
+            // IsFolder can be true when IsExisting is false. A folder has no length of its own.
             IsFolder = (fileInfo.Attributes & FileAttributes.Directory) != 0;
-            FileSize = fileInfo.Length;
+            FileSize = IsFolder && IsExisting ? 0 : fileInfo.Length;
 
             FileCreationTime = fileInfo.SafeCreationTimeUtc();
             FileModificationTime = fileInfo.SafeLastWriteTimeUtc();

@@ -212,8 +212,11 @@ namespace Ellemex.Framework.MediaLibrary
             ReportDeviceChange(lParam, true);
             break;
           case DBT_DEVICEQUERYREMOVE:
-            // Only a query-remove returns a value to Windows, so a refusal can veto the removal.
-            return ReportQueryRemoveDevice(lParam);
+            // Only a query-remove returns a value to Windows, so a refusal can veto the removal;
+            // a refusal is marked handled, or the default procedure would answer instead.
+            IntPtr queryRemoveResult = ReportQueryRemoveDevice(lParam);
+            handled = queryRemoveResult != IntPtr.Zero;
+            return queryRemoveResult;
           case DBT_CUSTOMEVENT:
             ReportCustomEvent(lParam);
             break;

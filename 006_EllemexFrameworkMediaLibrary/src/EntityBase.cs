@@ -232,16 +232,20 @@ namespace Ellemex.Framework.MediaLibrary
 
         private static PropertyInfo GetPrimaryKeyPropertyInfo(Type type)
         {
-            if (primaryKeyProperties.ContainsKey(type))
+            // Libraries on several threads share the cache.
+            lock (primaryKeyProperties)
             {
-                return primaryKeyProperties[type];
-            }
-            // First() throws if the type has no property marked as an entity key.
-            var pkPropertyInfo = type.GetProperties().Where(
-                pi => pi.GetCustomAttributes(typeof(EdmScalarPropertyAttribute), true).Cast<EdmScalarPropertyAttribute>().Any(a => a.EntityKeyProperty)).First();
-            primaryKeyProperties.Add(type, pkPropertyInfo);
+                if (primaryKeyProperties.ContainsKey(type))
+                {
+                    return primaryKeyProperties[type];
+                }
+                // First() throws if the type has no property marked as an entity key.
+                var pkPropertyInfo = type.GetProperties().Where(
+                    pi => pi.GetCustomAttributes(typeof(EdmScalarPropertyAttribute), true).Cast<EdmScalarPropertyAttribute>().Any(a => a.EntityKeyProperty)).First();
+                primaryKeyProperties.Add(type, pkPropertyInfo);
 
-            return pkPropertyInfo;
+                return pkPropertyInfo;
+            }
         }
 
         /// <summary>

@@ -453,12 +453,12 @@ namespace Ellemex.Framework.MediaLibrary
         }
 
         /// <summary>
-        /// Raises IsHiddenChanged only when the new value differs from the current one. The XOR
-        /// makes assigning the same value silent.
+        /// Raises IsHiddenChanged only when the new value differs from the current one, null
+        /// included, so assigning the same value is silent.
         /// </summary>
         partial void OnIsHiddenChanging(bool? value)
         {
-            if ((value.Value ^ this._IsHidden.Value))
+            if (value != this._IsHidden)
             {
                 var handler = IsHiddenChanged;
                 if (handler != null)
@@ -491,7 +491,7 @@ namespace Ellemex.Framework.MediaLibrary
                 var query = new ThumbnailQuery(moid, this.FileModificationTime, sizes,
                     GmdsUpdate.Force, extractionMode);
 
-                var createWasFast = MediaLibrary.GlobalThumbnailProvider.CreateThumbnails(query);
+                var createWasFast = MediaLibrary.GlobalThumbnailProvider.CreateThumbnails(query, out courseUsed);
 
                 if (createWasFast)
                 {

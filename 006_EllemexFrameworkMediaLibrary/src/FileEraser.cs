@@ -60,11 +60,11 @@ namespace Ellemex.Framework.MediaLibrary
         {
             var result = new List<int>();
             // Finds folders that still have files flagged IsFolderDeleting and restarts their
-            // removal. A folder appears once for each such file, so it may get more than one job.
-            var fileInDelete = from folder in mediaLibrary.Entities.Folder
+            // removal, one job for each folder however many of its files are flagged.
+            var fileInDelete = (from folder in mediaLibrary.Entities.Folder
                         from file in mediaLibrary.Entities.File
                         where (file.StateInternal & (int)FileStates.IsFolderDeleting) != 0 && file.FKFolder == folder.PKFolder
-                        select folder;
+                        select folder).Distinct();
             foreach (Folder folder in fileInDelete)
             {
                 result.Add(Earse(folder));

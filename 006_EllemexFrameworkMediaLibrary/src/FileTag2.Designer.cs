@@ -1059,7 +1059,8 @@ namespace Ellemex.Framework.MediaLibrary
                 throw new ArgumentNullException("context");
             }
 
-            return context.FileTag2.Where(ft => ft.KeyType == (byte)FileTagType.Tag).Sum(ft => ft.KeyNumber);
+            // With no tag rows the sum is NULL, which counts as 0.
+            return context.FileTag2.Where(ft => ft.KeyType == (byte)FileTagType.Tag).Sum(ft => (int?)ft.KeyNumber) ?? 0;
         }
         #endregion
 

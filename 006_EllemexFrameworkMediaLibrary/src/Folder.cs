@@ -136,10 +136,9 @@ namespace Ellemex.Framework.MediaLibrary
         {
             get
             {
-                // The drive is loaded only on first access and then cached; changing FKDrive
-                // directly does not clear the cache, so this getter can keep returning the old
-                // drive.
-                if (drive == null)
+                // The drive is loaded on first access and then cached, and loaded again once FKDrive
+                // names another drive.
+                if (drive == null || drive.PKDrive != FKDrive)
                 {
                     // lazy load it:
                     drive = LoadDrive();

@@ -29,9 +29,9 @@ namespace Ellemex.Framework.MediaLibrary
                     return args[1].ToString().IndexOf(args[0].ToString(), stringComparison) + 1;
 
                 case 3:
-                    // The third argument is passed as a 0-based start index into IndexOf, while
-                    // the result stays 1-based.
-                    return args[1].ToString().IndexOf(args[0].ToString(), Convert.ToInt32(args[2], CultureInfo.InvariantCulture), stringComparison) + 1;
+                    // The third argument is a 1-based start position, as the result is; one below 1
+                    // starts at the first character.
+                    return args[1].ToString().IndexOf(args[0].ToString(), Math.Max(Convert.ToInt32(args[2], CultureInfo.InvariantCulture) - 1, 0), stringComparison) + 1;
 
                 default:
                     throw new ArgumentException("Invalid number of arguments");

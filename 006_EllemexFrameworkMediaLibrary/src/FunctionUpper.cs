@@ -24,6 +24,12 @@ namespace Ellemex.Framework.MediaLibrary
                 throw new ArgumentException("Invalid number of arguments");
             }
 
+            // SQL NULL stays NULL.
+            if (args[0] is DBNull)
+            {
+                return args[0];
+            }
+
             return args[0].ToString().ToUpper(CultureInfo.CurrentCulture);
         }
     }

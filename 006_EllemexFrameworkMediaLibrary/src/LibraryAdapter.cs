@@ -611,7 +611,10 @@ namespace Ellemex.Framework.MediaLibrary
       {
         // The adapter is unregistered before its thread is disposed, so FromThread no longer
         // returns an adapter whose thread is shutting down.
-        activeAdapters.Remove(thread.Thread);
+        lock (adapterLocker)
+        {
+          activeAdapters.Remove(thread.Thread);
+        }
         thread.Dispose();
         this.thread = null;
       }

@@ -479,6 +479,7 @@ namespace Ellemex.Framework.MediaLibrary
         if (!this.disposed && disposing)
         {
           this.mediaLibrary.IndexedFoldersChanged -= this.IndexedFolders_IndexedFoldersChanged;
+          this.mediaLibrary.FileScannerSettingsChanged -= this.mediaLibrary_FileScannerSettingsChanged;
 
           if (this.mediaLibrary.SharedIndexedFolderSettings != null)
           {

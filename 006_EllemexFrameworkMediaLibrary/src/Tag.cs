@@ -179,7 +179,8 @@ namespace Ellemex.Framework.MediaLibrary
             mediaLibrary.VerifyAccess();
             // Distinct compares exactly; names that differ only in case are still treated as
             // different.
-            tagNames = tagNames.Distinct(); // here we assume that tagnames are checked on platform and service side already that they are unique.
+            if (tagNames != null)
+                tagNames = tagNames.Distinct(); // here we assume that tagnames are checked on platform and service side already that they are unique.
 
             IEnumerable<Tag> existingTags = null;
             // With no tag names, existingTags stays null, and AddFileTags is then called with
@@ -693,14 +694,9 @@ namespace Ellemex.Framework.MediaLibrary
                 // TagNames depend on splitter, so the studio must ensure that the tags retrieved are splitted well.
                 tagNames = TagNamesConvert.Split((string)tagObject);
             }
-            // Update one file tag
-            if (tagNames.Any())
-            {
-                UpdateOneFileTag(mediaLibrary, file, tagNames, TagTypeValue.UserTag);
-                return true;
-            }
-
-            return false;
+            // Update one file tag; an empty list takes the user tags off the file.
+            UpdateOneFileTag(mediaLibrary, file, tagNames, TagTypeValue.UserTag);
+            return tagNames.Any();
         }
 
         internal static void OnTagChanged(MediaLibrary library, IEnumerable<Tag> deletedTags)

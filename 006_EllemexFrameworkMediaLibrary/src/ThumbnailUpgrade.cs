@@ -60,10 +60,17 @@ namespace Ellemex.Framework.MediaLibrary
             libraryAdapter.Invoke(
                 (mediaLibrary) =>
                 {
-                    // This always adds a new configuration row and does not update an existing row
-                    // with the same key.
-                    var config = Configuration.CreateConfiguration(versionKey, currentVersion.ToString(CultureInfo.InvariantCulture));
-                    mediaLibrary.Entities.AddToConfiguration(config);
+                    // An existing row with the key is updated; only without one is a row added.
+                    var config = Configuration.GetConfiguration(mediaLibrary.Entities, versionKey);
+                    if (config == null)
+                    {
+                        config = Configuration.CreateConfiguration(versionKey, currentVersion.ToString(CultureInfo.InvariantCulture));
+                        mediaLibrary.Entities.AddToConfiguration(config);
+                    }
+                    else
+                    {
+                        config.Value = currentVersion.ToString(CultureInfo.InvariantCulture);
+                    }
                     mediaLibrary.Save();
                 }, DispatcherPriority.Normal);
         }

@@ -228,7 +228,7 @@ namespace Ellemex.Framework.MediaLibrary
             var nativeFileResult = oldThumbnailProvider.GetThumbnail(mid, tnSize, lastModificationTime, GmdsUpdate.Disallow, ThumbnailExtraction.DoNotCreate);
             if (nativeFileResult != null)
             {
-                stream = new FileStream(nativeFileResult.FindUri().LocalPath, FileMode.Open);
+                stream = new FileStream(nativeFileResult.FindUri().LocalPath, FileMode.Open, FileAccess.Read);
 
                 try
                 {
@@ -236,6 +236,10 @@ namespace Ellemex.Framework.MediaLibrary
                 }
                 catch (ThumbnailProviderException)
                 {
+                }
+                finally
+                {
+                    stream.Dispose();
                 }
                 return true;
             }

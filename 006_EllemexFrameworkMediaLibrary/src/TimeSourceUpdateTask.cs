@@ -26,7 +26,7 @@ namespace Ellemex.Framework.MediaLibrary
         /// The order matters: index 0 is read as a mime type, and indexes 1 and up map to
         /// ItemCreationTimeSource.TakenTime + j - 1.
         /// </summary>
-        private static IPropertyKey[] takenTimeKeys = new IPropertyKey[] { PropertyKeyFactory.Create(PredefinedPropertyKey.ItemDate), PropertyKeyFactory.Create(PredefinedPropertyKey.TimeImageTaken), PropertyKeyFactory.Create(PredefinedPropertyKey.DateTimeCreated) };
+        private static IPropertyKey[] takenTimeKeys = new IPropertyKey[] { PropertyKeyFactory.Create(PredefinedPropertyKey.MimeType), PropertyKeyFactory.Create(PredefinedPropertyKey.TimeImageTaken), PropertyKeyFactory.Create(PredefinedPropertyKey.DateTimeCreated) };
 
         public TimeSourceUpdateTask(LibraryAdapter adapter) : base(TaskPriority.Lowest)
         {

@@ -13,7 +13,6 @@ namespace Ellemex.Framework.MediaLibrary
     /// </summary>
     internal class WriteBackMetadataTask : Task
     {
-        private static readonly IPropertyKey KeywordsKey = PropertyKeyFactory.Create(PredefinedPropertyKey.Keywords);
         private static readonly IPropertyKey RatingKey = PropertyKeyFactory.Create(PredefinedPropertyKey.Rating);
 
         private readonly MediaLibrary mediaLibrary;
@@ -56,7 +55,8 @@ namespace Ellemex.Framework.MediaLibrary
                 file.IsMetadataWritingBack = true;
                 library.Save();
                 path = new MediaPath(file.Uri, false);
-                values[KeywordsKey] = TagNamesConvert.Join(Tag.GetTagsOfFile(library, key));
+                // Under the key that a metadata change is read back from (Tag.HandleOneMetadataChange).
+                values[Tag.tagPropertyKey] = TagNamesConvert.Join(Tag.GetTagsOfFile(library, key));
                 values[RatingKey] = file.Rating;
             });
             if (path != null)

@@ -178,7 +178,7 @@ namespace Ellemex.Framework.SmmContracts
 
     public interface IGlobalStreamThumbnailProvider
     {
-        bool CreateThumbnails(ThumbnailQuery query);
+        bool CreateThumbnails(ThumbnailQuery query, out GtnpCourse course);
         bool IsThumbnailExisting(IMediaPath path, ThumbnailSize size, DateTime lastWriteTimeUtc);
         void PutThumbnail(MediaObjectId objectId, ThumbnailSize size, DateTime lastWriteTimeUtc, Stream thumbnail);
     }

@@ -33,10 +33,12 @@ namespace Ellemex.Framework.SmmService
         }
 
         /// <summary>
-        /// Scales the picture down to each size; false for a file that is no picture.
+        /// Scales the picture down to each size; false for a file that is no picture. The work is
+        /// done before it returns, so the result is never in doubt.
         /// </summary>
-        public bool CreateThumbnails(ThumbnailQuery query)
+        public bool CreateThumbnails(ThumbnailQuery query, out GtnpCourse course)
         {
+            course = GtnpCourse.Ok;
             string source = mapper.GetPathToObject(query.ObjectId).FindUri().LocalPath;
             Image image;
             try

@@ -403,10 +403,10 @@ namespace Ellemex.Framework.MediaLibrary.FolderManagement
                 return 1;
             }
 
-            // Unterschiedliche Laufwerk?
-            if (this.volumeDescriptor.CompareTo(other.volumeDescriptor) <= 0)
+            // Unterschiedliche Laufwerk? A folder whose volume is unknown is on no volume.
+            if (this.volumeDescriptor == null ? other.volumeDescriptor != null : this.volumeDescriptor.CompareTo(other.volumeDescriptor) <= 0)
             {
-                return string.CompareOrdinal(this.volumeDescriptor.Serialize(), other.volumeDescriptor.Serialize());
+                return string.CompareOrdinal(SerializeVolume(this.volumeDescriptor), SerializeVolume(other.volumeDescriptor));
             }
 
             // Unterschiedliche Pfade?
@@ -445,7 +445,12 @@ namespace Ellemex.Framework.MediaLibrary.FolderManagement
         {
             // The path is upper-cased so that folders equal under the case-insensitive comparison
             // get the same hash.
-            return (this.volumeDescriptor.Serialize() + FolderPath.ToUpperInvariant()).GetHashCode();
+            return (SerializeVolume(this.volumeDescriptor) + FolderPath.ToUpperInvariant()).GetHashCode();
+        }
+
+        private static string SerializeVolume(IVolumeDescriptor volume)
+        {
+            return volume != null ? volume.Serialize() : string.Empty;
         }
 
         public override string ToString()
@@ -568,6 +573,10 @@ namespace Ellemex.Framework.MediaLibrary.FolderManagement
                 if (ex.Message.Contains("object cannot be deleted because it was not found"))
                 {
                     Logger.Debug(ex.ToString());
+                }
+                else
+                {
+                    throw;
                 }
             }
 
