@@ -16,15 +16,15 @@ namespace Ellemex.Framework.Foundation
         private static object mutex = new object();
         private static HashSet<T> registry = new HashSet<T>();
 
-        private T theT;
+        private T key;
 
-        public Locker(T t)
+        public Locker(T key)
         {
-            theT = t;
+            this.key = key;
             lock (mutex)
             {
-                Owns = !registry.Contains(theT);
-                if (Owns) registry.Add(theT);
+                Owns = !registry.Contains(key);
+                if (Owns) registry.Add(key);
             }
         }
 
@@ -34,7 +34,7 @@ namespace Ellemex.Framework.Foundation
             if (!Owns) return;
             lock (mutex)
             {
-                registry.Remove(theT);
+                registry.Remove(key);
             }
         }
 

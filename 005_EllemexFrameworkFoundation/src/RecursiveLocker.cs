@@ -12,22 +12,22 @@ namespace Ellemex.Framework.Foundation
         private static object mutex = new object();
         private static Dictionary<T, int> registry = new Dictionary<T, int>();
 
-        private T theT;
+        private T key;
 
-        public RecursiveLocker(T t)
+        public RecursiveLocker(T key)
         {
-            theT = t;
+            this.key = key;
             lock (mutex)
             {
-                Owns = !registry.ContainsKey(theT);
-                if (Owns) registry[theT] = 0;
-                registry[theT]++;
+                Owns = !registry.ContainsKey(key);
+                if (Owns) registry[key] = 0;
+                registry[key]++;
             }
         }
 
         public RecursiveLocker<T> Duplicate()
         {
-            return new RecursiveLocker<T>(theT);
+            return new RecursiveLocker<T>(key);
         }
 
         public void Dispose()
@@ -36,7 +36,7 @@ namespace Ellemex.Framework.Foundation
             { 
                 // Every instance decrements, owner or not, so each constructed locker must be
                 // disposed exactly once.
-                if ((--registry[theT]) == 0) registry.Remove(theT);
+                if ((--registry[key]) == 0) registry.Remove(key);
             }
         }
 

@@ -13,29 +13,18 @@ namespace Ellemex.Framework.Foundation.ShellLib
         public static IMalloc GetMalloc()
         {
             ShellApi.SHGetMalloc(out IntPtr ptr);
-            object malloc = Marshal.GetTypedObjectForIUnknown(ptr, Helpers.GetMallocType());
-            IMalloc result = (IMalloc)malloc;
-
-            return result;
+            return (IMalloc)Marshal.GetTypedObjectForIUnknown(ptr, GetMallocType());
         }
 
         public static IShellFolder GetDesktopFolder()
         {
             ShellApi.SHGetDesktopFolder(out IntPtr ptr);
-            Type type = Helpers.GetShellFolderType();
-            object desktop = Marshal.GetTypedObjectForIUnknown(ptr, type);
-            IShellFolder result = (IShellFolder)desktop;
-
-            return result;
+            return (IShellFolder)Marshal.GetTypedObjectForIUnknown(ptr, GetShellFolderType());
         }
 
         internal static IShellFolder GetShellFolder(IntPtr ptrShellFolder)
         {
-            Type type = Helpers.GetShellFolderType();
-            object desktop = Marshal.GetTypedObjectForIUnknown(ptrShellFolder, type);
-            IShellFolder result = (IShellFolder)desktop;
-
-            return result;
+            return (IShellFolder)Marshal.GetTypedObjectForIUnknown(ptrShellFolder, GetShellFolderType());
         }
 
         internal static Type GetShellFolderType()
@@ -153,18 +142,18 @@ namespace Ellemex.Framework.Foundation.ShellLib
                     typeof(IShellFolder));
                 Marshal.Release(unkPrntFld);
 
-                STRRET @strret;
+                STRRET strret;
 
                 /// Retrieve the friendly name that is
                 /// suitable for display to the user.
                 prntFld.GetDisplayNameOf(
                     pidlRelative,
                     0x0,
-                    out @strret);
+                    out strret);
 
 
                 /// Get the string value from the STRRET
-                ShellApi.StrRetToBSTR(ref @strret, pidlRelative, out strRet);
+                ShellApi.StrRetToBSTR(ref strret, pidlRelative, out strRet);
             }
             catch (Exception x)
             {
@@ -198,7 +187,7 @@ namespace Ellemex.Framework.Foundation.ShellLib
             if (pShellFolder == null)
                 throw new ArgumentNullException("pShellFolder");
 
-            string strRet = "xuj";
+            string strRet;
 
             uint nFlags = 0;
             // With bPath set the shell returns the parsing name (typically a file system path)
