@@ -91,10 +91,10 @@ namespace Ellemex.Framework.Foundation
                 builder.Append(format.Substring(copyIndex, holderStart - copyIndex));
                 // Text after the holder is copied later, either by the next iteration or after the
                 // loop.
-                copyIndex = holderEnd + 1;
+                copyIndex = holderEnd + groupEndSequenceLength;
 
                 // Extract lookup key
-                var lookupKey = format.Substring(holderStart + 1, holderEnd - holderStart - 1);
+                var lookupKey = format.Substring(holderStart + groupStartSequenceLength, holderEnd - holderStart - groupStartSequenceLength);
                 string value;
 
                 // A key found with a null value fails the same way as a missing key.
