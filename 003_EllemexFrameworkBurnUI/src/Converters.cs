@@ -490,7 +490,7 @@ namespace Ellemex.Framework.Burn.UI
         {
             // The megabyte text is built up front because it is shown both alone and in
             // parentheses after the timecode.
-            string sizeInBytes = format.NamedFormat( "SIZE_IN_MB",ArithmeticsHelper.GetAsMegabytes(track.OverallLength.Bytes).ToString("N0"));
+            string sizeInMegabytes = format.NamedFormat( "SIZE_IN_MB",ArithmeticsHelper.GetAsMegabytes(track.OverallLength.Bytes).ToString("N0"));
 
             if (track.OverallLength.MinutesSecondsFrames.seconds > -1)
             {
@@ -499,10 +499,10 @@ namespace Ellemex.Framework.Burn.UI
                           +track.OverallLength.MinutesSecondsFrames.seconds.ToString("D2")
                           +"."
                           +track.OverallLength.MinutesSecondsFrames.frames.ToString("D2")
-                          +" ("+sizeInBytes+")";
+                          +" ("+sizeInMegabytes+")";
             }
 
-            return sizeInBytes;
+            return sizeInMegabytes;
         }
     }
 
@@ -522,11 +522,11 @@ namespace Ellemex.Framework.Burn.UI
                 switch ( session.FileSystemInfo.FSType )
                 {
                     case ( FSType.ISO ):
-                        return (String)values[1];
+                        return values[1];
                     case ( FSType.UDF ):
-                        return (String)values[2];
+                        return values[2];
                     case ( FSType.Bridged ):
-                        return (String)values[3];
+                        return values[3];
                 }
             }
             return null;

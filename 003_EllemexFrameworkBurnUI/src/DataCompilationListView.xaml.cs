@@ -169,7 +169,7 @@ namespace Ellemex.Framework.Burn.UI
         /// </summary>
         private void OnNameColumnTemplateLoaded(object sender, RoutedEventArgs e)
         {
-            VXSNode node = ((System.Windows.FrameworkElement)sender).DataContext as VXSNode;
+            VXSNode node = ((FrameworkElement)sender).DataContext as VXSNode;
             if (node != null)
             {
                 IconManager.ItemNeedsImage(node);
@@ -182,7 +182,7 @@ namespace Ellemex.Framework.Burn.UI
         /// </summary>
         private void OnNameColumnTemplateUnLoaded(object sender, RoutedEventArgs e)
         {
-            VXSNode node = ((System.Windows.FrameworkElement)sender).DataContext as VXSNode;
+            VXSNode node = ((FrameworkElement)sender).DataContext as VXSNode;
             if (node != null)
             {
                 IconManager.ItemDoesntNeedImage(node);
