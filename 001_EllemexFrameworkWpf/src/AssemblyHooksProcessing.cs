@@ -269,10 +269,10 @@ namespace Ellemex.Framework.Wpf
 			{
 				if (action == null) continue;
 
-				var ciResizer = action.GetConstructor(Type.EmptyTypes);
-				if (ciResizer == null) continue;
+				var constructor = action.GetConstructor(Type.EmptyTypes);
+				if (constructor == null) continue;
 
-				ciResizer.Invoke(null);
+				constructor.Invoke(null);
 			}
 		}
 

@@ -86,12 +86,12 @@ namespace Ellemex.Framework.Wpf
 
 		public static EllemexMiniApplication Create(Nfx.IApplicationPolicy policy) 
 		{
-			return Create(policy, (EllemexApplication) null, true);
+			return Create(policy, null, true);
 		}
 
 		public static EllemexMiniApplication Create(Nfx.IApplicationPolicy policy, bool useUiElementRegistrator)
 		{
-			return Create(policy, (EllemexApplication) null, useUiElementRegistrator);
+			return Create(policy, null, useUiElementRegistrator);
 		}
 
 		public static EllemexMiniApplication Create(Nfx.IApplicationPolicy policy, EllemexApplication ellemexApplication)
@@ -250,7 +250,7 @@ namespace Ellemex.Framework.Wpf
 		{
 			get
 			{
-				return applicationPolicy.GetTrademarkDisclaimer(UICulture); ;
+				return applicationPolicy.GetTrademarkDisclaimer(UICulture);
 			}
 		}
 
