@@ -91,7 +91,7 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
                 throw new InvalidOperationException("No burnEngineBurnProgress given");
             }
             double progress = 0;
-            BurnAPILib.BurnAPILib_BurnPhase burnAPILllibPhase = new BurnAPILib.BurnAPILib_BurnPhase();
+            BurnAPILib.BurnAPILib_BurnPhase burnAPILibPhase = new BurnAPILib.BurnAPILib_BurnPhase();
 
             BackgroundWorker worker = sender as BackgroundWorker;
             // WaitForThreadEnd returns true once the engine thread has finished, otherwise after
@@ -105,21 +105,21 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
                 {
                     break;
                 }
-                progress = this.burnEngineBurnProgress.GetCurrentBurnPhase(out burnAPILllibPhase);
+                progress = this.burnEngineBurnProgress.GetCurrentBurnPhase(out burnAPILibPhase);
                 //scale up, because progress may be value 0,25 0,33 0,5 etc
                 progress = progress * scaleFactor;
                 Logger.Debug(String.Format("Burn progress: {0}", progress/scaleFactor));
 
-                worker.ReportProgress((int)progress, UpdateBurnState(burnAPILllibPhase));
+                worker.ReportProgress((int)progress, UpdateBurnState(burnAPILibPhase));
             }
             
             // one more time do last job
-            progress = this.burnEngineBurnProgress.GetCurrentBurnPhase(out burnAPILllibPhase);
+            progress = this.burnEngineBurnProgress.GetCurrentBurnPhase(out burnAPILibPhase);
             //scale up, because progress may be value 0,25 0,33 0,5 etc
             progress = progress * scaleFactor;
             Logger.Debug(String.Format("Burn progress: {0}", progress / scaleFactor));
 
-            worker.ReportProgress((int)progress, UpdateBurnState(burnAPILllibPhase));
+            worker.ReportProgress((int)progress, UpdateBurnState(burnAPILibPhase));
         }
 
         protected override void UpdateProgress(object sender, ProgressChangedEventArgs e)

@@ -139,12 +139,12 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
 					// the recorder has none. Done clears it after every run.
 					if (String.IsNullOrEmpty(imageRecorder.DestinationImageFileName))
 					{
-						string filenName = burnContext.ImageRecorderFileName;
-						if (String.IsNullOrEmpty(filenName))
+						string fileName = burnContext.ImageRecorderFileName;
+						if (String.IsNullOrEmpty(fileName))
 						{
 							throw new System.InvalidOperationException("A valid Image File name has to be given for the image recorder.");
 						}
-						imageRecorder.DestinationImageFileName = filenName;
+						imageRecorder.DestinationImageFileName = fileName;
 					}
 				}
 
@@ -454,7 +454,7 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
 		private MediaType CheckForNextBiggerMediaType(MediaType current, HashSet<MediaType> supported)
 		{
 			MediaType ret = MediaType.MediaTypeUnknown;
-			MediaType hlp = MediaType.MediaTypeUnknown;
+			MediaType candidate = MediaType.MediaTypeUnknown;
 			int i = current.GetHashCode() / 100;
 			if (i == 3)
 			{
@@ -466,8 +466,8 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
 				i++;
 				if (mediaType != MediaType.MediaTypeDVDROM)
 				{
-					int testval = current.GetHashCode() / 100;
-					while (i != testval)
+					int currentFamily = current.GetHashCode() / 100;
+					while (i != currentFamily)
 					{
 						i = i + 1;
 						if (i == 4)
@@ -478,20 +478,20 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
 				switch (i)
 				{
 					case 2:
-						hlp = MediaType.MediaTypeDVDR;
+						candidate = MediaType.MediaTypeDVDR;
 						break;
 					case 3:
-						hlp = MediaType.MediaTypeBDR;
+						candidate = MediaType.MediaTypeBDR;
 						break;
 					default:
-						hlp = MediaType.MediaTypeUnknown;
+						candidate = MediaType.MediaTypeUnknown;
 						break;
 				}
 
-				if ((hlp != MediaType.MediaTypeUnknown)
-					&& (hlp.GetHashCode() < ret.GetHashCode()))
+				if ((candidate != MediaType.MediaTypeUnknown)
+					&& (candidate.GetHashCode() < ret.GetHashCode()))
 				{
-					ret = hlp;
+					ret = candidate;
 				}
 			}
 			return ret;
