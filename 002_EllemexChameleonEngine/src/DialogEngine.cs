@@ -30,7 +30,7 @@ namespace Ellemex.Chameleon.Engine
             GlobalManagedObjects.callback = new NativeCallbackWrapper(callback);
             thread.Start();
             ready.WaitOne();
-            g.ModuleUninitializer._ModuleUninitializer.AddHandler((s, e) => Stop());
+            ModuleUninitializer._ModuleUninitializer.AddHandler((s, e) => Stop());
         }
 
         public static void Stop()

@@ -3,7 +3,7 @@ using System.Windows.Controls;
 namespace Ellemex.Chameleon.Engine.Templates
 {
 	/// <summary>
-	/// Interaction logic for Template.xaml
+	/// Interaction logic for LicenseDialogTemplate.xaml
 	/// </summary>
 	public partial class LicenseDialogTemplate : Grid
 	{

@@ -7,7 +7,7 @@ using System.Runtime.Serialization;
 using System.Security;
 using System.Threading;
  
-namespace g
+namespace Managed
 {
     [global::System.Serializable]
     class ModuleLoadException : Exception
