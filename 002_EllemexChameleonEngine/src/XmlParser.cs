@@ -30,8 +30,8 @@ namespace Ellemex.Chameleon.Engine
             settings.IgnoreProcessingInstructions = true;
             settings.IgnoreWhitespace = true;
 
-            ElementRegistry registry = new ElementRegistry();
-            Factory factory = new Factory(this.registry, registry, callback);
+            ElementRegistry elementRegistry = new ElementRegistry();
+            Factory factory = new Factory(registry, elementRegistry, callback);
             RootNode root;
             using (StringReader stringReader = new StringReader(dialogSource.Xml))
             using (XmlReader xmlReader = XmlReader.Create(stringReader, settings))
@@ -62,7 +62,7 @@ namespace Ellemex.Chameleon.Engine
             }
             // Registration happens only after parsing succeeds, so a source that fails to parse
             // leaves no entry behind.
-            this.registry.RegisterDialog(root.NameHint, registry, factory);
+            registry.RegisterDialog(root.NameHint, elementRegistry, factory);
             return factory.Key;
         }
 
