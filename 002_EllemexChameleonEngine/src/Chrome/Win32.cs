@@ -18,5 +18,5 @@ namespace Ellemex.Chameleon.Engine.Chrome
 
 namespace Managed
 {
-    delegate void RealCallDelegate(DataCarrier A_0);
+    delegate void RealCallDelegate(DataCarrier carrier);
 }
