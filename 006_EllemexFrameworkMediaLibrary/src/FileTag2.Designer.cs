@@ -351,13 +351,13 @@ namespace Ellemex.Framework.MediaLibrary
 
             if (deletingKeys != null && deletingKeys.Length > 0)
             {
-                int cacSearchStartIndex = 0;
+                int searchStartIndex = 0;
                 int sortLen = primaryKeys.Length;
                 var indexDelGroup = new System.Collections.Generic.List<int>();
                 int index, j;
                 for (j = 0; j < deletingKeys.Length; j++)
                 {
-                    index = Array.BinarySearch(primaryKeys, cacSearchStartIndex, sortLen, deletingKeys[j]);
+                    index = Array.BinarySearch(primaryKeys, searchStartIndex, sortLen, deletingKeys[j]);
                     if (index < 0)
                     {
                         index = ~index;
@@ -367,14 +367,14 @@ namespace Ellemex.Framework.MediaLibrary
                             break;
                         }
 
-                        cacSearchStartIndex = index;
+                        searchStartIndex = index;
                         sortLen = primaryKeys.Length - index;
                     }
                     else
                     {
                         indexDelGroup.Add(index);
                         sortLen = primaryKeys.Length - index - 1;
-                        cacSearchStartIndex = index + 1;
+                        searchStartIndex = index + 1;
                     }
                 }
 
@@ -394,13 +394,13 @@ namespace Ellemex.Framework.MediaLibrary
                     int currentDelIndex = indexDelGroup[itrIndex];
                     itrIndex++;
 
-                    int nextDelLenth = primaryKeys.Length;
+                    int nextDelLength = primaryKeys.Length;
                     if (itrIndex < removedLength)
                     {
-                        nextDelLenth = indexDelGroup[itrIndex];
+                        nextDelLength = indexDelGroup[itrIndex];
                     }
 
-                    Array.Copy(primaryKeys, currentDelIndex + 1, newPrimaryKeys, currentDelIndex - itrIndex + 1, nextDelLenth - currentDelIndex - 1);
+                    Array.Copy(primaryKeys, currentDelIndex + 1, newPrimaryKeys, currentDelIndex - itrIndex + 1, nextDelLength - currentDelIndex - 1);
                 }
                 while (itrIndex < removedLength);
 

@@ -188,15 +188,15 @@ namespace Ellemex.Framework.MediaLibrary
 
                     if (!isAllowed)
                     {
-                        var deadProcessIDS = new List<int>();
+                        var deadProcessIds = new List<int>();
                         foreach (int key in MedialibSavingProcesses.Keys)
                         {
                             if (DateTime.Now - MedialibSavingProcesses[key] > MedialibSavingTimeout)
                             {
-                                deadProcessIDS.Add(key);
+                                deadProcessIds.Add(key);
                             }
                         }
-                        foreach (int key in deadProcessIDS)
+                        foreach (int key in deadProcessIds)
                         {
                             MedialibSavingProcesses.Remove(key);
                         }

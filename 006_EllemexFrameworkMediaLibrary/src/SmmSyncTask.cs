@@ -159,46 +159,46 @@ namespace Ellemex.Framework.MediaLibrary
         /// gives "c". A name with no separator gives an empty string, as does a null or empty name.
         /// </summary>
         internal static string GetEventName(string folderName)
-{
-    if (string.IsNullOrEmpty(folderName))
-    {
-        return string.Empty;
-    }
+        {
+            if (string.IsNullOrEmpty(folderName))
+            {
+                return string.Empty;
+            }
 
-    string trimpedName = folderName.TrimEnd(seps);
-    int pos = trimpedName.LastIndexOf(seps[0]);
+            string trimmedName = folderName.TrimEnd(seps);
+            int pos = trimmedName.LastIndexOf(seps[0]);
 
-    if (pos == -1)
-    {
-        pos = trimpedName.LastIndexOf(seps[1]);
-    }
+            if (pos == -1)
+            {
+                pos = trimmedName.LastIndexOf(seps[1]);
+            }
 
-    if (pos == -1)
-    {
-        trimpedName = string.Empty;
-    }
-    else
-    {
-        trimpedName = trimpedName.Substring(pos + 1);
-    }
+            if (pos == -1)
+            {
+                trimmedName = string.Empty;
+            }
+            else
+            {
+                trimmedName = trimmedName.Substring(pos + 1);
+            }
 
-    return trimpedName;
-}
+            return trimmedName;
+        }
 
         private bool ProcessChunkMediaPathChanges(MediaLibrary mediaLibrary)
         {
-            bool moreMorePathChanges = false;
+            bool morePathChanges = false;
 
             GetMediaPathChanges(mediaLibrary);
             if (pathChanges == null || pathChangesIter == null)
             {
-                return moreMorePathChanges;
+                return morePathChanges;
             }
 
             for (int i = 0; i < chunkSize; i++)
             {
-                moreMorePathChanges = pathChangesIter.MoveNext();
-                if (!moreMorePathChanges)
+                morePathChanges = pathChangesIter.MoveNext();
+                if (!morePathChanges)
                 {
                     break;
                 }
@@ -248,17 +248,17 @@ namespace Ellemex.Framework.MediaLibrary
 
             // The change list is used up. The index is stored before refreshing so the next fetch
             // starts after the changes just applied. Otherwise only this chunk's edits are saved.
-            if (!moreMorePathChanges)
+            if (!morePathChanges)
             {
                 mediaLibrary.StoreLastPathmapperUpdateIndex(myCurrentPathMapperUpdateIndex);
-                moreMorePathChanges = RefreshMediaPathChanges(mediaLibrary);
+                morePathChanges = RefreshMediaPathChanges(mediaLibrary);
             }
             else
             {
                 mediaLibrary.Save();
             }
 
-            return moreMorePathChanges;
+            return morePathChanges;
         }
 
         #endregion
@@ -303,18 +303,18 @@ namespace Ellemex.Framework.MediaLibrary
 
         private bool ProcessChunkMediaObjectChanges(MediaLibrary mediaLibrary)
         {
-            bool moreMorePathChanges = false;
+            bool moreObjectChanges = false;
 
             GetMediaObjectChanges(mediaLibrary);
             if (mdChanges == null || mdChangesIter == null)
             {
-                return moreMorePathChanges;
+                return moreObjectChanges;
             }
 
             for (int i = 0; i < chunkSize; i++)
             {
-                moreMorePathChanges = mdChangesIter.MoveNext();
-                if (!moreMorePathChanges)
+                moreObjectChanges = mdChangesIter.MoveNext();
+                if (!moreObjectChanges)
                 {
                     break;
                 }
@@ -380,17 +380,17 @@ namespace Ellemex.Framework.MediaLibrary
             }
 
             // The metadata index is stored only once the whole list has been consumed.
-            if (!moreMorePathChanges)
+            if (!moreObjectChanges)
             {
                 mediaLibrary.StoreLastMetadataUpdateIndex(myCurrentMetadataUpdateIndex);
-                moreMorePathChanges = RefreshMediaObjectChanges(mediaLibrary);
+                moreObjectChanges = RefreshMediaObjectChanges(mediaLibrary);
             }
             else
             {
                 mediaLibrary.Save();
             }
 
-            return moreMorePathChanges;
+            return moreObjectChanges;
         }
 
         #endregion
