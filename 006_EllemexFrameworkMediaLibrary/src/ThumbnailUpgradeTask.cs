@@ -145,13 +145,13 @@ namespace Ellemex.Framework.MediaLibrary
                     var filePath = MediaPath.CreateFromWindowsPath(volumeDescriptor, windowsFilePath, false);
                     var mediaObjectId = File.GetMediaObjectId(file, chunkIt.Current.FolderId, LibraryAdapter.IsNamePlainInDatabase(libraryAdapter.SupportedFeatures));
 
-                    bool isLargeThumbnailThumbnailTransfered = false;
-                    bool isSmallThumbnailTransfered = false;
-                    isLargeThumbnailThumbnailTransfered = TransferThumbnail(filePath, mediaObjectId, ThumbnailSize.Large, file.FileModificationTime);
-                    isSmallThumbnailTransfered = TransferThumbnail(filePath, mediaObjectId, ThumbnailSize.Small, file.FileModificationTime);
+                    bool isLargeThumbnailTransferred = false;
+                    bool isSmallThumbnailTransferred = false;
+                    isLargeThumbnailTransferred = TransferThumbnail(filePath, mediaObjectId, ThumbnailSize.Large, file.FileModificationTime);
+                    isSmallThumbnailTransferred = TransferThumbnail(filePath, mediaObjectId, ThumbnailSize.Small, file.FileModificationTime);
                     // Marks that this run has written thumbnails, which turns off the up-to-date
                     // shortcut in QueryFiles.
-                    if (isLargeThumbnailThumbnailTransfered || isSmallThumbnailTransfered)
+                    if (isLargeThumbnailTransferred || isSmallThumbnailTransferred)
                     {
                         hasThumbnailExtracted = true;
                     }
