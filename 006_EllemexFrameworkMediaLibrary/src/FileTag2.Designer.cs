@@ -17,7 +17,7 @@ namespace Ellemex.Framework.MediaLibrary
     {
         private const int queryBlockSize = 1024;
 
-        #region updataGlobalComponent
+        #region Queries
         private static QueryAdapter2<Entities, int, int, IQueryable<FileTag2>> FilesQuery;
         private static QueryAdapter2<Entities, int, int, IQueryable<FileTag2>> TagsQuery;
 
@@ -158,28 +158,28 @@ namespace Ellemex.Framework.MediaLibrary
         #endregion
         #region update&high api function
 
-        private static void AddFileTagsLowLevel(System.Data.Common.DbConnection connection, long key, byte[] keyKist, byte keyType)
+        private static void AddFileTagsLowLevel(System.Data.Common.DbConnection connection, long key, byte[] keyList, byte keyType)
         {
             using (var command = connection.CreateCommand())
             {
-                command.CommandText = string.Format(System.Globalization.CultureInfo.InvariantCulture, "INSERT INTO FileTag2 (PrimaryKey, KeyType, KeyNumber, KeyList) VALUES (\"{0}\", \"{1}\", \"{2}\", ?)", key, keyType, (int)(keyKist.Length / System.Runtime.InteropServices.Marshal.SizeOf(typeof(Int32))));
+                command.CommandText = string.Format(System.Globalization.CultureInfo.InvariantCulture, "INSERT INTO FileTag2 (PrimaryKey, KeyType, KeyNumber, KeyList) VALUES (\"{0}\", \"{1}\", \"{2}\", ?)", key, keyType, keyList.Length / System.Runtime.InteropServices.Marshal.SizeOf(typeof(Int32)));
                 var param = command.CreateParameter();
                 param.ParameterName = "KeyList";
                 param.DbType = System.Data.DbType.Binary;
-                param.Value = keyKist;
+                param.Value = keyList;
                 command.Parameters.Add(param);
                 command.ExecuteNonQuery();
             }
         }
 
-        private static void AddFileTagsLowLevel(System.Data.Common.DbConnection connection, long key, System.Collections.Generic.List<byte> keyKist, byte keyType)
+        private static void AddFileTagsLowLevel(System.Data.Common.DbConnection connection, long key, System.Collections.Generic.List<byte> keyList, byte keyType)
         {
-            AddFileTagsLowLevel(connection, key, keyKist.ToArray(), keyType);
+            AddFileTagsLowLevel(connection, key, keyList.ToArray(), keyType);
         }
 
-        private static void AddFileTagsLowLevel(System.Data.Common.DbConnection connection, long key, System.Collections.Generic.List<int> keyKist, byte keyType)
+        private static void AddFileTagsLowLevel(System.Data.Common.DbConnection connection, long key, System.Collections.Generic.List<int> keyList, byte keyType)
         {
-            AddFileTagsLowLevel(connection, key, FileTag2.GetBinaryFromkeyList(keyKist.ToArray()), keyType);
+            AddFileTagsLowLevel(connection, key, FileTag2.GetBinaryFromKeyList(keyList.ToArray()), keyType);
         }
 
         internal static void UpgradeFromOldFileTag(System.Data.Common.DbConnection connection)
@@ -252,7 +252,7 @@ namespace Ellemex.Framework.MediaLibrary
             }
         }
 
-        private static byte[] GetBinaryFromkeyList(int[] pkList)
+        private static byte[] GetBinaryFromKeyList(int[] pkList)
         {
             int dataLength = pkList.Length * System.Runtime.InteropServices.Marshal.SizeOf(typeof(Int32));
             var result = new byte[dataLength];
@@ -264,7 +264,7 @@ namespace Ellemex.Framework.MediaLibrary
         {
             if (pkList != null)
             {
-                fileTag2.KeyList = FileTag2.GetBinaryFromkeyList(pkList);
+                fileTag2.KeyList = FileTag2.GetBinaryFromKeyList(pkList);
                 return pkList.Length;
             }
             else
@@ -490,7 +490,7 @@ namespace Ellemex.Framework.MediaLibrary
             return modified;
         }
 
-        private static void ReoprtTagKeyListChangedAsync(MediaLibrary library, System.Collections.Generic.SortedList<int, int[]> changedEntry)
+        private static void ReportTagKeyListChangedAsync(MediaLibrary library, System.Collections.Generic.SortedList<int, int[]> changedEntry)
         {
             if (changedEntry != null && changedEntry.Any())
             {
@@ -570,7 +570,7 @@ namespace Ellemex.Framework.MediaLibrary
                 modified = true;
             }
 
-            FileTag2.ReoprtTagKeyListChangedAsync(library, tagChangedEntry);
+            FileTag2.ReportTagKeyListChangedAsync(library, tagChangedEntry);
             return modified;
         }
 
@@ -614,9 +614,9 @@ namespace Ellemex.Framework.MediaLibrary
             return modified;
         }
 
-        private class QueryAsycParameter<T>
+        private class QueryAsyncParameter<T>
         {
-            public QueryAsycParameter()
+            public QueryAsyncParameter()
             {
                 this.ResultList = new System.Collections.Generic.List<T>();
             }
@@ -631,12 +631,12 @@ namespace Ellemex.Framework.MediaLibrary
 
             public QueryAdapter2<Entities, int, int, IQueryable<T>> Query { get; set; }
 
-            public Action<MediaLibrary, QueryAsycParameter<T>> Action { get; set; }
+            public Action<MediaLibrary, QueryAsyncParameter<T>> Action { get; set; }
 
             public int[] KeyList { get; set; }
         }
 
-        private static void QueryAsync<T>(MediaLibrary library, QueryAsycParameter<T> queryParameter)
+        private static void QueryAsync<T>(MediaLibrary library, QueryAsyncParameter<T> queryParameter)
         {
             library.BeginAysncInvoke();
             library.BeginInvoke((MediaLibrary mediaLibrary) =>
@@ -698,7 +698,7 @@ namespace Ellemex.Framework.MediaLibrary
                 return;
             }
 
-            var queryParameter = new QueryAsycParameter<File>
+            var queryParameter = new QueryAsyncParameter<File>
             {
                 PrimaryKeys = keyList,
                 StartIndex = 0,
@@ -710,33 +710,33 @@ namespace Ellemex.Framework.MediaLibrary
             FileTag2.QueryAsync(library, queryParameter);
         }
 
-        private static void TriggerEntry(MediaLibrary library, QueryAsycParameter<Ellemex.Framework.MediaLibrary.File> arg0)
+        private static void TriggerEntry(MediaLibrary library, QueryAsyncParameter<Ellemex.Framework.MediaLibrary.File> parameter)
         {
-            foreach (var file in arg0.ResultList)
+            foreach (var file in parameter.ResultList)
             {
                 file.IsMetadataNeededWriteBack = true;
             }
 
-            if (arg0.ResultList.Any())
+            if (parameter.ResultList.Any())
             {
                 library.Save();
             }
         }
 
-        private static void DeleteEntry3(MediaLibrary library, QueryAsycParameter<Ellemex.Framework.MediaLibrary.FileTag2> arg0)
+        private static void DeleteEntryKeys(MediaLibrary library, QueryAsyncParameter<Ellemex.Framework.MediaLibrary.FileTag2> parameter)
         {
             System.Collections.Generic.SortedList<int, int[]> changedList = null;
-            var ft0 = arg0.ResultList.FirstOrDefault();
+            var firstEntry = parameter.ResultList.FirstOrDefault();
             bool triggerUpdate = false;
-            if (ft0 != null && ft0.KeyType == (byte)FileTagType.Tag)
+            if (firstEntry != null && firstEntry.KeyType == (byte)FileTagType.Tag)
             {
                 triggerUpdate = true;
                 changedList = new System.Collections.Generic.SortedList<int, int[]>();
             }
 
-            foreach (var ft in arg0.ResultList)
+            foreach (var ft in parameter.ResultList)
             {
-                if (FileTag2.DeleteKeyList(ft, arg0.KeyList, changedList))
+                if (FileTag2.DeleteKeyList(ft, parameter.KeyList, changedList))
                 {
                     if (triggerUpdate && ft.KeyNumber == 0)
                     {
@@ -751,18 +751,18 @@ namespace Ellemex.Framework.MediaLibrary
                 }
             }
 
-            if (arg0.ResultList.Any())
+            if (parameter.ResultList.Any())
             {
                 library.Save();
                 library.SimpleIpc.Broadcast(Ellemex.Framework.SmmContracts.SimpleIpcMessage.DataChanged);
-                FileTag2.ReoprtTagKeyListChangedAsync(library, changedList);
+                FileTag2.ReportTagKeyListChangedAsync(library, changedList);
             }
         }
 
-        private static void DeleteEntry2(MediaLibrary library, QueryAsycParameter<FileTag2> arg0)
+        private static void DeleteEntryRows(MediaLibrary library, QueryAsyncParameter<FileTag2> parameter)
         {
             int[] keyList = null;
-            foreach (var ft in arg0.ResultList)
+            foreach (var ft in parameter.ResultList)
             {
                 int[] currentKeyList = FileTag2.GetAllPrimaryKeyFromBinary(ft.KeyList, ft.KeyNumber);
                 FileTag2.AddPrimaryKeys(ref keyList, currentKeyList);
@@ -775,9 +775,9 @@ namespace Ellemex.Framework.MediaLibrary
                 }
             }
 
-            if (arg0.ResultList.Any())
+            if (parameter.ResultList.Any())
             {
-                bool isFileType = arg0.ResultList.First().KeyType == (byte)FileTagType.File;
+                bool isFileType = parameter.ResultList.First().KeyType == (byte)FileTagType.File;
                 if (!isFileType)
                 {
                     FileTag2.TriggerTagWriteBack(library, keyList);
@@ -787,14 +787,14 @@ namespace Ellemex.Framework.MediaLibrary
                 library.SimpleIpc.Broadcast(Ellemex.Framework.SmmContracts.SimpleIpcMessage.DataChanged);
                 if (keyList != null && keyList.Length != 0)
                 {
-                    int[] mainKeyList = arg0.ResultList.Select(ft2 => (int)ft2.PrimaryKey).ToArray();
-                    var queryParameter = new QueryAsycParameter<FileTag2>
+                    int[] mainKeyList = parameter.ResultList.Select(ft2 => (int)ft2.PrimaryKey).ToArray();
+                    var queryParameter = new QueryAsyncParameter<FileTag2>
                     {
                         PrimaryKeys = keyList,
                         StartIndex = 0,
                         MaxNumber = 200,
                         Query = (isFileType ? FileTag2.TagsQuery : FileTag2.FilesQuery),
-                        Action = FileTag2.DeleteEntry3,
+                        Action = FileTag2.DeleteEntryKeys,
                         KeyList = mainKeyList
                     };
 
@@ -805,13 +805,13 @@ namespace Ellemex.Framework.MediaLibrary
 
         internal static void DeleteEntry(MediaLibrary library, int[] keys, FileTagType type)
         {
-            var queryParameter = new QueryAsycParameter<FileTag2>
+            var queryParameter = new QueryAsyncParameter<FileTag2>
             {
                 PrimaryKeys = keys,
                 StartIndex = 0,
                 MaxNumber = 200,
                 Query = (type == FileTagType.File) ? FileTag2.FilesQuery : FileTag2.TagsQuery,
-                Action = FileTag2.DeleteEntry2,
+                Action = FileTag2.DeleteEntryRows,
             };
 
             FileTag2.QueryAsync(library, queryParameter);
@@ -955,7 +955,7 @@ namespace Ellemex.Framework.MediaLibrary
                 }
             });
 
-            FileTag2.ReoprtTagKeyListChangedAsync(library, changedList);
+            FileTag2.ReportTagKeyListChangedAsync(library, changedList);
             return isDeleted;
         }
 
@@ -1007,8 +1007,7 @@ namespace Ellemex.Framework.MediaLibrary
 
             if (fileFileTag2 != null)
             {
-                var sourceKeyList = FileTag2.GetAllPrimaryKeyFromBinary(fileFileTag2.KeyList, fileFileTag2.KeyNumber);
-                return sourceKeyList;
+                return FileTag2.GetAllPrimaryKeyFromBinary(fileFileTag2.KeyList, fileFileTag2.KeyNumber);
             }
 
             return null;
@@ -1025,8 +1024,7 @@ namespace Ellemex.Framework.MediaLibrary
 
             if (tagFileTag2 != null)
             {
-                var sourceKeyList = FileTag2.GetAllPrimaryKeyFromBinary(tagFileTag2.KeyList, tagFileTag2.KeyNumber);
-                return sourceKeyList;
+                return FileTag2.GetAllPrimaryKeyFromBinary(tagFileTag2.KeyList, tagFileTag2.KeyNumber);
             }
 
             return null;
@@ -1137,7 +1135,7 @@ namespace Ellemex.Framework.MediaLibrary
                     fileTagQueryable,
                     new System.Linq.Expressions.Expression[]
                     {
-                                System.Linq.Expressions.Expression.Property(entitiesContextExp, (MethodInfo)typeof(Entities).GetMethod("get_FileTag2")),
+                                System.Linq.Expressions.Expression.Property(entitiesContextExp, typeof(Entities).GetMethod("get_FileTag2")),
                                 System.Linq.Expressions.Expression.Quote
                                 (
                                         System.Linq.Expressions.Expression.Lambda<Func<FileTag2, bool>>
@@ -1148,18 +1146,18 @@ namespace Ellemex.Framework.MediaLibrary
                                                         (
                                                                 System.Linq.Expressions.Expression.GreaterThanOrEqual
                                                                 (
-                                                                            System.Linq.Expressions.Expression.Property(filterFileTag2Exp, (MethodInfo)typeof(FileTag2).GetMethod("get_PrimaryKey")),
+                                                                            System.Linq.Expressions.Expression.Property(filterFileTag2Exp, typeof(FileTag2).GetMethod("get_PrimaryKey")),
                                                                             System.Linq.Expressions.Expression.Convert(startKeyExp, typeof(long))
                                                                 ),
                                                                System.Linq.Expressions.Expression.LessThanOrEqual
                                                                (
-                                                                            System.Linq.Expressions.Expression.Property(filterFileTag2Exp, (MethodInfo)typeof(FileTag2).GetMethod("get_PrimaryKey")),
+                                                                            System.Linq.Expressions.Expression.Property(filterFileTag2Exp, typeof(FileTag2).GetMethod("get_PrimaryKey")),
                                                                             System.Linq.Expressions.Expression.Convert(endKeyExp, typeof(long))
                                                                 )
                                                          ),
                                                          System.Linq.Expressions.Expression.Equal
                                                          (
-                                                                 System.Linq.Expressions.Expression.Convert(System.Linq.Expressions.Expression.Property(filterFileTag2Exp, (MethodInfo)typeof(FileTag2).GetMethod("get_KeyType")), typeof(int)),
+                                                                 System.Linq.Expressions.Expression.Convert(System.Linq.Expressions.Expression.Property(filterFileTag2Exp, typeof(FileTag2).GetMethod("get_KeyType")), typeof(int)),
                                                                 System.Linq.Expressions.Expression.Convert(typeExp, typeof(int))
                                                         )
                                                      ),
@@ -1172,7 +1170,7 @@ namespace Ellemex.Framework.MediaLibrary
                     }
                 );
 
-            var queryExpExp = System.Linq.Expressions.Expression.Lambda<Func<Entities, int, int, byte, IQueryable<FileTag2>>>
+            var queryExp = System.Linq.Expressions.Expression.Lambda<Func<Entities, int, int, byte, IQueryable<FileTag2>>>
                              (
                                 System.Linq.Expressions.Expression.Call
                                 (
@@ -1185,7 +1183,7 @@ namespace Ellemex.Framework.MediaLibrary
                                        (
                                                 System.Linq.Expressions.Expression.Lambda<Func<FileTag2, long>>
                                                 (
-                                                    System.Linq.Expressions.Expression.Property(orderFileTag2Exp, (MethodInfo)typeof(FileTag2).GetMethod("get_PrimaryKey")),
+                                                    System.Linq.Expressions.Expression.Property(orderFileTag2Exp, typeof(FileTag2).GetMethod("get_PrimaryKey")),
                                                     new System.Linq.Expressions.ParameterExpression[]
                                                     {
                                                         orderFileTag2Exp
@@ -1197,7 +1195,7 @@ namespace Ellemex.Framework.MediaLibrary
                                 new System.Linq.Expressions.ParameterExpression[]{entitiesContextExp, startKeyExp, endKeyExp, typeExp}
                             );
 
-            return new QueryAdapter3<Entities, int, int, byte, IQueryable<FileTag2>>(queryExpExp);
+            return new QueryAdapter3<Entities, int, int, byte, IQueryable<FileTag2>>(queryExp);
         }
 
         private static QueryAdapter2<Entities, int, int, IQueryable<FileTag2>> CreateFileTagsByKeyQuery(FileTagType keyType)
@@ -1247,7 +1245,7 @@ namespace Ellemex.Framework.MediaLibrary
                     fileTagQueryable,
                     new System.Linq.Expressions.Expression[]
                     {
-                                System.Linq.Expressions.Expression.Property(entitiesContextExp, (MethodInfo)typeof(Entities).GetMethod("get_FileTag2")),
+                                System.Linq.Expressions.Expression.Property(entitiesContextExp, typeof(Entities).GetMethod("get_FileTag2")),
                                 System.Linq.Expressions.Expression.Quote
                                 (
                                         System.Linq.Expressions.Expression.Lambda<Func<FileTag2, bool>>
@@ -1258,18 +1256,18 @@ namespace Ellemex.Framework.MediaLibrary
                                                         (
                                                                 System.Linq.Expressions.Expression.GreaterThanOrEqual
                                                                 (
-                                                                            System.Linq.Expressions.Expression.Property(filterFileTag2Exp, (MethodInfo)typeof(FileTag2).GetMethod("get_PrimaryKey")),
+                                                                            System.Linq.Expressions.Expression.Property(filterFileTag2Exp, typeof(FileTag2).GetMethod("get_PrimaryKey")),
                                                                             System.Linq.Expressions.Expression.Convert(startKeyExp, typeof(long))
                                                                 ),
                                                                System.Linq.Expressions.Expression.LessThanOrEqual
                                                                (
-                                                                            System.Linq.Expressions.Expression.Property(filterFileTag2Exp, (MethodInfo)typeof(FileTag2).GetMethod("get_PrimaryKey")),
+                                                                            System.Linq.Expressions.Expression.Property(filterFileTag2Exp, typeof(FileTag2).GetMethod("get_PrimaryKey")),
                                                                             System.Linq.Expressions.Expression.Convert(endKeyExp, typeof(long))
                                                                 )
                                                          ),
                                                          System.Linq.Expressions.Expression.Equal
                                                          (
-                                                                 System.Linq.Expressions.Expression.Convert(System.Linq.Expressions.Expression.Property(filterFileTag2Exp, (MethodInfo)typeof(FileTag2).GetMethod("get_KeyType")), typeof(int)),
+                                                                 System.Linq.Expressions.Expression.Convert(System.Linq.Expressions.Expression.Property(filterFileTag2Exp, typeof(FileTag2).GetMethod("get_KeyType")), typeof(int)),
                                                                 System.Linq.Expressions.Expression.Constant((int)keyType)
                                                         )
                                                      ),
@@ -1282,7 +1280,7 @@ namespace Ellemex.Framework.MediaLibrary
                     }
                 );
 
-            var queryExpExp = System.Linq.Expressions.Expression.Lambda<Func<Entities, int, int, IQueryable<FileTag2>>>
+            var queryExp = System.Linq.Expressions.Expression.Lambda<Func<Entities, int, int, IQueryable<FileTag2>>>
                             (
                                System.Linq.Expressions.Expression.Call
                                (
@@ -1295,7 +1293,7 @@ namespace Ellemex.Framework.MediaLibrary
                                        (
                                                 System.Linq.Expressions.Expression.Lambda<Func<FileTag2, long>>
                                                 (
-                                                    System.Linq.Expressions.Expression.Property(orderFileTag2Exp, (MethodInfo)typeof(FileTag2).GetMethod("get_PrimaryKey")),
+                                                    System.Linq.Expressions.Expression.Property(orderFileTag2Exp, typeof(FileTag2).GetMethod("get_PrimaryKey")),
                                                     new System.Linq.Expressions.ParameterExpression[]
                                                     {
                                                         orderFileTag2Exp
@@ -1307,7 +1305,7 @@ namespace Ellemex.Framework.MediaLibrary
                                new System.Linq.Expressions.ParameterExpression[]{entitiesContextExp, startKeyExp, endKeyExp}
                            );
 
-            return new QueryAdapter2<Entities, int, int, IQueryable<FileTag2>>(queryExpExp);
+            return new QueryAdapter2<Entities, int, int, IQueryable<FileTag2>>(queryExp);
         }
 
         private static QueryAdapter2<Entities, int, int, System.Linq.IQueryable<File>>
@@ -1342,7 +1340,7 @@ namespace Ellemex.Framework.MediaLibrary
                     fileQueryable,
                     new System.Linq.Expressions.Expression[]
                     {
-                                System.Linq.Expressions.Expression.Property(entitiesContextExp, (MethodInfo)typeof(Entities).GetMethod("get_File")),
+                                System.Linq.Expressions.Expression.Property(entitiesContextExp, typeof(Entities).GetMethod("get_File")),
                                 System.Linq.Expressions.Expression.Quote
                                 (
                                         System.Linq.Expressions.Expression.Lambda<Func<File, bool>>
@@ -1353,18 +1351,18 @@ namespace Ellemex.Framework.MediaLibrary
                                                         (
                                                                 System.Linq.Expressions.Expression.GreaterThanOrEqual
                                                                 (
-                                                                            System.Linq.Expressions.Expression.Property(fileExp, (MethodInfo)typeof(File).GetMethod("get_PKFile")),
+                                                                            System.Linq.Expressions.Expression.Property(fileExp, typeof(File).GetMethod("get_PKFile")),
                                                                             System.Linq.Expressions.Expression.Convert(startKeyExp, typeof(long))
                                                                 ),
                                                                System.Linq.Expressions.Expression.LessThanOrEqual
                                                                (
-                                                                            System.Linq.Expressions.Expression.Property(fileExp, (MethodInfo)typeof(File).GetMethod("get_PKFile")),
+                                                                            System.Linq.Expressions.Expression.Property(fileExp, typeof(File).GetMethod("get_PKFile")),
                                                                             System.Linq.Expressions.Expression.Convert(endKeyExp, typeof(long))
                                                                 )
                                                          ),
                                                          System.Linq.Expressions.Expression.Equal
                                                          (
-                                                                System.Linq.Expressions.Expression.And(System.Linq.Expressions.Expression.Property(fileExp, (MethodInfo)typeof(File).GetMethod("get_StateInternal")), System.Linq.Expressions.Expression.Convert(System.Linq.Expressions.Expression.Constant(6), typeof(int?))),
+                                                                System.Linq.Expressions.Expression.And(System.Linq.Expressions.Expression.Property(fileExp, typeof(File).GetMethod("get_StateInternal")), System.Linq.Expressions.Expression.Convert(System.Linq.Expressions.Expression.Constant(6), typeof(int?))),
                                                                 System.Linq.Expressions.Expression.Convert(System.Linq.Expressions.Expression.Constant(0), typeof(int?))
                                                         )
                                                      ),
@@ -1374,13 +1372,13 @@ namespace Ellemex.Framework.MediaLibrary
                     }
                 );
 
-            var queryExpExp = System.Linq.Expressions.Expression.Lambda<Func<Entities, int, int, IQueryable<File>>>
+            var queryExp = System.Linq.Expressions.Expression.Lambda<Func<Entities, int, int, IQueryable<File>>>
                              (
                                 whereMetaWriterBody,
                                 new System.Linq.Expressions.ParameterExpression[]{entitiesContextExp, startKeyExp, endKeyExp}
                             );
 
-            return new QueryAdapter2<Entities, int, int, IQueryable<File>>(queryExpExp);
+            return new QueryAdapter2<Entities, int, int, IQueryable<File>>(queryExp);
         }
 
         private static QueryAdapter2<Entities, long, FileTagType, IQueryable<int>>
@@ -1431,7 +1429,7 @@ namespace Ellemex.Framework.MediaLibrary
                     fileTagQueryable,
                     new System.Linq.Expressions.Expression[]
                     {
-                                System.Linq.Expressions.Expression.Property(entitiesContextExp, (MethodInfo)typeof(Entities).GetMethod("get_FileTag2")),
+                                System.Linq.Expressions.Expression.Property(entitiesContextExp, typeof(Entities).GetMethod("get_FileTag2")),
                                 System.Linq.Expressions.Expression.Quote
                                 (
                                         System.Linq.Expressions.Expression.Lambda<Func<FileTag2, bool>>
@@ -1440,12 +1438,12 @@ namespace Ellemex.Framework.MediaLibrary
                                                 (
                                                          System.Linq.Expressions.Expression.Equal
                                                          (
-                                                                 System.Linq.Expressions.Expression.Convert(System.Linq.Expressions.Expression.Property(filterFileTag2Exp, (MethodInfo)typeof(FileTag2).GetMethod("get_KeyType")), typeof(int)),
+                                                                 System.Linq.Expressions.Expression.Convert(System.Linq.Expressions.Expression.Property(filterFileTag2Exp, typeof(FileTag2).GetMethod("get_KeyType")), typeof(int)),
                                                                 System.Linq.Expressions.Expression.Convert( System.Linq.Expressions.Expression.Convert(keyTypeExp, typeof(byte)), typeof(int))
                                                         ),
                                                                System.Linq.Expressions.Expression.Equal
                                                                (
-                                                                            System.Linq.Expressions.Expression.Property(filterFileTag2Exp, (MethodInfo)typeof(FileTag2).GetMethod("get_PrimaryKey")),
+                                                                            System.Linq.Expressions.Expression.Property(filterFileTag2Exp, typeof(FileTag2).GetMethod("get_PrimaryKey")),
                                                                             keyExp
                                                                 )
                                                      ),
@@ -1458,7 +1456,7 @@ namespace Ellemex.Framework.MediaLibrary
                     }
                 );
 
-            var queryExpExp = System.Linq.Expressions.Expression.Lambda<Func<Entities, long, FileTagType, IQueryable<int>>>
+            var queryExp = System.Linq.Expressions.Expression.Lambda<Func<Entities, long, FileTagType, IQueryable<int>>>
                              (
                                 System.Linq.Expressions.Expression.Call
                                 (
@@ -1471,7 +1469,7 @@ namespace Ellemex.Framework.MediaLibrary
                                        (
                                                 System.Linq.Expressions.Expression.Lambda<Func<FileTag2, int>>
                                                 (
-                                                    System.Linq.Expressions.Expression.Property(selectFileTag2Exp, (MethodInfo)typeof(FileTag2).GetMethod("get_KeyNumber")),
+                                                    System.Linq.Expressions.Expression.Property(selectFileTag2Exp, typeof(FileTag2).GetMethod("get_KeyNumber")),
                                                     new System.Linq.Expressions.ParameterExpression[]
                                                     {
                                                         selectFileTag2Exp
@@ -1483,7 +1481,7 @@ namespace Ellemex.Framework.MediaLibrary
                                 new System.Linq.Expressions.ParameterExpression[]{entitiesContextExp, keyExp, keyTypeExp}
                             );
 
-            return new QueryAdapter2<Entities, long, FileTagType, IQueryable<int>>(queryExpExp);
+            return new QueryAdapter2<Entities, long, FileTagType, IQueryable<int>>(queryExp);
         }
 
         static FileTag2()
