@@ -172,7 +172,7 @@ namespace Ellemex.Tests
                 foreach (var file in library.Entities.File)
                     file.StateInternal |= (int)(FileStates.IsFileDeleting | FileStates.IsFolderDeleting);
                 library.Save();
-                return library.FileEraser.EarseAll(library).ToList();
+                return library.FileEraser.EraseAll(library).ToList();
             });
             WaitFor(() => { lock (completed) return completed.Contains(restarted.Single()); });
             Assert.Empty(adapter.Invoke(library => library.Entities.Folder.ToList()));

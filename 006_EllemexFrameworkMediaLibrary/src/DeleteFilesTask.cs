@@ -16,7 +16,7 @@ namespace Ellemex.Framework.MediaLibrary
         private const int queryBlockSize = 4096;
         private const int saveBlockSize = 2048;
 
-        private LibraryAdapter libraryAapter;
+        private LibraryAdapter libraryAdapter;
         private List<File> files2Process = new List<File>();
         private int startIndex = 0;
         private Folder folder4Del;
@@ -27,7 +27,7 @@ namespace Ellemex.Framework.MediaLibrary
         public DeleteFilesTask(LibraryAdapter adapter, Folder folder, int taskId)
             : base(TaskPriority.Idle)
         {
-            libraryAapter = adapter;
+            libraryAdapter = adapter;
             taskIdentity = taskId;
             folder4Del = folder;
         }
@@ -35,7 +35,7 @@ namespace Ellemex.Framework.MediaLibrary
         public DeleteFilesTask(LibraryAdapter adapter, IEnumerable<File> files, int taskId)
             : base(TaskPriority.Idle)
         {
-            libraryAapter = adapter;
+            libraryAdapter = adapter;
             taskIdentity = taskId;
             files4Del = new List<File>(files);
         }
@@ -45,7 +45,7 @@ namespace Ellemex.Framework.MediaLibrary
             if (startIndex >= files2Process.Count)
             {
                 startIndex = 0;
-                libraryAapter.Invoke(
+                libraryAdapter.Invoke(
                     mediaLibrary =>
                     {
                         // Fetch new block of files
@@ -96,7 +96,7 @@ namespace Ellemex.Framework.MediaLibrary
                 // No more?
                 return files2Process.Any();
             }
-            libraryAapter.Invoke(
+            libraryAdapter.Invoke(
                 mediaLibrary =>
                 {
                     var deletedFiles = new List<File>();

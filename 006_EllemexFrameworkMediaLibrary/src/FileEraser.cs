@@ -43,7 +43,7 @@ namespace Ellemex.Framework.MediaLibrary
             // added.
             var task = new ResetFileStateTask(files, libraryAdapter);
             libraryAdapter.TaskScheduler.Add(task);
-            return Earse(files);
+            return Erase(files);
         }
         public int DeleteFolder(Folder folder)
         {
@@ -53,10 +53,10 @@ namespace Ellemex.Framework.MediaLibrary
             }
             var task = new ResetFileStateTask(folder, libraryAdapter);
             libraryAdapter.TaskScheduler.Add(task);
-            return Earse(folder);
+            return Erase(folder);
         }
 
-        public IEnumerable<int> EarseAll(MediaLibrary mediaLibrary)
+        public IEnumerable<int> EraseAll(MediaLibrary mediaLibrary)
         {
             var result = new List<int>();
             // Finds folders that still have files flagged IsFolderDeleting and restarts their
@@ -67,31 +67,31 @@ namespace Ellemex.Framework.MediaLibrary
                         select folder).Distinct();
             foreach (Folder folder in fileInDelete)
             {
-                result.Add(Earse(folder));
+                result.Add(Erase(folder));
             }
             return result;
         }
 
-        public int Earse(Folder folder)
+        public int Erase(Folder folder)
         {
             // Interlocked keeps ids unique when jobs are started from several threads.
             int taskId = Interlocked.Increment(ref startId);
             var task = new DeleteFilesTask(libraryAdapter, folder, taskId);
-            task.Completed += OnTaskCompelete;
+            task.Completed += OnTaskComplete;
             libraryAdapter.TaskScheduler.Add(task);
             return taskId;
         }
 
-        public int Earse(IEnumerable<File> files)
+        public int Erase(IEnumerable<File> files)
         {
             int taskId = Interlocked.Increment(ref startId);
             var task = new DeleteFilesTask(libraryAdapter, files, taskId);
-            task.Completed += OnTaskCompelete;
+            task.Completed += OnTaskComplete;
             libraryAdapter.TaskScheduler.Add(task);
             return taskId;
         }
 
-        private void OnTaskCompelete(object sender, TaskCompletedEventArgs args)
+        private void OnTaskComplete(object sender, TaskCompletedEventArgs args)
         {
             // The handler is detached only when a subscriber exists. With no subscriber, the task
             // keeps its handler and completion goes unreported.
@@ -100,7 +100,7 @@ namespace Ellemex.Framework.MediaLibrary
                 var deleteTask = args.Task as DeleteFilesTask;
                 if (deleteTask != null)
                 {
-                    deleteTask.Completed -= OnTaskCompelete;
+                    deleteTask.Completed -= OnTaskComplete;
                     ErasingCompleted(this, new ErasingCompletedEventArgs(deleteTask.TaskIdentity));
                 }
             }

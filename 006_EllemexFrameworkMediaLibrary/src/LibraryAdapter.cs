@@ -493,10 +493,10 @@ namespace Ellemex.Framework.MediaLibrary
             this.MediaLibraryLoaded(this, EventArgs.Empty);
 
           // OnMediaLibraryCleaning is called only when at least one orphan file ID was erased.
-          IEnumerable<int> earsedFileIDsList = fileEraser.EarseAll(value);
-          if (earsedFileIDsList.Any())
+          IEnumerable<int> erasedFileIDsList = fileEraser.EraseAll(value);
+          if (erasedFileIDsList.Any())
           {
-            this.OnMediaLibraryCleaning(CleaningType.OrphanFiles, earsedFileIDsList);
+            this.OnMediaLibraryCleaning(CleaningType.OrphanFiles, erasedFileIDsList);
           }
         }));
       
@@ -635,7 +635,7 @@ namespace Ellemex.Framework.MediaLibrary
     #endregion
 
     #region thread safe operations
-    #region DisaptcherCheckAccess
+    #region DispatcherCheckAccess
 
     /// <summary>
     /// Checks if the current thread is allowed to execute media library tasks.
@@ -651,7 +651,7 @@ namespace Ellemex.Framework.MediaLibrary
     #endregion
     #endregion
 
-    #region Allow to Subscribe FilsChanged-Events
+    #region Allow to Subscribe FilesChanged-Events
     /// <summary>
     /// Adds the file changed event sink.
     /// </summary>

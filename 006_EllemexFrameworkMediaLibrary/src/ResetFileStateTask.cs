@@ -15,7 +15,7 @@ namespace Ellemex.Framework.MediaLibrary
         private const int queryBlockSize = 4096;
         private const int saveBlockSize = 2048;
 
-        private LibraryAdapter libraryAapter;
+        private LibraryAdapter libraryAdapter;
         private Folder folder2Delete;
         private List<File> files2Delete = new List<File>();
         private int startIndex = 0;
@@ -24,7 +24,7 @@ namespace Ellemex.Framework.MediaLibrary
             : base(TaskPriority.Idle)
         {
             folder2Delete = folder;
-            libraryAapter = adapter;
+            libraryAdapter = adapter;
         }
 
         public ResetFileStateTask(IEnumerable<File> files, LibraryAdapter adapter)
@@ -33,7 +33,7 @@ namespace Ellemex.Framework.MediaLibrary
             // The list is copied, so later changes to the caller's sequence don't alter the work
             // list.
             files2Delete = new List<File>(files);
-            libraryAapter = adapter;
+            libraryAdapter = adapter;
         }
         protected override bool ProcessChunk()
         {
@@ -48,7 +48,7 @@ namespace Ellemex.Framework.MediaLibrary
                 }
                 // The query skips files already flagged IsFileDeleting, so each fetch returns only
                 // unflagged files. The loop ends once a fetch comes back empty.
-                libraryAapter.Invoke(
+                libraryAdapter.Invoke(
                     mediaLibrary =>
                     {
                         // Fetch new block of files
@@ -64,10 +64,10 @@ namespace Ellemex.Framework.MediaLibrary
                 // No more?
                 return files2Delete.Any();
             }
-            libraryAapter.Invoke(
+            libraryAdapter.Invoke(
                 mediaLibrary =>
                 {
-                    // Files flagged as part of a folder also get IsFolderDeleting, which EarseAll
+                    // Files flagged as part of a folder also get IsFolderDeleting, which EraseAll
                     // uses to find folders whose removal must resume.
                     var fileStates = FileStates.IsFileDeleting;
                     if (folder2Delete != null)

@@ -76,18 +76,18 @@ namespace Ellemex.Framework.MediaLibrary
                 throw new ArgumentNullException("context");
             // tagKey goes into FKTagorPerson and is read as a tag or a person key depending on
             // tagType.
-            SmartAlbumTag smartAblumTag = SmartAlbumTag.CreateSmartAlbumTag(0, smartAlbumKey, tagKey);
-            smartAblumTag.SmartAlbumTagType = tagType;
-            smartAblumTag.TagName = tagName;
-            smartAblumTag.Subtype = subtype;
+            SmartAlbumTag smartAlbumTag = SmartAlbumTag.CreateSmartAlbumTag(0, smartAlbumKey, tagKey);
+            smartAlbumTag.SmartAlbumTagType = tagType;
+            smartAlbumTag.TagName = tagName;
+            smartAlbumTag.Subtype = subtype;
             // The state is stored as a byte, so a SmartAlbumTagState value outside 0 to 255 is
             // truncated.
-            smartAblumTag.TagState = (byte)tagState;
+            smartAlbumTag.TagState = (byte)tagState;
             // Save runs straight after the add, so a failure there leaves the entity attached but
             // unsaved.
-            context.AddToSmartAlbumTag(smartAblumTag);
+            context.AddToSmartAlbumTag(smartAlbumTag);
             context.Save();
-            return smartAblumTag;
+            return smartAlbumTag;
         }
 
         public static SmartAlbumTag GetSmartAlbumTag(Entities entities, long primaryKey)
@@ -101,9 +101,9 @@ namespace Ellemex.Framework.MediaLibrary
         /// Attaches the album, then the tag or the person depending on type; for any other type
         /// only the album is set.
         /// </summary>
-        SmartAlbumTag FillSmartAlbumAndTag(SmartAlbum smartAblum, SmartAlbumTagType type, Tag tag, Person person)
+        SmartAlbumTag FillSmartAlbumAndTag(SmartAlbum smartAlbum, SmartAlbumTagType type, Tag tag, Person person)
         {
-            this.SmartAlbum = smartAblum;
+            this.SmartAlbum = smartAlbum;
             if (type == SmartAlbumTagType.NormalTag)
                 this.Tag = tag;
             else if (type == SmartAlbumTagType.PersonTag)

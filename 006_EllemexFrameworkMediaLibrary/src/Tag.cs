@@ -501,7 +501,7 @@ namespace Ellemex.Framework.MediaLibrary
                 int[] existingTagKeys = FileTag2.GetAllPrimaryKeyFromBinary(fileTag2.KeyList, fileTag2.KeyNumber);
 
                 // Only keys the file does not already carry are passed on to be added.
-                int[] newTags2Add = GetKeyUnqiue(tags2Add, existingTagKeys);
+                int[] newTags2Add = GetKeyUnique(tags2Add, existingTagKeys);
 
                 if (FileTag2.AddFileTags(mediaLibrary, new int[] { (int)file.PKFile }, newTags2Add))
                 {
@@ -510,7 +510,7 @@ namespace Ellemex.Framework.MediaLibrary
 
                 // Keys the file has but the new name list does not; these are candidates for
                 // removal.
-                int[] tagKeys2Del = GetKeyUnqiue(existingTagKeys, tags2Add);
+                int[] tagKeys2Del = GetKeyUnique(existingTagKeys, tags2Add);
 
                 // Folder tags are kept on the file: every candidate that is a folder tag is taken
                 // out of tagKeys2Del, and the other tags that remain are then deleted below.
@@ -574,7 +574,7 @@ namespace Ellemex.Framework.MediaLibrary
         /// arrays must be sorted ascending for the binary searches to hold. If either array is null
         /// or empty, the first array itself is returned, not a copy.
         /// </summary>
-        private static int[] GetKeyUnqiue(int[] keys, int[] keysExcluded)
+        private static int[] GetKeyUnique(int[] keys, int[] keysExcluded)
         {
             if (keys == null || keys.Length == 0 || keysExcluded == null || keysExcluded.Length == 0)
             {
@@ -583,44 +583,44 @@ namespace Ellemex.Framework.MediaLibrary
 
             List<int> unique = new List<int>();
 
-            int count1 = 0;
-            int count2 = 0;
+            int keyIndex = 0;
+            int excludedIndex = 0;
 
-            while (count1 < keys.Length)
+            while (keyIndex < keys.Length)
             {
                 // Once the excluded keys are used up, no further key can match, so the rest of
                 // keys is copied in one block below.
-                if (count2 >= keysExcluded.Length)
+                if (excludedIndex >= keysExcluded.Length)
                 {
                     break;
                 }
 
-                // Searches only from count2 onward, because both arrays are sorted ascending, so a
+                // Searches only from excludedIndex onward, because both arrays are sorted ascending, so a
                 // found or insertion index never moves back. Example: keys {2,5,9}, excluded
-                // {5,7}: 2 gives ~0, kept; 5 is found at 0, count2 becomes 1; 9 gives ~2, kept;
+                // {5,7}: 2 gives ~0, kept; 5 is found at 0, excludedIndex becomes 1; 9 gives ~2, kept;
                 // result {2,9}.
-                count2 = Array.BinarySearch(keysExcluded, count2, keysExcluded.Length - count2, keys[count1]);
-                if (count2 >= 0)
+                excludedIndex = Array.BinarySearch(keysExcluded, excludedIndex, keysExcluded.Length - excludedIndex, keys[keyIndex]);
+                if (excludedIndex >= 0)
                 {
-                    ++count2;
+                    ++excludedIndex;
                 }
                 else
                 {
-                    count2 = ~count2;
-                    unique.Add(keys[count1]);
+                    excludedIndex = ~excludedIndex;
+                    unique.Add(keys[keyIndex]);
                 }
 
-                count1 = count1 + 1;
+                keyIndex = keyIndex + 1;
             }
 
             // Keys still left after the loop stop early; none of them can be excluded.
-            int length = keys.Length - count1;
+            int length = keys.Length - keyIndex;
             // Guards against copying the current key twice: when the loop breaks right after
-            // adding a key, count1 may still point at that key.
-            if (length > 0 && unique.Count > 0 && unique.Last() == keys[count1])
+            // adding a key, keyIndex may still point at that key.
+            if (length > 0 && unique.Count > 0 && unique.Last() == keys[keyIndex])
             {
                 length--;
-                count1++;
+                keyIndex++;
             }
 
             int[] newKeys = new int[unique.Count + length];
@@ -629,7 +629,7 @@ namespace Ellemex.Framework.MediaLibrary
 
             if (length > 0)
             {
-                Array.Copy(keys, count1, newKeys, unique.Count, length);
+                Array.Copy(keys, keyIndex, newKeys, unique.Count, length);
             }
 
             return newKeys;
@@ -639,7 +639,7 @@ namespace Ellemex.Framework.MediaLibrary
         {
             // The first splitter character is not allowed, because splitting stored tag names on
             // it would break a name into parts.
-            if (c == TagNamesConvert.spliters[0])
+            if (c == TagNamesConvert.splitters[0])
             {
                 return false;
             }

@@ -11,7 +11,7 @@ namespace Ellemex.Framework.MediaLibrary
     /// </summary>
     class TagNamesConvert : IMetadataValueConverter
     {
-        internal static char[] spliters = new char[] { ';' };
+        internal static char[] splitters = new char[] { ';' };
         public static string Join(IEnumerable<string> tagNames)
         {
             return string.Join(";", tagNames);
@@ -26,7 +26,7 @@ namespace Ellemex.Framework.MediaLibrary
         {
             // Null gives an empty list. Each piece is trimmed, so "a; ;b" yields "a","b". Names
             // are not de-duplicated.
-            IEnumerable<string> resultTags = tagNames == null ? new List<string>() : tagNames.Split(TagNamesConvert.spliters).Select(tagName => !string.IsNullOrEmpty(tagName)? tagName.Trim() : "");
+            IEnumerable<string> resultTags = tagNames == null ? new List<string>() : tagNames.Split(TagNamesConvert.splitters).Select(tagName => !string.IsNullOrEmpty(tagName)? tagName.Trim() : "");
             // This filter is lazy, so it runs again on every enumeration.
             resultTags = resultTags.Where(tagName => !string.IsNullOrEmpty(tagName));
             return resultTags;

@@ -28,7 +28,7 @@ namespace Ellemex.Framework.MediaLibrary
         private LibraryAdapter libraryAdapter;
         private long startPkFile;
         /// <summary>
-        /// The state machine: QueryFiles loads a batch, UpgrageFile walks it one file per chunk,
+        /// The state machine: QueryFiles loads a batch, UpgradeFile walks it one file per chunk,
         /// and null ends the task.
         /// </summary>
         private Action activeSubTask;
@@ -112,10 +112,10 @@ namespace Ellemex.Framework.MediaLibrary
 
             // The batch is walked outside the dispatcher call, so each file's copy is a separate
             // chunk.
-            activeSubTask = UpgrageFile;
+            activeSubTask = UpgradeFile;
         }
 
-        private void UpgrageFile()
+        private void UpgradeFile()
         {
             if (chunkIt == null)
             {

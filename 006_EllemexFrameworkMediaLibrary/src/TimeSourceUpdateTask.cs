@@ -42,10 +42,10 @@ namespace Ellemex.Framework.MediaLibrary
         {
             List<MediaObjectId> mediaObjectIds = new List<MediaObjectId>();
             List<File> files = new List<File>();
-            libraryAdapter.Invoke(mediaLibary =>
+            libraryAdapter.Invoke(mediaLibrary =>
             {
-                var fileEntities = (from file in mediaLibary.Entities.File
-                                    from folder in mediaLibary.Entities.Folder
+                var fileEntities = (from file in mediaLibrary.Entities.File
+                                    from folder in mediaLibrary.Entities.Folder
                                     where file.ItemCreationTimeSource == 0 && file.FKFolder == folder.PKFolder && file.PKFile > startKey
                                     orderby file.PKFile
                                     select new { File = file, FolderId = folder.MediaObjectFolderId }).Take(blockSize).ToList();

@@ -10,17 +10,17 @@ namespace Ellemex.Framework.MediaLibrary.Helper
             return CreateFromOriginalFilePath(metadata.ItemUri.LocalPath);
         }
 
-        public static PathParts CreateFromOriginalFilePath(string ofp)
+        public static PathParts CreateFromOriginalFilePath(string originalFilePath)
         {
             var target = new PathParts();
 
             // A null or empty path leaves every part null.
-            if (!String.IsNullOrEmpty(ofp))
+            if (!String.IsNullOrEmpty(originalFilePath))
             {
-                string filename = Path.GetDirectoryName(ofp);
+                string filename = Path.GetDirectoryName(originalFilePath);
                 target.FullFolder = LibraryPathHelper.GetLocalFolderNamePart(filename);
-                target.Extension = Path.GetExtension(ofp);
-                target.FileName = LibraryPathHelper.GetLocalFileNamePart(ofp);
+                target.Extension = Path.GetExtension(originalFilePath);
+                target.FileName = LibraryPathHelper.GetLocalFileNamePart(originalFilePath);
                 // For C:\Music\Rock\song.mp3 this gives "Rock", and Extension gives ".mp3" with
                 // its dot.
                 target.LastPartOfFolder = Path.GetFileName(filename);
