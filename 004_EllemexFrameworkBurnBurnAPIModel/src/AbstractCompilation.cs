@@ -108,7 +108,7 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
 					Logger.Error("AbstractCompilation.BurnCompilation", "Could not cast ViewModel.OpticalDevice to BurnAPIDevice");
 					throw new InvalidOperationException("Could not cast ViewModel.OpticalDevice to BurnAPIDevice");
 				}
-				BurnAPILib.IOpticalDevice dev = devRecord.AssosiatedBurnEngineDeviceHandle;
+				BurnAPILib.IOpticalDevice dev = devRecord.AssociatedBurnEngineDeviceHandle;
 				// The second engine argument is the inverse of ShallSimulate: ShallSimulate = true
 				// passes false.
 				burnProcess.BurnEngineProgress = ((BurnAPILib.ICompilation)BurnEngineCompilationHandle).Burn(dev, !ShallSimulate, ShallVerify);
@@ -209,27 +209,27 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
 		/// </summary>
 		internal MediaType ReturnFamilyOfMediaType(MediaType mediaType)
 		{
-			MediaType fmediaType;
+			MediaType family;
 			switch (mediaType.GetHashCode() / 100)
 			{
 				default:
 					Logger.Debug("AbstractCompilation.ReturnFamilyOfMediaType", "Unknown media type");
-					fmediaType = MediaType.MTYP_UNKNOWN;
+					family = MediaType.MTYP_UNKNOWN;
 					break;
 				case 1:
-					fmediaType = MediaType.MTYP_CDROM;
+					family = MediaType.MTYP_CDROM;
 					break;
 				case 2:
-					fmediaType = MediaType.MTYP_DVD;
+					family = MediaType.MTYP_DVD;
 					break;
 				case 3:
-					fmediaType = MediaType.MTYP_BD;
+					family = MediaType.MTYP_BD;
 					break;
 				case 4:
-					fmediaType = MediaType.MTYP_OPAQUE;
+					family = MediaType.MTYP_OPAQUE;
 					break;
 			}
-			return fmediaType;
+			return family;
 		}
 
 		/// <summary>

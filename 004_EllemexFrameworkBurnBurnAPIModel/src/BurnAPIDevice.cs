@@ -13,13 +13,13 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
 		{
 			// The engine drive status is converted by numeric value. The handle must be set, or
 			// this throws NullReferenceException.
-			return (DriveStatus)this.AssosiatedBurnEngineDeviceHandle.GetDriveStatus();
+			return (DriveStatus)this.AssociatedBurnEngineDeviceHandle.GetDriveStatus();
 		}
 
 		#region new properties and methods
 
 		// this is hold internally
-		internal IOpticalDevice AssosiatedBurnEngineDeviceHandle { get; set; }
+		internal IOpticalDevice AssociatedBurnEngineDeviceHandle { get; set; }
 		#endregion
 
 		#region helper structure for storing device infos
@@ -48,7 +48,7 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
 			//important for sorting the devices in the view
 			public float sortIndex;
 
-			public IOpticalDevice assosiatedBurnAPIDevice;
+			public IOpticalDevice associatedBurnAPIDevice;
 		}
 		#endregion
 	}

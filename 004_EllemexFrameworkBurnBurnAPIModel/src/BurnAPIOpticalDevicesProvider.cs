@@ -40,7 +40,7 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
             List<UpdateDiscInfoResults> lastRead = new List<UpdateDiscInfoResults>();
             foreach (IOpticalDevice engineDevice in new BurnEngineClass().GetDevices())
             {
-                BurnAPIDevice device = new BurnAPIDevice { AssosiatedBurnEngineDeviceHandle = engineDevice, Name = engineDevice.GetProductName() };
+                BurnAPIDevice device = new BurnAPIDevice { AssociatedBurnEngineDeviceHandle = engineDevice, Name = engineDevice.GetProductName() };
                 UpdateDiscInfoResults results = ReadDeviceState(device);
                 UpdateDeviceState(results);
                 lastRead.Add(results);
@@ -115,7 +115,7 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
         /// </summary>
         private static UpdateDiscInfoResults ReadDeviceState(BurnAPIDevice device)
         {
-            IOpticalDevice engineDevice = device.AssosiatedBurnEngineDeviceHandle;
+            IOpticalDevice engineDevice = device.AssociatedBurnEngineDeviceHandle;
             UpdateDiscInfoResults results = new UpdateDiscInfoResults { Device = device, DriveStatus = device.GetDriveState() };
             MediaType media = (MediaType)engineDevice.GetMediaType();
             if (media == MediaType.None) return results;

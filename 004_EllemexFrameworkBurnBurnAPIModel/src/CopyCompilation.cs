@@ -85,7 +85,7 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
 					Logger.Error("CopyCompilation.SourceDrive", "Could not cast ViewModel.OpticalDevice to BurnAPIDevice");
 					throw new InvalidOperationException("Could not cast ViewModel.OpticalDevice to BurnAPIDevice");
 				}
-				BurnAPILib.IOpticalDevice burnDev = dev.AssosiatedBurnEngineDeviceHandle;
+				BurnAPILib.IOpticalDevice burnDev = dev.AssociatedBurnEngineDeviceHandle;
 				((BurnAPILib.ICopyCompilation)BurnEngineCompilationHandle).SetSourceDrive(burnDev);
 				OnPropertyChanged("SourceDrive");
 				// Watches the source's disc recognition so that a disc change re-raises

@@ -99,7 +99,7 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
             bool eject = true;
 
 			BurnAPIDevice device = (BurnAPIDevice)cachedTargetDevice;
-			result = device.AssosiatedBurnEngineDeviceHandle.TrayMove(eject);
+			result = device.AssociatedBurnEngineDeviceHandle.TrayMove(eject);
 			// A timeout or user abort becomes an exception, which the worker hands to
 			// ProcessCompleted as e.Error.
 			if (result == Ellemex.Framework.Burn.ViewModel.BurnError.TRAY_MOVE_TIMEOUT || result == Ellemex.Framework.Burn.ViewModel.BurnError.TRAY_MOVE_USER_ABORT)

@@ -58,10 +58,10 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
 				{
 					// The estimate is stored before the erase begins, and ProcessFinished resets
 					// it to 0.
-					burnContext.EstimatedEraseTime = ((BurnAPIDevice)cachedTargetDevice).AssosiatedBurnEngineDeviceHandle.GetEstimatedEraseTime(burnContext.FullErase);
+					burnContext.EstimatedEraseTime = ((BurnAPIDevice)cachedTargetDevice).AssociatedBurnEngineDeviceHandle.GetEstimatedEraseTime(burnContext.FullErase);
 					// EraseDisc returns the progress object that StartThread and CanAbort use, so
 					// it must be assigned first.
-					eraseProcess.BurnEngineProgress = ((BurnAPIDevice)cachedTargetDevice).AssosiatedBurnEngineDeviceHandle.EraseDisc(burnContext.FullErase);
+					eraseProcess.BurnEngineProgress = ((BurnAPIDevice)cachedTargetDevice).AssociatedBurnEngineDeviceHandle.EraseDisc(burnContext.FullErase);
 					// Abort support comes from the engine's progress object rather than being
 					// fixed. The flags are set before the thread starts, since an erase that ends
 					// at once clears them in ProcessFinished.

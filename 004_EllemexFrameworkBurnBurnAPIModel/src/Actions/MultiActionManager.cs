@@ -136,8 +136,8 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
 			}
 			// The context's device and compilation are saved so they can be restored once the
 			// queue is drained, since every work item overwrites them.
-			_orgiginalTargetdevice = BurnContext.TargetDevice;
-			_orgiginalCompilation = BurnContext.Compilation;
+			_originalTargetDevice = BurnContext.TargetDevice;
+			_originalCompilation = BurnContext.Compilation;
             // Items must be queued before Start, because the worker ends as soon as it finds the
             // queue empty. Start must not be called while the worker still runs, because
             // Thread.Start on a started thread throws ThreadStateException.
@@ -284,8 +284,8 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
 				Execute(() =>
 				{
 					// cleanup after processing Multiburn queue
-					BurnContext.TargetDevice = _orgiginalTargetdevice;
-					BurnContext.Compilation = _orgiginalCompilation;
+					BurnContext.TargetDevice = _originalTargetDevice;
+					BurnContext.Compilation = _originalCompilation;
 				});
 			}
 			// Clearing the field lets a later Start create a fresh thread.
@@ -293,8 +293,8 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
 			ManagerState = ThreadState.Stopped;
         }
 		private DependencyPropertyDescriptor _mediaWatch;
-		private OpticalDevice _orgiginalTargetdevice;
-		private ICompilation _orgiginalCompilation;
+		private OpticalDevice _originalTargetDevice;
+		private ICompilation _originalCompilation;
 
 		/// <summary>
 		/// The action runs inline on the dispatcher thread; otherwise Invoke blocks until it is
