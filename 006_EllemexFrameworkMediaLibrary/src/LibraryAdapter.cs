@@ -238,13 +238,10 @@ namespace Ellemex.Framework.MediaLibrary
               // Invoke or BeginInvoke.
               this.mediaLibrary = dispatcherThread.Invoke(DispatcherPriority.Send, new Func<MediaLibrary>(() =>
               {
-                MediaLibrary newLibrary;
                 try
                 {
-                  newLibrary = new MediaLibrary(this.fileNamePrefix, this.IsReadOnly, SupportedFeatures,
+                  return new MediaLibrary(this.fileNamePrefix, this.IsReadOnly, SupportedFeatures,
                     ipc, globalMetadataProvider, globalThumbnailProvider, this.ObjectIdPathMapper, sharedIndexerSettings, OnMediaLibraryUpgrading);
-
-                  return newLibrary;
                 }
                 catch (Exception ex)
                 {
@@ -272,10 +269,8 @@ namespace Ellemex.Framework.MediaLibrary
 
                 try
                 {
-                  newLibrary = new MediaLibrary(this.fileNamePrefix, this.IsReadOnly, SupportedFeatures,
+                  return new MediaLibrary(this.fileNamePrefix, this.IsReadOnly, SupportedFeatures,
                       ipc, globalMetadataProvider, globalThumbnailProvider, this.ObjectIdPathMapper, sharedIndexerSettings, OnMediaLibraryUpgrading);
-
-                  return newLibrary;
                 }
                 catch (Exception)
                 {
@@ -725,8 +720,8 @@ namespace Ellemex.Framework.MediaLibrary
       // Only a thumbnail provider failure caused by InvalidDataException leads to the corruption
       // count being checked again; other exceptions are ignored here.
       if (ex is ThumbnailProviderException &&
-        ((ThumbnailProviderException)ex).InnerException != null &&
-        ((ThumbnailProviderException)ex).InnerException is System.IO.InvalidDataException)
+        ex.InnerException != null &&
+        ex.InnerException is System.IO.InvalidDataException)
       {
         this.CheckThumbnailDatabaseCorruptionCount(mediaLibrary);
       }
@@ -1129,14 +1124,14 @@ namespace Ellemex.Framework.MediaLibrary
       if (!this.IsMediaLibraryLoaded)
         return;
 
-      bool bForce = false;
+      bool force = false;
       string globalCountText = this.GlobalMetadataProvider.GetConfiguration(keyThumbnailDatabaseCorruptionCount);
       int globalCount = 0;
       if (!string.IsNullOrEmpty(globalCountText))
       {
         if (!int.TryParse(globalCountText, out globalCount))
         {
-          bForce = true;
+          force = true;
         }
       }
       else
@@ -1145,7 +1140,7 @@ namespace Ellemex.Framework.MediaLibrary
         // no reset, and after a reset "0" is what gets stored.
         globalCountText = "0";
       }
-      // bForce is captured by the lambda, so an unparsable global value still forces the reset
+      // force is captured by the lambda, so an unparsable global value still forces the reset
       // inside the invocation.
       library.Invoke(mediaLibrary =>
       {
@@ -1155,13 +1150,13 @@ namespace Ellemex.Framework.MediaLibrary
         {
           if (!int.TryParse(corruptionCountConfig.Value, out libCount))
           {
-            bForce = true;
+            force = true;
           }
         }
 
         // Any mismatch triggers a reset, whether the library count is lower or higher than the
         // global one.
-        if (libCount != globalCount || bForce)
+        if (libCount != globalCount || force)
         {
           this.ResetThumbnailState(mediaLibrary);
           SetThumbnailDatabaseCorruptionCount(mediaLibrary, globalCountText);
