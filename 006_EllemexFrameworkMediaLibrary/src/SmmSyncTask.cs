@@ -84,7 +84,7 @@ namespace Ellemex.Framework.MediaLibrary
             for (int count = 0; count < compactChanges.Count(); count++)
             {
                 int iPassThrough = count;
-                List<int> removeIndiceList = new List<int>();
+                List<int> removeIndexList = new List<int>();
                 IMediaObjectId newNewValue = compactChanges[iPassThrough].NewValue;
                 // Later changes whose old value equals the newest value in the chain are folded
                 // into the entry at index count.
@@ -93,17 +93,17 @@ namespace Ellemex.Framework.MediaLibrary
                     if (newNewValue.Equals(compactChanges[iPassThrough].OldValue))
                     {
                         newNewValue = compactChanges[iPassThrough].NewValue;
-                        removeIndiceList.Add(iPassThrough);
+                        removeIndexList.Add(iPassThrough);
                     }
                 }
 
-                if (removeIndiceList.Any())
+                if (removeIndexList.Any())
                 {
-                    compactChanges[count].NewValue = compactChanges[removeIndiceList.Last()].NewValue;
+                    compactChanges[count].NewValue = compactChanges[removeIndexList.Last()].NewValue;
                     // Removes from the highest index down so the indices still to be removed stay
                     // valid.
-                    removeIndiceList.Reverse();
-                    removeIndiceList.ForEach(iTarget => compactChanges.RemoveAt(iTarget));
+                    removeIndexList.Reverse();
+                    removeIndexList.ForEach(iTarget => compactChanges.RemoveAt(iTarget));
                 }
             }
 
@@ -116,23 +116,23 @@ namespace Ellemex.Framework.MediaLibrary
             {
                 // If no index is stored, -1 is used, so a first run asks for every change up to
                 // the current index.
-                long library = mediaLibrary.ReadConfigurationValue("Gmds.PathMapperLastUpdate.Index", -1L);
+                long lastUpdateIndex = mediaLibrary.ReadConfigurationValue("Gmds.PathMapperLastUpdate.Index", -1L);
                 myCurrentPathMapperUpdateIndex = gmdProvider.LastChangePathMapperIndex;
                 // A stored index ahead of the provider is logged as an error. pathChanges then
                 // stays null and no path changes are applied in this run.
-                if (library > myCurrentPathMapperUpdateIndex)
+                if (lastUpdateIndex > myCurrentPathMapperUpdateIndex)
                 {
-                    Logger.Error(String.Format(CultureInfo.InvariantCulture, "Update mediapaths - wrong index interval: now={0}, lastUpdate={1}", myCurrentPathMapperUpdateIndex, library));
+                    Logger.Error(String.Format(CultureInfo.InvariantCulture, "Update mediapaths - wrong index interval: now={0}, lastUpdate={1}", myCurrentPathMapperUpdateIndex, lastUpdateIndex));
                     return;
                 }
 
                 // Nothing has changed since the last stored index, so the list stays null.
-                if (library == myCurrentPathMapperUpdateIndex)
+                if (lastUpdateIndex == myCurrentPathMapperUpdateIndex)
                 {
                     return;
                 }
 
-                pathChanges = CompactChangeList(pathMapper.GetChangesBetweenIndexes(library, myCurrentPathMapperUpdateIndex));
+                pathChanges = CompactChangeList(pathMapper.GetChangesBetweenIndexes(lastUpdateIndex, myCurrentPathMapperUpdateIndex));
                 pathChangesIter = pathChanges.GetEnumerator();
             }
         }
@@ -210,20 +210,20 @@ namespace Ellemex.Framework.MediaLibrary
                 long folderId = change.OldValue.FolderId;
                 // BaseName is URI-escaped. It is unescaped first, and escaped again below only if
                 // the database needs it.
-                string FileName = Uri.UnescapeDataString(Path.GetFileNameWithoutExtension(change.OldValue.BaseName));
-                string Extension = Uri.UnescapeDataString(Path.GetExtension(change.OldValue.BaseName));
+                string fileName = Uri.UnescapeDataString(Path.GetFileNameWithoutExtension(change.OldValue.BaseName));
+                string extension = Uri.UnescapeDataString(Path.GetExtension(change.OldValue.BaseName));
                 if (!featureInDatabase)
                 {
-                    FileName = MediaPath.EscapePath(FileName);
-                    Extension = MediaPath.EscapePath(Extension);
+                    fileName = MediaPath.EscapePath(fileName);
+                    extension = MediaPath.EscapePath(extension);
                 }
 
                 // A change for a file that is not in the library is skipped silently.
-                var targetFile = FileQuery.Invoke(mediaLibrary.Entities, folderId, FileName, Extension).FirstOrDefault();
+                var targetFile = FileQuery.Invoke(mediaLibrary.Entities, folderId, fileName, extension).FirstOrDefault();
                 if (targetFile != null)
                 {
                     // update the database
-                    var Uri = pathMapper.GetPathToObject(change.NewValue);
+                    var newPath = pathMapper.GetPathToObject(change.NewValue);
                     var newfolderId = change.NewValue.FolderId;
                     var newFolder = mediaLibrary.Entities.Folder.FirstOrDefault(item => item.MediaObjectFolderId == newfolderId);
                     // If the target folder is not in the library, the file record keeps its old
@@ -233,7 +233,7 @@ namespace Ellemex.Framework.MediaLibrary
                         string folderName = newFolder.FolderName;
                         targetFile.FKFolder = newFolder.PKFolder;
                         targetFile.Folder = newFolder;
-                        var targetUri = Uri.FindUriRealFileName();
+                        var targetUri = newPath.FindUriRealFileName();
                         targetFile.FileName = LibraryPathHelper.GetFileNamePart(targetUri);
                         targetFile.Extension = LibraryPathHelper.GetExtensionPart(targetUri);
                         targetFile.EventName = GetEventName(folderName);
@@ -270,20 +270,20 @@ namespace Ellemex.Framework.MediaLibrary
             if (mdChanges == null)
             {
                 // Unlike the path index, a missing stored index defaults to 0.
-                long library = mediaLibrary.ReadConfigurationValue("Gmds.MetadataLastUpdate.Index", 0L);
+                long lastUpdateIndex = mediaLibrary.ReadConfigurationValue("Gmds.MetadataLastUpdate.Index", 0L);
                 myCurrentMetadataUpdateIndex = gmdProvider.LastChangeMetadataIndex;
-                if (library > myCurrentMetadataUpdateIndex)
+                if (lastUpdateIndex > myCurrentMetadataUpdateIndex)
                 {
-                    Logger.Error(String.Format(CultureInfo.InvariantCulture, "Update metadata - wrong index interval: now={0}, lastUpdate={1}", myCurrentMetadataUpdateIndex, library));
+                    Logger.Error(String.Format(CultureInfo.InvariantCulture, "Update metadata - wrong index interval: now={0}, lastUpdate={1}", myCurrentMetadataUpdateIndex, lastUpdateIndex));
                     return;
                 }
 
-                if (library == myCurrentMetadataUpdateIndex)
+                if (lastUpdateIndex == myCurrentMetadataUpdateIndex)
                 {
                     return;
                 }
 
-                mdChanges = gmdProvider.GetChangedObjectIds(library, myCurrentMetadataUpdateIndex);
+                mdChanges = gmdProvider.GetChangedObjectIds(lastUpdateIndex, myCurrentMetadataUpdateIndex);
                 mdChangesIter = mdChanges.GetEnumerator();
             }
         }
@@ -323,17 +323,15 @@ namespace Ellemex.Framework.MediaLibrary
                 var featureInDatabase = LibraryAdapter.IsNamePlainInDatabase(libraryAdapter.SupportedFeatures);
 
                 long folderId = mediaObjectId.FolderId;
-                string FileName = null;
-                string Extension = null;
-                FileName = Uri.UnescapeDataString(Path.GetFileNameWithoutExtension(mediaObjectId.BaseName));
-                Extension = Uri.UnescapeDataString(Path.GetExtension(mediaObjectId.BaseName));
+                string fileName = Uri.UnescapeDataString(Path.GetFileNameWithoutExtension(mediaObjectId.BaseName));
+                string extension = Uri.UnescapeDataString(Path.GetExtension(mediaObjectId.BaseName));
                 if (!featureInDatabase)
                 {
-                    FileName = MediaPath.EscapePath(FileName);
-                    Extension = MediaPath.EscapePath(Extension);
+                    fileName = MediaPath.EscapePath(fileName);
+                    extension = MediaPath.EscapePath(extension);
                 }
 
-                var targetFile = FileQuery.Invoke(mediaLibrary.Entities, folderId, FileName, Extension).FirstOrDefault();
+                var targetFile = FileQuery.Invoke(mediaLibrary.Entities, folderId, fileName, extension).FirstOrDefault();
                 if (targetFile != null)
                 {
                     // update the database
