@@ -98,8 +98,8 @@ namespace Ellemex.Framework.Burn.UI
                 case Key.Delete:
                     // The command acts on the view model's SelectedItems, which were wired to this
                     // list on Loaded.
-                    DataCompilationVM dcvm = (DataCompilationVM)this.DataContext;
-                    dcvm.DeleteSelection.Execute(null);
+                    DataCompilationVM viewModel = (DataCompilationVM)this.DataContext;
+                    viewModel.DeleteSelection.Execute(null);
                     break;
                 case Key.F2:
                     InplaceEditCurrentItem();
