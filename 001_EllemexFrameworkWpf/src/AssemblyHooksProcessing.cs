@@ -68,103 +68,103 @@ namespace Ellemex.Framework.Wpf
 			    AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve += OnReflectionOnlyAssemblyResolve;
 			    try
 			    {
-				foreach (AssemblyName dependentAssemblyName in referencedAssemblies)
-				{
-					if (dependentAssemblyName == null || dependentAssemblyName.Name == null) { continue; }
-
-					Assembly dependentAssembly = null;
-
-					try
+					foreach (AssemblyName dependentAssemblyName in referencedAssemblies)
 					{
-						var fullname = dependentAssemblyName.FullName;
-						if (!string.IsNullOrEmpty(fullname))
+						if (dependentAssemblyName == null || dependentAssemblyName.Name == null) { continue; }
+
+						Assembly dependentAssembly = null;
+
+						try
 						{
-							// Reflection-only inspection lets the attributes be read without
-							// running any code in assemblies that carry no hook.
-							dependentAssembly = Assembly.ReflectionOnlyLoad(fullname);
+							var fullname = dependentAssemblyName.FullName;
+							if (!string.IsNullOrEmpty(fullname))
+							{
+								// Reflection-only inspection lets the attributes be read without
+								// running any code in assemblies that carry no hook.
+								dependentAssembly = Assembly.ReflectionOnlyLoad(fullname);
+							}
 						}
-					}
-					catch (System.IO.FileNotFoundException e)
-					{
-						Logger.Warn("cannot open dependent assembly for reflection", dependentAssemblyName, e);
-						dependentAssembly = null;
-					}
-					catch (System.IO.FileLoadException e)
-					{
-						Logger.Warn("cannot open dependent assembly for reflection", dependentAssemblyName, e);
-						dependentAssembly = null;
-					}
-					catch (BadImageFormatException e)
-					{
-						Logger.Warn("cannot open dependent assembly for reflection", dependentAssemblyName, e);
-						dependentAssembly = null;
-					}
+						catch (System.IO.FileNotFoundException e)
+						{
+							Logger.Warn("cannot open dependent assembly for reflection", dependentAssemblyName, e);
+							dependentAssembly = null;
+						}
+						catch (System.IO.FileLoadException e)
+						{
+							Logger.Warn("cannot open dependent assembly for reflection", dependentAssemblyName, e);
+							dependentAssembly = null;
+						}
+						catch (BadImageFormatException e)
+						{
+							Logger.Warn("cannot open dependent assembly for reflection", dependentAssemblyName, e);
+							dependentAssembly = null;
+						}
 
-				    if (dependentAssembly == null)
-				    {
-				        continue;
-				    }
+					    if (dependentAssembly == null)
+					    {
+					        continue;
+					    }
 
-				    var cad = CustomAttributeData.GetCustomAttributes(dependentAssembly);
-                    // Attributes are matched by GUID because the reflection-only context yields
-                    // types that are not equal to the loaded hook type.
-                    if (!cad.Any(attr => attr.Constructor.DeclaringType.GUID == hookGuid))
-                    {
-                        continue;
-                    }
+					    var cad = CustomAttributeData.GetCustomAttributes(dependentAssembly);
+	                    // Attributes are matched by GUID because the reflection-only context yields
+	                    // types that are not equal to the loaded hook type.
+	                    if (!cad.Any(attr => attr.Constructor.DeclaringType.GUID == hookGuid))
+	                    {
+	                        continue;
+	                    }
 
-				    Assembly asm;
-				    try
-				    {
-				        // The assembly is loaded for execution only once the hook attribute is
-				        // confirmed, because the attribute objects must be instantiated to read
-				        // their Type values.
-				        asm = Assembly.Load(dependentAssemblyName);
-				    }
-				    catch (System.IO.FileNotFoundException e)
-				    {
-				        Logger.Error("cannot load dependent assembly for executing hooks", dependentAssemblyName, e);
-				        asm = null;
-				    }
-				    catch (System.IO.FileLoadException e)
-				    {
-				        Logger.Error("cannot load dependent assembly for executing hooks", dependentAssemblyName, e);
-				        asm = null;
-				    }
-				    catch (BadImageFormatException e)
-				    {
-				        Logger.Error("cannot load dependent assembly for executing hooks", dependentAssemblyName, e);
-				        asm = null;
-				    }
+					    Assembly asm;
+					    try
+					    {
+					        // The assembly is loaded for execution only once the hook attribute is
+					        // confirmed, because the attribute objects must be instantiated to read
+					        // their Type values.
+					        asm = Assembly.Load(dependentAssemblyName);
+					    }
+					    catch (System.IO.FileNotFoundException e)
+					    {
+					        Logger.Error("cannot load dependent assembly for executing hooks", dependentAssemblyName, e);
+					        asm = null;
+					    }
+					    catch (System.IO.FileLoadException e)
+					    {
+					        Logger.Error("cannot load dependent assembly for executing hooks", dependentAssemblyName, e);
+					        asm = null;
+					    }
+					    catch (BadImageFormatException e)
+					    {
+					        Logger.Error("cannot load dependent assembly for executing hooks", dependentAssemblyName, e);
+					        asm = null;
+					    }
 
-				    if (asm == null)
-				    {
-				        continue;
-				    }
+					    if (asm == null)
+					    {
+					        continue;
+					    }
 
-				    object[] hooks = asm.GetCustomAttributes(typeof (EllemexWpfAssemblyHook), true);
-				    foreach (EllemexWpfAssemblyHook hook in hooks)
-				    {
-				        if (hook.OnAppStart != null)
-				        {
-				            // The sets drop duplicates, so a type named by several hooks is
-				            // constructed only once; running order follows the set and is not
-				            // guaranteed.
-				            appStartupActions.Add(hook.OnAppStart);
-				        }
+					    object[] hooks = asm.GetCustomAttributes(typeof (EllemexWpfAssemblyHook), true);
+					    foreach (EllemexWpfAssemblyHook hook in hooks)
+					    {
+					        if (hook.OnAppStart != null)
+					        {
+					            // The sets drop duplicates, so a type named by several hooks is
+					            // constructed only once; running order follows the set and is not
+					            // guaranteed.
+					            appStartupActions.Add(hook.OnAppStart);
+					        }
 
-				        if (hook.OnAppExit != null)
-				        {
-				            appExitActions.Add(hook.OnAppExit);
-				        }
+					        if (hook.OnAppExit != null)
+					        {
+					            appExitActions.Add(hook.OnAppExit);
+					        }
 
-				        if (hook.GlobalDictionary != null)
-				        {
-				            GlobalDictionaryContainers.Add(hook.GlobalDictionary);
-				        }
-				    }
+					        if (hook.GlobalDictionary != null)
+					        {
+					            GlobalDictionaryContainers.Add(hook.GlobalDictionary);
+					        }
+					    }
 				    
-			    }
+				    }
 			    }
 			    finally
 			    {
