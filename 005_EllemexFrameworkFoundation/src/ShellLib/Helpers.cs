@@ -19,7 +19,7 @@ namespace Ellemex.Framework.Foundation.ShellLib
         public static IShellFolder GetDesktopFolder()
         {
             ShellApi.SHGetDesktopFolder(out IntPtr ptr);
-            return (IShellFolder)Marshal.GetTypedObjectForIUnknown(ptr, GetShellFolderType());
+            return GetShellFolder(ptr);
         }
 
         internal static IShellFolder GetShellFolder(IntPtr ptrShellFolder)
