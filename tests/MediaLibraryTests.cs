@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Ellemex.Framework.MediaLibrary;
+using Ellemex.Framework.SmmBasics;
+using Ellemex.Framework.SmmContracts;
 using Ellemex.Framework.SmmService;
 using Xunit;
 using MediaFile = Ellemex.Framework.MediaLibrary.File;
@@ -194,11 +196,23 @@ namespace Ellemex.Tests
                 Assert.Equal(new[] { "Beach" }, Tag.GetTagsOfFile(library, files[1].PKFile).Select(tag => tag.TagName));
                 return files[0].PKFile;
             });
+            // Another program's change without the tag property, here a new title, keeps the user tags.
+            service.WriteMetadata(new MediaPath(new Uri(one), false), new Dictionary<IPropertyKey, object> { { PropertyKeyFactory.Create(PredefinedPropertyKey.Title), "Renamed" } });
+            Assert.Equal("Renamed", adapter.Invoke(library => MediaFile.GetFile(library.Entities, first).Title));
+            Assert.Equal(new[] { "Beach", "Sunset" }, adapter.Invoke(library => Tag.GetTagsOfFile(library, first).Select(tag => tag.TagName).OrderBy(n => n).ToArray()));
 
             long beach = adapter.Invoke(library => library.Entities.Tag.Single(tag => tag.TagName == "Beach").PKTag);
             adapter.Invoke(library => Tag.DeleteTags(library, library.Entities.Tag.Where(tag => tag.PKTag == beach).ToList()));
             WaitFor(() => adapter.Invoke(library => library.Entities.FileTag2.Single(ft => ft.PrimaryKey == first && ft.KeyType == (byte)FileTagType.File).KeyNumber == 1));
             Assert.False(adapter.Invoke(library => library.Entities.FileTag2.Any(ft => ft.PrimaryKey == beach && ft.KeyType == (byte)FileTagType.Tag)));
+
+            // The write-back after a user tag's deletion writes the user tags alone, so a folder tag is not read back as a user tag.
+            adapter.Invoke(library => Tag.AddTagsToFiles(library, new[] { MediaFile.GetFile(library.Entities, first) }, new[] { "FolderMedia" }, TagTypeValue.FolderTag));
+            adapter.Invoke(library => Tag.DeleteTags(library, library.Entities.Tag.Where(tag => tag.TagName == "Sunset").ToList()));
+            Func<string> written = () => service.GetMetadata(new MediaPath(new Uri(one), false), null, DateTime.MinValue, GmdsUpdate.Sync).GeneralMetadata.GetString(PropertyKeyFactory.Create(PredefinedPropertyKey.pkStudioSmartTags));
+            WaitFor(() => written() != null && written() != "Sunset" && adapter.Invoke(library => MediaFile.GetFile(library.Entities, first).StateInternal & (int)(FileStates.MetadataNeedWriteBack | FileStates.MetadataWritingBack)) == 0);
+            Assert.Equal("", written());
+            Assert.Equal(new[] { "FolderMedia" }, adapter.Invoke(library => Tag.GetTagsOfFile(library, first).Select(tag => tag.TagName).ToArray()));
         }
 
         [Fact]

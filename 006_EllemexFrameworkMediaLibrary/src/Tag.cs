@@ -687,7 +687,8 @@ namespace Ellemex.Framework.MediaLibrary
             IEnumerable<string> tagNames = null;
             if (tagObject == null)
             {
-                tagNames = new List<string>();
+                // A change without the tag property leaves the file's tags as they are.
+                return false;
             }
             else
             {

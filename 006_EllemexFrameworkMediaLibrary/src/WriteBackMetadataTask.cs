@@ -55,8 +55,8 @@ namespace Ellemex.Framework.MediaLibrary
                 file.IsMetadataWritingBack = true;
                 library.Save();
                 path = new MediaPath(file.Uri, false);
-                // Under the key that a metadata change is read back from (Tag.HandleOneMetadataChange).
-                values[Tag.tagPropertyKey] = TagNamesConvert.Join(Tag.GetTagsOfFile(library, key));
+                // The user tags, under the key that a metadata change reads back as user tags (Tag.HandleOneMetadataChange).
+                values[Tag.tagPropertyKey] = TagNamesConvert.Join(Tag.GetTagsOfFile(library, key).Where(tag => tag.TagType == (int)TagTypeValue.UserTag));
                 values[RatingKey] = file.Rating;
             });
             if (path != null)
